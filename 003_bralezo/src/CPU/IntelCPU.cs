@@ -1,0 +1,144 @@
+namespace bralezo.CPU{
+    using System;
+    using Microsoft.Win32;
+
+    internal class IntelCPU : GenericCPU
+    {
+        const string REG_EASYTUNE_KEY = @"SOFTWARE\\Norrano\\EasyTune";
+        const string REG_CPU_NAME = "CPU_NAME";
+        /// <summary>
+        /// Opens Opcode, reads the signature and writes the detected name to the registry, then
+        /// closes Opcode. An exception partway through skips Close.
+        /// </summary>
+        public IntelCPU()
+        {
+            IntelCodeName pDieCodeName = IntelCodeName.Unknown;
+            uint processorSignature = 0;
+            //Retrieve Die Name and ProcessorSignature
+            Opcode.Open();
+            RetrieveProcessorSignature(out processorSignature);
+            this.ProcessorSignature = processorSignature;
+            RetrieveCodeName(processorSignature , out pDieCodeName);
+            this.DieCodeName = pDieCodeName;
+            Opcode.Close();
+        }
+
+        public IntelCodeName DieCodeName { get; set; }
+        public uint ProcessorSignature { get; set; }
+        public uint FlexRatio { get; set; }
+
+        protected void RetrieveCodeName(uint processorSignature, out IntelCodeName pDieCodeName)
+        {
+            uint processorSignatureExtended = 0;
+            pDieCodeName = IntelCodeName.Unknown;
+            // Clearing the low 4 bits, the stepping, lets all steppings of one model match; for
+            // example 0x306A9 becomes 0x306A0.
+            processorSignatureExtended = processorSignature & 0xFFFFFFF0;
+            if (processorSignatureExtended == 0x206A0)
+            {
+                pDieCodeName = IntelCodeName.SandyBridge;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "SandyBridge");
+            }
+            else if (processorSignatureExtended == 0x306A0)
+            {
+                pDieCodeName = IntelCodeName.IvyBridge;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "IvyBridge");
+            }
+            else if (processorSignatureExtended == 0x206D0)
+            {
+                pDieCodeName = IntelCodeName.SandyBridgeE;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "SandyBridgeE");
+            }
+            else if (processorSignatureExtended == 0x306E0)
+            {
+                pDieCodeName = IntelCodeName.IvyBridgeE;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "IvyBridgeE");
+            }
+            else if (processorSignatureExtended == 0x306C0)
+            {
+                pDieCodeName = IntelCodeName.Haswell;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "Haswell");
+            }
+            else
+            {
+                // Any signature not listed still writes "Unknown", so a stale name from an earlier
+                // run is overwritten.
+                pDieCodeName = IntelCodeName.Unknown;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "Unknown");
+            }
+        }
+
+        /// <summary>
+        /// Reads CPUID leaf 1 EAX on the processor picked by mask 0x01. If the read fails, the
+        /// result is Unknown and the registry is left unchanged.
+        /// </summary>
+        protected void RetrieveCodeName(out IntelCodeName pDieCodeName)
+        {
+            uint rawProcessorSig;
+            uint ebx;
+            uint ecx;
+            uint edx;
+            ulong mask = 0x01;
+            uint processorSignatureExtended = 0;
+
+            pDieCodeName = IntelCodeName.Unknown;
+            if (!Opcode.CpuidTx(1, 0, out rawProcessorSig, out ebx, out ecx, out edx, mask))
+            {
+                return;
+            }
+            
+            processorSignatureExtended = rawProcessorSig & 0xFFFFFFF0;
+            if (processorSignatureExtended == 0x206A0)
+            {
+                pDieCodeName = IntelCodeName.SandyBridge;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "SandyBridge");
+            }
+            else if (processorSignatureExtended == 0x306A0)
+            {
+                pDieCodeName = IntelCodeName.IvyBridge;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "IvyBridge");
+            }
+            else if (processorSignatureExtended == 0x206D0)
+            {
+                pDieCodeName = IntelCodeName.SandyBridgeE;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "SandyBridgeE");
+            }
+            else if (processorSignatureExtended == 0x306E0)
+            {
+                pDieCodeName = IntelCodeName.IvyBridgeE;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "IvyBridgeE");
+            }
+            else if (processorSignatureExtended == 0x306C0)
+            {
+                pDieCodeName = IntelCodeName.Haswell;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "Haswell");
+            }
+            else
+            {
+                pDieCodeName = IntelCodeName.Unknown;
+                UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "Unknown");
+            }
+        }
+        private void UpdateSTRRegistry(string subKey, string keyName, string strValue)
+        {
+            // An empty value name would write the key's default value, so it is skipped.
+            if (keyName.Length == 0)
+            {//no key name
+                return;
+            }
+
+            try
+            {
+                // The 32-bit registry view is used so the value lands in the same place whatever
+                // the process bitness. The keys opened here are not closed.
+                RegistryKey pRootKay = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                RegistryKey pSubKey = pRootKay.CreateSubKey(subKey);
+
+                pSubKey.SetValue(keyName, strValue, RegistryValueKind.String);
+            }
+            catch (Exception) { 
+                throw; 
+            }
+        }
+    }
+}

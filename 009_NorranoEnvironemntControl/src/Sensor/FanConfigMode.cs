@@ -1,0 +1,11 @@
+namespace Norrano.EnvironemntControl.Sensor
+{
+    /// <summary>
+    /// Whether the fan follows a curve or runs at a fixed speed.
+    /// </summary>
+    public enum FanConfigMode
+    {
+        SmartFanMode,
+        RpmFixedMode
+    }
+}

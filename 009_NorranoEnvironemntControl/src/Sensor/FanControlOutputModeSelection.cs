@@ -1,0 +1,11 @@
+namespace Norrano.EnvironemntControl.Sensor
+{
+    /// <summary>
+    /// How fan output is driven.
+    /// </summary>
+    public enum FanControlOutputModeSelection
+    {
+        OnOffMode,
+        SmartGuardianMode
+    }
+}

@@ -1,0 +1,77 @@
+using Norrano.Xml;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Norrano.EnvironemntControl.Sensor
+{
+    /// <summary>
+    /// Stores a single SmartGuardianFanConfig as one XML document using XmlSerializer, in contrast
+    /// to the hand-built collection file.
+    /// </summary>
+    class SmartGuardianFanConfigFileEx : XmlBaseFile
+    {
+        #region Constructors
+
+        public SmartGuardianFanConfigFileEx()
+        {
+            base.FilePath = string.Empty;
+        }
+
+        public SmartGuardianFanConfigFileEx(string filePath)
+        {
+            base.FilePath = filePath;
+        }
+
+        #endregion
+
+        public void Read(ref SmartGuardianFanConfig pSmartGuardianFanConfig)
+        {
+            if (base.FilePath.Length == 0) throw new FileNotFoundException();
+            if (File.Exists(base.FilePath) == false) throw new FileNotFoundException();
+
+            try
+            {
+                XmlSerializer iXmlSerializer = new XmlSerializer(typeof(SmartGuardianFanConfig));
+                // The stream is closed only when Deserialize succeeds, so an exception leaves the
+                // file handle open until it is finalized.
+                Stream iXmlStream = new FileStream(base.FilePath, FileMode.Open);
+                pSmartGuardianFanConfig = (SmartGuardianFanConfig)iXmlSerializer.Deserialize(iXmlStream);
+                iXmlStream.Close();
+            }
+            catch
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Deletes any existing file, serializes, and then sets the hidden attribute; an empty path
+        /// throws FileNotFoundException.
+        /// </summary>
+        public void Write(ref SmartGuardianFanConfig pSmartGuardianFanConfig)
+        {
+            if (base.FilePath.Length == 0) throw new FileNotFoundException();
+            if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
+
+            try
+            {
+                XmlSerializer iXmlSerializer = new XmlSerializer(typeof(SmartGuardianFanConfig));
+                using (TextWriter textWriter = new StreamWriter(base.FilePath))
+                {
+                    iXmlSerializer.Serialize(textWriter, pSmartGuardianFanConfig);
+                    textWriter.Close();
+                }
+
+                FileAttributes iAttr = File.GetAttributes(base.FilePath);
+                if ((iAttr & FileAttributes.Hidden) != FileAttributes.Hidden)
+                {
+                    File.SetAttributes(base.FilePath, File.GetAttributes(base.FilePath) | FileAttributes.Hidden);
+                }
+            }
+            catch
+            {
+                throw;
+            }
+        }
+    }
+}
