@@ -34,6 +34,7 @@ namespace ezflib {
 
 		protected UInt32 m_bufferPhysicalAddress = 0;
 		protected SmiDataFile m_smiDataParser = new SmiDataFile();
+		protected Byte[] m_bdrBlock;
 		#endregion
 		#region Constructor
 		///////////////////////////////////////////////////////////////////////////////
@@ -448,6 +449,8 @@ namespace ezflib {
 							first = *(Byte*)(ptrPointer + 57);
 							second = *(Byte*)(ptrPointer + 58) << 8;
 							first = (first | second);
+							m_bdrBlock = new Byte[63];
+							Marshal.Copy(new IntPtr(ptrPointer - 4), m_bdrBlock, 0, 63);
 							bFound = true;
 							break;
 						}
@@ -524,22 +527,22 @@ namespace ezflib {
 				if (mapmemPhysicalAddress == 0) return bSuccessful;
 
 				lpPointer = (Byte*)mapmemPhysicalAddress;
-				byteValue = (Byte)*(Byte*)(lpPointer+15);
+				byteValue = (byte)*(Byte*)(lpPointer+15);
 				part = byteValue;
 				part <<= 24;
 				physicalAddress = part;
 
-				byteValue = (Byte)*(Byte*)(lpPointer + 14);
+				byteValue = (byte)*(Byte*)(lpPointer + 14);
 				part = byteValue;
 				part <<= 16;
 				physicalAddress |= part;
 
-				byteValue = (Byte)*(Byte*)(lpPointer + 13);
+				byteValue = (byte)*(Byte*)(lpPointer + 13);
 				part = byteValue;
 				part <<= 8;
 				physicalAddress |= part;
 
-				byteValue = (Byte)*(Byte*)(lpPointer + 12);
+				byteValue = (byte)*(Byte*)(lpPointer + 12);
 				part = byteValue;
 				physicalAddress |= part;
 				NativeYccMethods.UnMapMemEx(mapmemPhysicalAddress);

@@ -97,7 +97,7 @@ namespace ezflib
                 memoryAddr = m_bufferPhysicalAddress;
                 // The table is mapped only long enough to snapshot it into m_dataBuffer; parsing
                 // runs on the copy after the unmap.
-                mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(memoryAddr, m_headerParser.Length);
+                mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(memoryAddr, (UInt64)m_headerParser.Length);
                 if (0 == mappedLinearAddr)
                 {
                     return;
@@ -140,7 +140,7 @@ namespace ezflib
             try
             {
                 memoryAddr = m_bufferPhysicalAddress;
-                mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(memoryAddr, m_headerParser.Length);
+                mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(memoryAddr, (UInt64)m_headerParser.Length);
                 if (0 == mappedLinearAddr)
                 {
                     return;
@@ -817,7 +817,7 @@ namespace ezflib
         {
             bool bRetVal = false;
 
-            pVal = stringBuffer.ToString();
+            pVal = Encoding.ASCII.GetString(stringBuffer).TrimEnd('\0');
 
             return bRetVal;
         }
@@ -927,7 +927,7 @@ namespace ezflib
 
             NativeUINT64 mappedLinearAddrLocalCopy = 0;
 
-            mappedLinearAddrLocalCopy = Interop.gbtlib.NativeYccMethods.MapMemEx(physicalMemoryAddress, m_headerParser.Length);
+            mappedLinearAddrLocalCopy = Interop.gbtlib.NativeYccMethods.MapMemEx(physicalMemoryAddress, (UInt64)m_headerParser.Length);
             if (0 == mappedLinearAddrLocalCopy)
             {
                 return bRetVal;
@@ -1039,7 +1039,7 @@ namespace ezflib
             int index = 0;
             EasyCurrentValue oEasyCurrentValue;
 
-            mappedLinearAddrLocalCopy = Interop.gbtlib.NativeYccMethods.MapMemEx(physicalMemoryAddress, m_headerParser.Length);
+            mappedLinearAddrLocalCopy = Interop.gbtlib.NativeYccMethods.MapMemEx(physicalMemoryAddress, (UInt64)m_headerParser.Length);
             if (0 == mappedLinearAddrLocalCopy)
             {
                 return bRetVal;

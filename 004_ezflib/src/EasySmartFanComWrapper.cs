@@ -10,7 +10,7 @@ namespace ezflib
     /// 公開的函式皆在介面 IEasySmartFan 定義，請參考該介面原型宣告。
     /// 5/19/2010: Changed property "Supported" from function.
     /// </summary>
-    internal class EasySmartFanComWrapper : IEasySmartFan
+    public class EasySmartFanComWrapper : IEasySmartFan
     {
         /// <summary>
         /// EasySmartFan 功能檔頭解析。
@@ -113,6 +113,22 @@ namespace ezflib
 
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Fan records carry no language-pack title: the title is the application id in decimal.
+        /// </summary>
+        public void GetTitle(ushort applicationID, ref string pVal)
+        {
+            pVal = applicationID.ToString();
+        }
+
+        /// <summary>
+        /// The board's fan group number, from the table header.
+        /// </summary>
+        public void GetGroupNumber(out uint pGroupNumber)
+        {
+            m_pEasySmartFanDataMgr.GetGroupNumber(out pGroupNumber);
         }
         #endregion
 

@@ -42,6 +42,55 @@ namespace ezflib
             m_bufferPhysicalAddress = m_headerParser.BufferPhysicalAddress;
         }
 
+        /// <summary>
+        /// Reads the record at ulDeviceIndex: 16 bytes from offset 32 + 16 × index holding the
+        /// string token (8 bytes), the current value and the default value (4 bytes each).
+        /// </summary>
+        public void GetCurrentValue(ulong ulDeviceIndex, ref EasySmartDeviceDescription pVal)
+        {
+            if (ulDeviceIndex >= m_headerParser.DeviceDescriptorCount) { throw new IndexOutOfRangeException(); }
+            RetrieveDataBuffer();
+
+            int position = 32 + 16 * (int)ulDeviceIndex;
+            pVal.StringTokenId = BitConverter.ToUInt64(m_dataBuffer, position);
+            pVal.CurrentValue = BitConverter.ToUInt32(m_dataBuffer, position + 8);
+            pVal.DefaultValue = BitConverter.ToUInt32(m_dataBuffer, position + 12);
+        }
+
+        /// <summary>
+        /// Writes the record's current value into the table, then asks the firmware to take it up.
+        /// </summary>
+        public void SetCurrentValue(ulong ulDeviceIndex, ref EasySmartDeviceDescription pVal)
+        {
+            if (ulDeviceIndex >= m_headerParser.DeviceDescriptorCount) { throw new IndexOutOfRangeException(); }
+
+            ulong mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(m_bufferPhysicalAddress, (ulong)m_headerParser.Length);
+            if (mappedLinearAddr == 0) { return; }
+            System.Runtime.InteropServices.Marshal.WriteInt32(new IntPtr((long)mappedLinearAddr), 32 + 16 * (int)ulDeviceIndex + 8, (int)pVal.CurrentValue);
+            Interop.gbtlib.NativeYccMethods.UnMapMemEx(mappedLinearAddr);
+
+            UpdateAttribute(CMD_INDEX_EZSMARTFAN, m_headerParser.SwSmiPort);
+        }
+
+        /// <summary>
+        /// The fan group number: bytes 12 to 15 of the table header.
+        /// </summary>
+        public void GetGroupNumber(out uint pGroupNumber)
+        {
+            RetrieveDataBuffer();
+            pGroupNumber = BitConverter.ToUInt32(m_dataBuffer, 12);
+        }
+
+        private void RetrieveDataBuffer()
+        {
+            if (!m_headerParser.Supported) { throw new NotSupportedException(); }
+
+            ulong mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(m_bufferPhysicalAddress, (ulong)m_headerParser.Length);
+            if (mappedLinearAddr == 0) { throw new InvalidOperationException(); }
+            MarshalCopyRawData(mappedLinearAddr, m_dataBuffer, m_headerParser.Length);
+            Interop.gbtlib.NativeYccMethods.UnMapMemEx(mappedLinearAddr);
+        }
+
         #region Private Utilities
         /// <summary>
         /// 從Checksum 資料緩衝區解析出 Checksum 值。
