@@ -14,12 +14,8 @@ namespace ezflib
     /// <summary>
     /// One range of values a setup or voltage item accepts.
     /// </summary>
-    public class EasyValueRange
+    public class EasyValueRange : EasyVoltageSetting
     {
-        public ulong Precision { get; set; }
-        public ulong BaseValue { get; set; }
-        public ulong Increment { get; set; }
-        public ulong MaximumValue { get; set; }
     }
 
     /// <summary>
