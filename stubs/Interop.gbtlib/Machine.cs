@@ -10,6 +10,9 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("System.Management")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("System.ServiceProcess")]
+
 namespace Interop.gbtlib
 {
     internal static class Machine
@@ -40,7 +43,7 @@ namespace Interop.gbtlib
             }
         }
 
-        /// <summary>Loads the machine file once; <see cref="Reset"/> loads it again.</summary>
+        /// <summary>The machine file, loaded at first use.</summary>
         public static XElement Root
         {
             get

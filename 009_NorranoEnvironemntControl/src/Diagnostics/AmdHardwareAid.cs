@@ -1,7 +1,6 @@
 using System;
 
 using Microsoft.Win32;
-using Norrano.EnvironemntControl.ThermalCooling;
 using Norrano.EnvironemntControl.Mainboard;
 using Norrano.EnvironemntControl.Processor;
 using Norrano.WinRegistry;

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Norrano.EasyFunctions;
-using Norrano.EnvironemntControl.HwMonitor.OverClocking;
+using ezflib;
 using Norrano.EnvironemntControl.DataStructure;
 
 namespace Norrano.EnvironemntControl.EasyFunctions

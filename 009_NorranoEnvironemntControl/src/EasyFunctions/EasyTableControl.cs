@@ -1,4 +1,4 @@
-using Norrano.EasyFunctions;
+using ezflib;
 
 namespace Norrano.EnvironemntControl.EasyFunctions
 {

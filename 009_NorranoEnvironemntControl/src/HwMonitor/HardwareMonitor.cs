@@ -6,7 +6,7 @@ using Norrano.EnvironemntControl.Processor;
 using Norrano.EnvironemntControl.Processor.Amd;
 using Norrano.EnvironemntControl.Processor.Intel;
 using Norrano.EnvironemntControl.Memory.Intel;
-using Norrano.Utilities;
+using Norrano.EnvironemntControl.DataStructure;
 
 namespace Norrano.EnvironemntControl.HwMonitor
 {
@@ -102,7 +102,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                 float fTempValue = 0;
                 string strTemp = string.Empty;
                 // Splits a reading such as "4300.00 MHz" into its numeric value and unit text.
-                BasicMath.ToSingle(cpuFrequency, out fTempValue, out strTemp);
+                ConvertBaseDataType.ToSingle(cpuFrequency, out fTempValue, out strTemp);
                 hwMonitoredData.Value = fTempValue;
                 hwMonitoredData.Unit = strTemp;
 
@@ -114,7 +114,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                 hwMonitoredData4Bclk.Type = SensorTypes.Frequency;
                 fTempValue = 0;
                 strTemp = string.Empty;
-                BasicMath.ToSingle(bclkFrequency, out fTempValue, out strTemp);
+                ConvertBaseDataType.ToSingle(bclkFrequency, out fTempValue, out strTemp);
                 hwMonitoredData4Bclk.Value = fTempValue;
                 hwMonitoredData4Bclk.Unit = strTemp;
 
@@ -126,7 +126,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                 hwMonitoredData4Multipilier.Type = SensorTypes.Frequency;
                 fTempValue = 0;
                 strTemp = string.Empty;
-                BasicMath.ToSingle(multipilier, out fTempValue, out strTemp);
+                ConvertBaseDataType.ToSingle(multipilier, out fTempValue, out strTemp);
                 hwMonitoredData4Multipilier.Value = fTempValue;
                 hwMonitoredData4Multipilier.Unit = strTemp;
 
@@ -157,7 +157,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                 hwMonitoredData.Type = SensorTypes.Frequency;
                 float fTempValue = 0;
                 string strTemp = string.Empty;
-                BasicMath.ToSingle(memoryFrequency, out fTempValue, out strTemp);
+                ConvertBaseDataType.ToSingle(memoryFrequency, out fTempValue, out strTemp);
                 hwMonitoredData.Value = fTempValue;
                 hwMonitoredData.Unit = strTemp;
 
@@ -260,7 +260,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
             {
                 string strTemp = string.Empty;
                 float fTemp = 0;
-                BasicMath.ToSingle(bclkFrequency, out fTemp, out strTemp);
+                ConvertBaseDataType.ToSingle(bclkFrequency, out fTemp, out strTemp);
                 if (fTemp == 0) return;
 
                 float fMemoryFrequency = fTemp * memoryRatio;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 //-----------------------------------------------------------------------------------
-using Norrano.EasyFunctions;
+using ezflib;
 //-----------------------------------------------------------------------------------
 namespace Norrano.EnvironemntControl.HwMonitor
 {
@@ -163,15 +163,15 @@ namespace Norrano.EnvironemntControl.HwMonitor
                     deviceType = (EASY_HEALTH_DEVICE_TYPE)arrDeviceDescription.Attribute.Classification;
                     switch (deviceType)
                     {
-                        case EASY_HEALTH_DEVICE_TYPE.EASY_HEALTH_DEVICE_FAN:
+                        case EASY_HEALTH_DEVICE_TYPE.Fan:
                             data.Type = SensorTypes.Fan;
                             data.Unit = "RPM";
                             break;
-                        case EASY_HEALTH_DEVICE_TYPE.EASY_HEALTH_DEVICE_TEMPERATURE:
+                        case EASY_HEALTH_DEVICE_TYPE.Thermal:
                             data.Type = SensorTypes.Temperature;
                             data.Unit = "℃";
                             break;
-                        case EASY_HEALTH_DEVICE_TYPE.EASY_HEALTH_DEVICE_VOLTAGE:
+                        case EASY_HEALTH_DEVICE_TYPE.Voltage:
                             data.Type = SensorTypes.Voltage;
                             data.Unit = "V";
                             break;
@@ -182,7 +182,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                     }
                     //--------------------------
                     string strTitle = string.Empty;
-                    m_easyHealthMgr.GetTitle(arrDeviceDescription.DeviceUUID, ref strTitle);
+                    m_easyHealthMgr.GetTitle(arrDeviceDescription.DeviceUUID, out strTitle);
                     data.Title      = strTitle;
                     data.DeviceUUID = arrDeviceDescription.DeviceUUID;
                     //--------------------------
@@ -192,7 +192,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                         float fResolution = (float)arrDeviceDescription.Resolution;
                         // Raw temperatures above 1280 are treated as below zero: e.g. 2500 becomes
                         // -50, and with resolution 10 gives -5 ℃.
-                        if ((deviceType == EASY_HEALTH_DEVICE_TYPE.EASY_HEALTH_DEVICE_TEMPERATURE) && (fCurValue > 1280))
+                        if ((deviceType == EASY_HEALTH_DEVICE_TYPE.Thermal) && (fCurValue > 1280))
                             fCurValue -= 2550;
                         data.Value      = fCurValue / fResolution;
                     }

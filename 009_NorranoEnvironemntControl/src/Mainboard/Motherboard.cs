@@ -2,10 +2,10 @@ using System;
 using System.Text;
 using System.ServiceProcess;
 using System.Collections.Generic;
-using Norrano.EasyFunctions;
+using ezflib;
 using Norrano.EnvironemntControl.Processor;
 using Norrano.EnvironemntControl.Sensor;
-using Norrano.NativeAPI;
+using Interop.gbtlib;
 
 namespace Norrano.EnvironemntControl.Mainboard
 {
@@ -160,7 +160,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 
 			try
 			{
-				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_BIOS_Version, 0, bufP, bufS);
+				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_BIOS_Version, 0, "", bufS);
 				pBiosVersion = bufS.ToString();
 			}
 			catch (Exception)
@@ -178,7 +178,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 
 			try
 			{
-				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_Product_Name, 0, bufP, bufS);
+				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_Product_Name, 0, "", bufS);
 				pModel = bufS.ToString();
 			}
 			catch (Exception)
@@ -208,7 +208,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 			GenericCPU genericCPU = new GenericCPU();
 
 			// Any non-Intel CPU vendor is reported as AMD_A85X regardless of the series number.
-			if (genericCPU.Vendor == CPUVendor.Intel)
+			if (genericCPU.Vendor == ProcessorVendors.Intel)
 			{
 				// Z97 and H97 are mapped onto the Z87 and H87 entries.
 				if (seriesNumber == VAL_Z87SERIES || seriesNumber == VAL_Z97SERIES)
@@ -282,7 +282,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 				configAdd = reg;
 				configAdd |= (bus << 16) | (dev << 11) | (fun << 8) | vap;
 
-				NativeYccMethods.gb_outpd(0x0CF8, (UInt64)configAdd);
+				NativeYccMethods.gb_outpd(0x0CF8, configAdd);
 				rData = NativeYccMethods.gb_inpd(0x0CFC);
 
 				// A zero read leaves the series number at 0, which callers treat as unknown.

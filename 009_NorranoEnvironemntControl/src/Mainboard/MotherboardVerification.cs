@@ -115,7 +115,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 		{
 			GenericCPU genericCPU = new GenericCPU();
 
-			if (genericCPU.Vendor == CPUVendor.Intel)
+			if (genericCPU.Vendor == ProcessorVendors.Intel)
 			{
 				m_hardwareHelper	= new IntelHardwareAid();
 			}

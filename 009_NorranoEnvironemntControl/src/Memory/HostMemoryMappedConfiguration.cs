@@ -2,7 +2,7 @@ using System;
 using System.Text;
 
 using Norrano.EnvironemntControl.BusProtocol;
-using Norrano.NativeAPI;
+using Interop.gbtlib;
 using Norrano.Utilities;
 
 namespace Norrano.EnvironemntControl.Memory

@@ -32,7 +32,7 @@ namespace Norrano.EnvironemntControl.OCPanel
         }
 
         /// <summary>
-        /// Layout: bit0 read-only, bits1-3 type code, bit4 active, bit30 and bit31 refresh.
+        /// Layout: bit0 read-only, bits1-3 one bit per type, bit4 active, bit30 and bit31 refresh.
         /// Example: 0x80000013 gives read-only, Frequency, active and bit31.
         /// </summary>
         public static void ToType(UInt32 sourceAttribute, out Boolean pbReadOnly, out OCPanelControlType pControlType, out Boolean pbActiveBit4, out Boolean pbRefreshBit30, out Boolean pbRefreshBit31)
@@ -52,12 +52,14 @@ namespace Norrano.EnvironemntControl.OCPanel
 
             pbReadOnly = BitWiseHelper.IsBitSet(sourceAttribute, 0);
 
-            iTempValue1 = sourceAttribute >> 1;
-            iTempvalue2 = iTempValue1 & 0x07;
-			// Codes 3 to 7 do not match any named type and are all folded into Others.
-			if (iTempvalue2 < 3)
+			// One bit per type, as ToAttribute writes it: bit 1 Frequency, bit 2 Voltage, else Others.
+			if (BitWiseHelper.IsBitSet(sourceAttribute, 1))
 			{
-				pControlType = (OCPanelControlType)iTempvalue2;
+				pControlType = OCPanelControlType.Frequency;
+			}
+			else if (BitWiseHelper.IsBitSet(sourceAttribute, 2))
+			{
+				pControlType = OCPanelControlType.Voltage;
 			}
 			else
 			{
@@ -84,9 +86,7 @@ namespace Norrano.EnvironemntControl.OCPanel
 
         /// <summary>
         /// The type is encoded as a single shifted bit, not as a code: Frequency sets 0x2, Voltage
-        /// 0x4 and Others 0x8. ToType reads bits 1-3 as a number, so Voltage (code 2) encodes as
-        /// 0x4 and decodes as 2, while Others encodes as 0x8, is read as code 4 and folds back to
-        /// Others.
+        /// 0x4 and Others 0x8, as ToType reads them.
         /// </summary>
         public static void ToAttribute(UInt32 sourceAttribute, Boolean bReadOnly, OCPanelControlType controlType, Boolean bActiveBit4, Boolean bRefreshBit30, Boolean bRefreshBit31, out UInt32 pNewAttribute)
         {

@@ -2,10 +2,8 @@ using System;
 using System.Threading;
 
 using Norrano.Utilities;
-using Norrano.NativeAPI;
-using Norrano.EnvironemntControl.SenSuperIO;
+using Interop.gbtlib;
 using Norrano.EnvironemntControl.BusProtocol;
-using Norrano.EasyFunctions.Logging;
 
 namespace Norrano.EnvironemntControl.Sensor
 {

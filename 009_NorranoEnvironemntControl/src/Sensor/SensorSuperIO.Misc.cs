@@ -3,7 +3,7 @@ using System.Text;
 using System.ServiceProcess;
 using Microsoft.Win32;
 using Norrano.Utilities;
-using Norrano.NativeAPI;
+using Interop.gbtlib;
 
 namespace Norrano.EnvironemntControl.Sensor
 {

@@ -2,8 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using Norrano.EasyFunctions.Logging;
-using Norrano.NativeAPI;
+using Interop.gbtlib;
 using Norrano.Utilities;
 
 namespace Norrano.EnvironemntControl.Sensor

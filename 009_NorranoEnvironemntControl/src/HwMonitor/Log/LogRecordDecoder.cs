@@ -286,21 +286,9 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
 
             if (textToken.Length == 0) return sType;
 
-            if (String.Compare(textToken, (SensorTypes.Voltage).ToString(), true) == 0)
+            if (!Enum.TryParse(textToken, true, out sType))
             {
-                sType = SensorTypes.Voltage;
-            }
-            else if (String.Compare(textToken, (SensorTypes.Temperature).ToString(), true) == 0)
-            {
-                sType = SensorTypes.Temperature;
-            }
-            else if (String.Compare(textToken, (SensorTypes.Frequency).ToString(), true) == 0)
-            {
-                sType = SensorTypes.Frequency;
-            }
-            else if (String.Compare(textToken, (SensorTypes.Fan).ToString(), true) == 0)
-            {
-                sType = SensorTypes.Fan;
+                sType = SensorTypes.None;
             }
             return sType;
         }

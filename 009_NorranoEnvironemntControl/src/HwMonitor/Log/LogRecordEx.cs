@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 
-using Norrano.EnvironemntControl.WMI;
 using Norrano.EnvironemntControl.Sensor;
 
 namespace Norrano.EnvironemntControl.HwMonitor.Log

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Norrano.EnvironemntControl.WMI;
 using GSystemManagement = Norrano.SystemManagement;
 
 namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert

@@ -2,7 +2,7 @@ using System;
 
 using Norrano.EnvironemntControl.BusProtocol;
 using Norrano.EnvironemntControl.Processor.Intel;
-using Norrano.NativeAPI;
+using Interop.gbtlib;
 using Norrano.Utilities;
 
 namespace Norrano.EnvironemntControl.Memory.Intel

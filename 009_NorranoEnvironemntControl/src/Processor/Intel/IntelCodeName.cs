@@ -4,7 +4,7 @@ namespace Norrano.EnvironemntControl.Processor.Intel
     /// Intel families, grouped by socket in the comments; Unknown is 0 and the others follow in
     /// order.
     /// </summary>
-    enum IntelCodeName
+    public enum IntelCodeName
     {
         Unknown = 0,
 

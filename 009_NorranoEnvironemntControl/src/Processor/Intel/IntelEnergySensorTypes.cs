@@ -3,7 +3,7 @@ namespace Norrano.EnvironemntControl.Processor.Intel
     /// <summary>
     /// Energy domains starting at 0, in the same order as the CpuEnergy IDs from 0x0500 to 0x0503.
     /// </summary>
-    enum IntelEnergySensorTypes
+    public enum IntelEnergySensorTypes
     {
         CpuPackage = 0,
         CpuDRAM,

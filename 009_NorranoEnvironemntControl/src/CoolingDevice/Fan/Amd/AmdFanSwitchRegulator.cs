@@ -1,9 +1,6 @@
 using System;
-using Norrano.EnvironemntControl.HardwareAbstraction;
-using Norrano.EnvironemntControl.ProductModel;
 using Norrano.EnvironemntControl.Sensor;
 using Norrano.EnvironemntControl.HwMonitor;
-using Norrano.EnvironemntControl.DiagToolHelper.UnitAccessor;
 
 namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
 {

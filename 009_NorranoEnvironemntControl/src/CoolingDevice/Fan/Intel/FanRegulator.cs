@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Norrano.EnvironemntControl.HardwareAbstraction;
-using Norrano.EnvironemntControl.DiagToolHelper;
 using Norrano.EnvironemntControl.Sensor;
-using Norrano.EnvironemntControl.ProductModel;
-using Norrano.EnvironemntControl.DiagToolHelper.UnitAccessor;
 using Norrano.Utilities;
 using Norrano.EnvironemntControl.HwMonitor;
 

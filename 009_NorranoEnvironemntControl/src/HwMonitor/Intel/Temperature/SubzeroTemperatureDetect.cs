@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Resources;
 using Norrano.EnvironemntControl.Sensor;
-using Norrano.EnvironemntControl.WMI;
 using Norrano.EnvironemntControl;
 
 

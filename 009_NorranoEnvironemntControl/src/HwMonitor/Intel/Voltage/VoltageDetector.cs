@@ -2,9 +2,7 @@ using System;
 using System.Threading;
 using Norrano.EnvironemntControl.Processor;
 using Norrano.EnvironemntControl.Sensor;
-using Norrano.Diagnostics;
-using Norrano.Logger;
-using Norrano.NativeAPI;
+using Interop.gbtlib;
 using System.Collections.Generic;
 
 namespace Norrano.EnvironemntControl.HwMonitor.Intel.Voltage

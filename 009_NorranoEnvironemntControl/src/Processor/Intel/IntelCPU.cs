@@ -1,8 +1,11 @@
-namespace bralezo.CPU{
+namespace Norrano.EnvironemntControl.Processor.Intel{
     using System;
+    using System.Collections.Generic;
     using Microsoft.Win32;
+    using bralezo;
+    using Interop.gbtlib;
 
-    internal class IntelCPU : GenericCPU
+    public class IntelCPU : GenericCPU
     {
         const string REG_EASYTUNE_KEY = @"SOFTWARE\\Norrano\\EasyTune";
         const string REG_CPU_NAME = "CPU_NAME";
@@ -24,7 +27,6 @@ namespace bralezo.CPU{
         }
 
         public IntelCodeName DieCodeName { get; set; }
-        public uint ProcessorSignature { get; set; }
         public uint FlexRatio { get; set; }
 
         protected void RetrieveCodeName(uint processorSignature, out IntelCodeName pDieCodeName)
@@ -119,6 +121,61 @@ namespace bralezo.CPU{
                 UpdateSTRRegistry(REG_EASYTUNE_KEY, REG_CPU_NAME, "Unknown");
             }
         }
+        #region Energy
+        const uint MSR_RAPL_POWER_UNIT = 0x606;
+        static readonly uint[] MSR_ENERGY_STATUS = { 0x611, 0x619, 0x639, 0x641 };
+        static readonly string[] STR_ENERGY_TITLES = { "CPU Package", "CPU DRAM", "CPU Cores", "CPU Graphics" };
+        readonly Dictionary<IntelEnergySensorTypes, KeyValuePair<ulong, DateTime>> m_energySamples = new Dictionary<IntelEnergySensorTypes, KeyValuePair<ulong, DateTime>>();
+
+        /// <summary>
+        /// True when the processor reports its energy units (MSR_RAPL_POWER_UNIT).
+        /// </summary>
+        public bool SupportPowerEnergyStatus
+        {
+            get
+            {
+                ulong unit;
+                return NativeYccMethods.ReadMSR(MSR_RAPL_POWER_UNIT, out unit);
+            }
+        }
+
+        /// <summary>
+        /// The power of each energy domain the processor counts: the energy counted since the last
+        /// call divided by the time between the calls, in watts (0 at the first call).
+        /// </summary>
+        public void GetEnergyConsumption(ref List<IntelEnergyConsumption> pEnergyDatas)
+        {
+            ulong unit;
+            pEnergyDatas.Clear();
+            if (!NativeYccMethods.ReadMSR(MSR_RAPL_POWER_UNIT, out unit)) return;
+            double joulesPerCount = 1.0 / (1UL << (int)((unit >> 8) & 0x1F));
+
+            for (int i = 0; i < MSR_ENERGY_STATUS.Length; i++)
+            {
+                ulong counter;
+                if (!NativeYccMethods.ReadMSR(MSR_ENERGY_STATUS[i], out counter)) continue;
+                counter &= 0xFFFFFFFF;
+
+                IntelEnergyConsumption item = new IntelEnergyConsumption();
+                item.Type = (IntelEnergySensorTypes)i;
+                item.DetectTime = DateTime.Now;
+                KeyValuePair<ulong, DateTime> previous;
+                if (m_energySamples.TryGetValue(item.Type, out previous) && item.DetectTime > previous.Value)
+                {
+                    ulong counted = unchecked((uint)(counter - previous.Key));
+                    item.EnergyConsumed = counted * joulesPerCount / (item.DetectTime - previous.Value).TotalSeconds;
+                }
+                m_energySamples[item.Type] = new KeyValuePair<ulong, DateTime>(counter, item.DetectTime);
+                pEnergyDatas.Add(item);
+            }
+        }
+
+        public void GetTitle(IntelEnergySensorTypes type, ref string pTitle)
+        {
+            pTitle = STR_ENERGY_TITLES[(int)type];
+        }
+        #endregion
+
         private void UpdateSTRRegistry(string subKey, string keyName, string strValue)
         {
             // An empty value name would write the key's default value, so it is skipped.

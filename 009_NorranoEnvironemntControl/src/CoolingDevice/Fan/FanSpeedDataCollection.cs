@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
-namespace bralezo.Sensor
+namespace Norrano.EnvironemntControl.CoolingDevice.Fan
 {
     /// <summary>
     /// Collection of fan speed samples that can raise a single Reset notification after bulk

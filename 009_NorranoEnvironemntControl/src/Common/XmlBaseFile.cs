@@ -1,11 +1,11 @@
 using System.IO;
 
-namespace bralezo.Sensor
+namespace Norrano.Xml
 {
 	/// <summary>
 	/// Base for sensor XML files; an empty path means no file.
 	/// </summary>
-	internal class SensorXmlFile
+	public class XmlBaseFile
 	{
 		protected string m_filePath = string.Empty;
 		

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Norrano.EnvironemntControl.DataStructure;
 
-namespace bralezo.DataStructure
+namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
 {
     /// <summary>
     /// Public data for ControlSystemAlertDataConfig
@@ -16,11 +17,11 @@ namespace bralezo.DataStructure
         {
             // Title starts non-null here, so readers can use it before one is assigned.
             Title = string.Empty;
-            Type = Sensor.SENSOR_TYPE.None;
+            Type = SensorTypes.None;
             // False equals the field's default value, so this assignment raises no EnableAudio
             // event.
             EnableAudio = false;
-            Parameters = new DataStructure.ParameterStringCollection();
+            Parameters = new ParameterStringCollection();
             // -1 means no selection. All three indexes start equal, so IsChanged is false on a new
             // instance. No listener is attached yet, so this event reaches nobody.
             CurrentIndex = -1;
@@ -39,7 +40,7 @@ namespace bralezo.DataStructure
         /// <summary>
         /// Gets or Sets Type
         /// </summary>
-        public Sensor.SENSOR_TYPE Type { get; set; }
+        public SensorTypes Type { get; set; }
 
         private bool m_enableAudio;
         /// <summary>
@@ -66,7 +67,7 @@ namespace bralezo.DataStructure
         /// <summary>
         /// Gets or Sets Parameters
         /// </summary>
-        public DataStructure.ParameterStringCollection Parameters { get; set; }
+        public ParameterStringCollection Parameters { get; set; }
         
         private int m_currentIndex; /// <summary>
         /// Sets and Gets CurrentIndex
