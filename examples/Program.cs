@@ -13,8 +13,9 @@ namespace Examples
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
                 case "ezflib": Ezflib(); return 0;
+                case "environment": EnvironmentControl(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe ezflib");
+                    Console.WriteLine("usage: Examples.exe ezflib|environment");
                     return 1;
             }
         }
@@ -41,6 +42,43 @@ namespace Examples
             new ezflib.EasyHealthComWrapper().GetCurrentValue(ref readings);
             foreach (ezflib.EasyHealthDeviceDescription reading in readings)
                 Console.WriteLine("Sensor {0} ({1}): {2}", reading.DeviceUUID, (ezflib.EASY_HEALTH_DEVICE_TYPE)reading.Attribute.Classification, reading.Resolution == 0 ? 0 : (double)reading.CurrentValue / reading.Resolution);
+        }
+
+        /// <summary>
+        /// Tachometers set up, the fans and temperatures with their names, one fan curve, and the
+        /// alert settings made from the live sensors.
+        /// </summary>
+        private static void EnvironmentControl()
+        {
+            Norrano.EnvironemntControl.CoolingDevice.Fan.FanSwitchControl switches = new Norrano.EnvironemntControl.CoolingDevice.Fan.FanSwitchControl();
+            switches.SetupFanTachometers();
+            Console.WriteLine("Fan group {0:X}: {1} fans, {2} temperature inputs", switches.HealthNumber, switches.FanCount, switches.TemperatureInputCount);
+
+            Norrano.EnvironemntControl.CoolingDevice.Fan.FanControl fans = new Norrano.EnvironemntControl.CoolingDevice.Fan.FanControl();
+            List<float> temperatures = new List<float>(), speeds = new List<float>();
+            fans.GetHardwareMonitorDatas(ref temperatures, ref speeds);
+            for (int i = 0; i < speeds.Count; i++)
+            {
+                string name;
+                fans.GetFanDisplayName(i, out name);
+                Console.WriteLine("{0}: {1:F0} RPM", name, speeds[i]);
+            }
+            for (int i = 0; i < temperatures.Count; i++)
+            {
+                string name;
+                fans.GetTemperatureDisplayName(i, out name);
+                Console.WriteLine("{0}: {1} C", name, temperatures[i]);
+            }
+            Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig curve = new Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig();
+            fans.GetProtectValue(0, ref curve);
+            Console.WriteLine("Fan control 0 curve: start {0} C at PWM {1}, slope {2}, full speed at {3} C", curve.TemperatureLimitValueOfFanStart, curve.StartPWM, curve.Slope, curve.TemperatureLimitValueOfFanFullSpeed);
+
+            int cycle = 0;
+            List<Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfig> fanAlerts = new List<Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfig>();
+            List<Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfig> temperatureAlerts = new List<Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfig>();
+            new Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfigManager().LoadAlertDefaultConfig(ref cycle, ref fanAlerts, ref temperatureAlerts);
+            foreach (Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfig alert in fanAlerts)
+                Console.WriteLine("Alert when {0} is under {1} {2}", alert.Title, alert.CurrentLimitValue, alert.Unit);
         }
     }
 }

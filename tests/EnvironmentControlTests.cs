@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
@@ -7,6 +8,7 @@ using Norrano.EnvironemntControl.DataStructure;
 using Norrano.EnvironemntControl.EasyFunctions;
 using Norrano.EnvironemntControl.HwMonitor;
 using Norrano.EnvironemntControl.HwMonitor.Log;
+using Norrano.EnvironemntControl.HwMonitor.SystemAlert;
 using Norrano.EnvironemntControl.Mainboard;
 using Norrano.EnvironemntControl.Memory.Intel;
 using Norrano.EnvironemntControl.OCPanel;
@@ -174,6 +176,31 @@ namespace Norrano.Tests
             Assert.Equal(50f, ConvertSmartFanConfig.ToPercetage(255, 127.5f), 1);
             Assert.Equal(12, ConfigDataIndex.GetFanFileIndex("FanConfig12.xml"));
             Assert.Equal(-1, ConfigDataIndex.GetFanFileIndex("FanConfigA.xml"));
+        }
+        [Fact]
+        public void AlertSettingsDefaultSaveLoadAndRenew()
+        {
+            SystemAlertDataConfigManager alerts = new SystemAlertDataConfigManager();
+            alerts.SystemAlertConfigFilePath = Path.Combine(m_folder.Path, "SystemAlertConfig.xml");
+            int cycle = 0;
+            alerts.GetCycleDetectionTime(ref cycle);
+            Assert.Equal(3, cycle);
+
+            List<SystemAlertDataConfig> frequencies = new List<SystemAlertDataConfig>(), voltages = new List<SystemAlertDataConfig>();
+            List<SystemAlertDataConfig> fans = new List<SystemAlertDataConfig>(), temperatures = new List<SystemAlertDataConfig>();
+            alerts.LoadAlertConfig(ref cycle, ref frequencies, ref voltages, ref fans, ref temperatures);
+            Assert.Equal(7, fans.Count);
+            Assert.NotEmpty(temperatures);
+
+            temperatures[0].CurrentLimitValue = 77;
+            alerts.SaveAlertConfig(5, ref frequencies, ref voltages, ref fans, ref temperatures);
+            List<SystemAlertDataConfig> fansRead = new List<SystemAlertDataConfig>(), temperaturesRead = new List<SystemAlertDataConfig>();
+            alerts.LoadAlertConfig(ref cycle, ref fansRead, ref temperaturesRead);
+            Assert.Equal(5, cycle);
+            Assert.Equal(77f, temperaturesRead[0].CurrentLimitValue);
+
+            alerts.RenewSensorDataInAlertConfig(ref fansRead, ref temperaturesRead);
+            Assert.Equal(38f, temperaturesRead[0].CurrentLimitValue);
         }
     }
 }

@@ -11,17 +11,17 @@ namespace mixinit
             {
                 // Switch to the executable's folder first so the later steps resolve any relative
                 // file paths against it rather than the launcher's working directory.
-                Norrano.EasyTune.SystemManagement.WorkingDirectory.ChangeToExeDirectory();
+                new Norrano.SystemManagement.WorkingDirectory(false).Change2ExeDirectory();
 
-                Norrano.EasyTune.EasyFunctions.EasyTableControl easyTableControl = new Norrano.EasyTune.EasyFunctions.EasyTableControl();
+                Norrano.EnvironemntControl.EasyFunctions.EasyTableControl easyTableControl = new Norrano.EnvironemntControl.EasyFunctions.EasyTableControl();
 
                 easyTableControl.UpdateSmiDataFile();
 
-                Norrano.EasyTune.Mainboard.SystemInfoWindowsRegistry tmpInfoWindowsRegistry = new Norrano.EasyTune.Mainboard.SystemInfoWindowsRegistry("ThermalConsole");
+                Norrano.EnvironemntControl.Mainboard.MotherboardVerification tmpInfoWindowsRegistry = new Norrano.EnvironemntControl.Mainboard.MotherboardVerification("ThermalConsole");
 
-                tmpInfoWindowsRegistry.Create();
+                tmpInfoWindowsRegistry.CreateHardwareRegInfo();
 
-                Norrano.EasyTune.Fan.FanSwitchControl fanSwitchControl = new Norrano.EasyTune.Fan.FanSwitchControl();
+                Norrano.EnvironemntControl.CoolingDevice.Fan.FanSwitchControl fanSwitchControl = new Norrano.EnvironemntControl.CoolingDevice.Fan.FanSwitchControl();
 
                 fanSwitchControl.SetupFanTachometers();
             }

@@ -6,6 +6,8 @@ namespace Norrano.EnvironemntControl.Sensor
     public enum FanControlOutputModeSelection
     {
         OnOffMode,
+        ManualMode = OnOffMode,
+        DutyMode = OnOffMode,
         SmartGuardianMode
     }
 }

@@ -1,4 +1,4 @@
-using Norrano.EasyFunctions;
+using ezflib;
 using Norrano.EnvironemntControl.Processor;
 
 namespace Norrano.EnvironemntControl.CoolingDevice.Fan

@@ -396,8 +396,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
         }
 
         /// <summary>
-        /// Returns true only for IT8620E and IT8728F. IT8628E is sent to the IT8620 setup but fails
-        /// this check, so that setup does nothing for it.
+        /// Returns true for IT8620E, IT8628E (driven as an IT8620) and IT8728F.
         /// </summary>
         bool CheckIteChipSupported(Chip chipIdentifier)
         {
@@ -406,6 +405,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             switch (chipIdentifier)
             {
                 case Chip.IT8620E:
+                case Chip.IT8628E:
                 case Chip.IT8728F:
                     {
                         bDone = true;
@@ -459,7 +459,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                 return;
             }
 
-            if ((m_iteMgr.chip == Chip.IT8790F) || (m_iteMgr.chip == Chip.UNKNOW))
+            if ((m_iteMgr.chip == Chip.IT8790F) || (m_iteMgr.chip == Chip.Unknown))
             {
                 return;
             }
@@ -467,7 +467,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             HealthID = healthNumber;
             HealthNumber = (UInt32)healthNumber;
 
-            if (m_iteMgr.chip == Chip.IT8620E)
+            if (m_iteMgr.chip == Chip.IT8620E || m_iteMgr.chip == Chip.IT8628E)
             {
                 // Null unless the object really is an IT8620, so every group case below skips the
                 // hardware writes and leaves the counts at zero.

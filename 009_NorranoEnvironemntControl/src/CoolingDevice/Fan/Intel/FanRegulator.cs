@@ -170,8 +170,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
             try
             {
                 List<float> tempertureDatas = new List<float>();
-                // Fills the first temperature reading into fanSpeed, not a fan tachometer reading;
-                // the fan list is read and then discarded.
                 List<float> voltageDatas = null;
                 List<float> fanSpeedDatas = new List<float>();
 
@@ -179,9 +177,9 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
                 this.m_iteMgr.Update();
                 this.m_iteMgr.GetHardwareMonitorDatas(ref tempertureDatas, ref fanSpeedDatas, ref voltageDatas);
 
-                if ((int)tempertureDatas.Count > 0)
+                if ((int)fanSpeedDatas.Count > 0)
                 {
-                    fanSpeed = (float)tempertureDatas[0];
+                    fanSpeed = (float)fanSpeedDatas[0];
                 }
             }
             catch

@@ -386,8 +386,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
         }
 
         /// <summary>
-        /// Only IT8728F and IT8620E pass, so the IT8628E case in SetupFanTachometers reaches this
-        /// method and then returns without enabling anything.
+        /// IT8728F, IT8620E and IT8628E (driven as an IT8620) pass.
         /// </summary>
         private bool CheckIteChipSupported(Chip chipIdentifier)
         {
@@ -397,6 +396,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
             {
                 case Chip.IT8728F:
                 case Chip.IT8620E:
+                case Chip.IT8628E:
                     {
                         bRet = true;
                     }
@@ -444,7 +444,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
             }
 
             // IT8790F and an absent chip leave HealthID, HealthNumber and the counts unchanged.
-            if ((m_iteMgr.chip == Chip.IT8790F) || (m_iteMgr.chip == Chip.NONE))
+            if ((m_iteMgr.chip == Chip.IT8790F) || (m_iteMgr.chip == Chip.Unknown))
             {
                 return;
             }
@@ -454,7 +454,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
 
             // Only one of the two casts is tried; a group expecting the other chip type breaks out
             // with zero counts.
-            if (m_iteMgr.chip == Chip.IT8620E)
+            if (m_iteMgr.chip == Chip.IT8620E || m_iteMgr.chip == Chip.IT8628E)
             {
                 vIte8620 = m_iteMgr as IT8620;
             }
