@@ -173,6 +173,10 @@ namespace Norrano.Tests
             Assert.False(fans.IsFanConfigChange4Profile(0, ref current));
             current.Mode = FanConfigMode.RpmFixedMode;
             Assert.True(fans.IsFanConfigChange4Profile(0, ref current));
+            SmartFanConfig restored = new SmartFanConfig();
+            fans.ReadFanConfigFromProfile(0, ref restored);
+            Norrano.EnvironemntControl.DataStructure.CloneData.Copy(current, restored);
+            Assert.False(fans.IsFanConfigChange4Profile(0, ref current));
         }
 
         [Fact]

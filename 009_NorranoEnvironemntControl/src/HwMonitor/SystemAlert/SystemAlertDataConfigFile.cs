@@ -14,7 +14,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
     /// Read sorts the children into lists by their Type, so the order of elements in the file does
     /// not affect reading.
     /// </summary>
-    internal class SystemAlertDataConfigFile: XmlBaseFile
+    public class SystemAlertDataConfigFile: XmlBaseFile
     {
         /// <summary>
         /// Member of Constant value of the element name for XML format
