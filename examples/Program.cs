@@ -14,8 +14,9 @@ namespace Examples
             {
                 case "ezflib": Ezflib(); return 0;
                 case "environment": EnvironmentControl(); return 0;
+                case "bralezo": Bralezo(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe ezflib|environment");
+                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo");
                     return 1;
             }
         }
@@ -79,6 +80,28 @@ namespace Examples
             new Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfigManager().LoadAlertDefaultConfig(ref cycle, ref fanAlerts, ref temperatureAlerts);
             foreach (Norrano.EnvironemntControl.HwMonitor.SystemAlert.SystemAlertDataConfig alert in fanAlerts)
                 Console.WriteLine("Alert when {0} is under {1} {2}", alert.Title, alert.CurrentLimitValue, alert.Unit);
+        }
+
+        /// <summary>
+        /// Sensor readings from the firmware, the default alert limits, and the fan curves of the
+        /// standard preset.
+        /// </summary>
+        private static void Bralezo()
+        {
+            bralezo.HardwareMonitorControl monitor = new bralezo.HardwareMonitorControl();
+            monitor.Initialize(bralezo.HW_MONITOR_SOURCE_TYPE.SMI);
+            bralezo.Sensor.HwMonitoredDataCollection readings = new bralezo.Sensor.HwMonitoredDataCollection();
+            monitor.GetCurrentMonitoredData(ref readings);
+            foreach (bralezo.Sensor.HwMonitoredData reading in readings)
+                Console.WriteLine("{0} {1}: {2} {3}", reading.Type, reading.Title, reading.Value, reading.Unit);
+
+            bralezo.FanControl fans = new bralezo.FanControl();
+            Console.WriteLine("{0} fan controls", fans.FanControlCount);
+            Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig s1 = new Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig();
+            Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig s2 = new Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig();
+            new bralezo.FanControlProfileModulator().GetStandardModeProfile(ref s1, ref s2);
+            fans.SetProtectValue(0, ref s1, ref s2);
+            Console.WriteLine("Standard curve on fan control 0: PWM {0} from {1} C, PWM {2} from {3} C", s1.StartPWM, s1.TemperatureLimitValueOfFanStart, s2.StartPWM, s2.TemperatureLimitValueOfFanStart);
         }
     }
 }

@@ -1,4 +1,3 @@
-using ezflib.Common;
 using System;
 
 namespace bralezo

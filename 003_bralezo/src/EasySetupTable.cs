@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using bralezo.DataStructure;
 using ezflib;
 using bralezo.CPU;
+using Norrano.EnvironemntControl.Processor.Intel;
 
 namespace bralezo
 {
@@ -61,14 +62,14 @@ namespace bralezo
         #endregion constants
                 
         protected ezflib.EasySetupComWrapper	    m_EasySetupMgr = null;
-        protected bralezo.CPU.IntelCPU                m_intelCpuMgr = null;
+        protected IntelCPU                m_intelCpuMgr = null;
 
         public EasySetupTable()
         {
             try
             {
                 m_EasySetupMgr = null;
-                m_intelCpuMgr = new bralezo.CPU.IntelCPU();
+                m_intelCpuMgr = new IntelCPU();
             }
             catch (Exception)
             {

@@ -1,6 +1,10 @@
 using System;
 using bralezo.Sensor;
 using bralezo.CPU;
+using Norrano.EnvironemntControl.Sensor;
+using SmartFanConfig = bralezo.Sensor.SmartFanConfig;
+using Norrano.EnvironemntControl.CoolingDevice.Fan;
+using Norrano.EnvironemntControl.Processor.Intel;
 
 namespace bralezo
 {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using bralezo.Sensor;
+using Norrano.EnvironemntControl.CoolingDevice.Fan;
+using FanSpeedDataFile = bralezo.Sensor.FanSpeedDataFile;
 
 namespace bralezo
 {

@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;  // For DllImport
 using bralezo.Sensor;
 using bralezo.ECMethods;
 using System.Threading;                // For ParameterizedThreadStart
+using Norrano.EnvironemntControl.Sensor;
+using SmartGuardianFanConfigFile = bralezo.Sensor.SmartGuardianFanConfigFile;
 
 
 namespace bralezo

@@ -6,6 +6,9 @@ using System.Runtime.InteropServices;  // For DllImport
 using bralezo.Sensor;
 using bralezo.ECMethods;
 using System.Threading;                // For ParameterizedThreadStart
+using Norrano.EnvironemntControl.Sensor;
+using SmartFanConfig = bralezo.Sensor.SmartFanConfig;
+using SmartFanConfigFile = bralezo.Sensor.SmartFanConfigFile;
 
 
 namespace bralezo

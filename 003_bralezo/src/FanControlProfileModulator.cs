@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using bralezo.Sensor;
 using bralezo.ECMethods;
+using Norrano.EnvironemntControl.Sensor;
+using Norrano.EnvironemntControl.CoolingDevice.Fan;
 
 namespace bralezo
 {

@@ -1,4 +1,6 @@
 using System;
+using Norrano.EnvironemntControl.Sensor;
+using Norrano.EnvironemntControl.CoolingDevice.Fan;
 
 namespace bralezo
 {
@@ -33,7 +35,7 @@ namespace bralezo
         /// 40, 60 and 80 degrees). Each slope aims at the next zone's start PWM, so the curve runs
         /// on without a jump between zones.
         /// </summary>
-        public void GetStandardModeProfile(ref Sensor.SmartGuardianFanConfig fanConfigS1, ref Sensor.SmartGuardianFanConfig fanConfigS2, ref Sensor.SmartGuardianFanConfig fanConfigS3)
+        public void GetStandardModeProfile(ref SmartGuardianFanConfig fanConfigS1, ref SmartGuardianFanConfig fanConfigS2, ref SmartGuardianFanConfig fanConfigS3)
         {
             //Duty Power - CPU: 30%, CHIPSET: 50%, SYSTEM: 70% 
             //fanConfigS1
@@ -85,7 +87,7 @@ namespace bralezo
         /// samples when any exist. With no samples, this produces exactly the fixed standard
         /// values.
         /// </summary>
-        public void GetStandardModeProfile(ref Sensor.FanSpeedDataCollection fanSpeedDatas, ref Sensor.SmartGuardianFanConfig fanConfigS1, ref Sensor.SmartGuardianFanConfig fanConfigS2, ref Sensor.SmartGuardianFanConfig fanConfigS3)
+        public void GetStandardModeProfile(ref FanSpeedDataCollection fanSpeedDatas, ref SmartGuardianFanConfig fanConfigS1, ref SmartGuardianFanConfig fanConfigS2, ref SmartGuardianFanConfig fanConfigS3)
         {
             int dutyPowerPercetageS1 = 0; //PWM=Percentage*255/100;
             int dutyPowerPercetageS2 = 0;
@@ -161,7 +163,7 @@ namespace bralezo
         /// Fixed silent profile. It uses the same temperature bands as standard, with lower start
         /// percentages of 30, 40 and 50.
         /// </summary>
-        public void GetSilentModeProfile(ref Sensor.SmartGuardianFanConfig fanConfigS1, ref Sensor.SmartGuardianFanConfig fanConfigS2, ref Sensor.SmartGuardianFanConfig fanConfigS3)
+        public void GetSilentModeProfile(ref SmartGuardianFanConfig fanConfigS1, ref SmartGuardianFanConfig fanConfigS2, ref SmartGuardianFanConfig fanConfigS3)
         {
             //Duty Power - CPU: 30%, CHIPSET: 40%, SYSTEM: 50% 
             //fanConfigS1
@@ -208,7 +210,7 @@ namespace bralezo
         /// Silent variant of the sampled profile. It uses a 10-point step between zones instead of
         /// 20.
         /// </summary>
-        public void GetSilentModeProfile(ref Sensor.FanSpeedDataCollection fanSpeedDatas, ref Sensor.SmartGuardianFanConfig fanConfigS1, ref Sensor.SmartGuardianFanConfig fanConfigS2, ref Sensor.SmartGuardianFanConfig fanConfigS3)
+        public void GetSilentModeProfile(ref FanSpeedDataCollection fanSpeedDatas, ref SmartGuardianFanConfig fanConfigS1, ref SmartGuardianFanConfig fanConfigS2, ref SmartGuardianFanConfig fanConfigS3)
         {
             int dutyPowerPercetageS1 = 0; //PWM=Percentage*255/100;
             int dutyPowerPercetageS2 = 0;
@@ -278,7 +280,7 @@ namespace bralezo
         /// <summary>
         /// Turbo profile. Every zone starts at 100%, which is 255 PWM.
         /// </summary>
-        public void GetTurboModeProfile(ref Sensor.SmartGuardianFanConfig fanConfigS1, ref Sensor.SmartGuardianFanConfig fanConfigS2, ref Sensor.SmartGuardianFanConfig fanConfigS3)
+        public void GetTurboModeProfile(ref SmartGuardianFanConfig fanConfigS1, ref SmartGuardianFanConfig fanConfigS2, ref SmartGuardianFanConfig fanConfigS3)
         {
             //Duty Power - CPU: 100%, CHIPSET: 100%, SYSTEM: 100% 
             //fanConfigS1
@@ -369,7 +371,7 @@ namespace bralezo
         /// compared in order, and the first pair that passes every filter fixes the index used. The
         /// value at that index is truncated to an int by the cast below.
         /// </summary>
-        private int RetrieveDutyPowerPercetage(ref Sensor.FanSpeedDataCollection fanSpeedDatas)
+        private int RetrieveDutyPowerPercetage(ref FanSpeedDataCollection fanSpeedDatas)
         {
             int result = 0;
             int holdingDutyPowerPercetage = 0;
@@ -386,8 +388,8 @@ namespace bralezo
             //Skipping last data to perform checking
             for (int i = 0; i < totalDataCount - 1; i++)            
             {
-                Sensor.FanSpeedData first = fanSpeedDatas[i];
-                Sensor.FanSpeedData next = fanSpeedDatas[i + 1];
+                FanSpeedData first = fanSpeedDatas[i];
+                FanSpeedData next = fanSpeedDatas[i + 1];
 
                 // A drop of 100 RPM or more between neighbouring samples means the pair is not yet
                 // settled, so the scan moves on.

@@ -2,6 +2,9 @@ using System;
 using System.Threading;
 using bralezo.Sensor;
 using Interop.gbtlib;
+using Norrano.EnvironemntControl.Sensor;
+using Chip = bralezo.Sensor.Chip;
+using IT87XX = bralezo.Sensor.IT87XX;
 
 namespace bralezo
 {

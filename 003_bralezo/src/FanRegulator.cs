@@ -1,9 +1,10 @@
 using System;
 using System.Linq;
 using bralezo.Sensor;
-using gbtlibCS;
-using EzTuneFanController;
 using System.Threading;
+using Norrano.EnvironemntControl.Sensor;
+using Chip = bralezo.Sensor.Chip;
+using IT87XX = bralezo.Sensor.IT87XX;
 
 namespace bralezo
 {
@@ -34,14 +35,14 @@ namespace bralezo
                 // mode are counted. Other entries stay false, the array default.
                 for (byte i = 0; i < m_iteMgr.MaxFanControlRegister; i++)
                 {
-                    Sensor.IT87XX_MODE_SELECTION fanCtrlOutputEnabled = Sensor.IT87XX_MODE_SELECTION.OnOffMode;
+                    FanControlOutputModeSelection fanCtrlOutputEnabled = FanControlOutputModeSelection.OnOffMode;
                     bool bFanTachEnabled = false;
 
                     m_iteMgr.GetFanTachometerEnableStatus(i, out bFanTachEnabled);
                     if (bFanTachEnabled)
                     {
                         m_iteMgr.GetFanCtrlOutputSelection(i, out fanCtrlOutputEnabled);
-                        if (fanCtrlOutputEnabled == Sensor.IT87XX_MODE_SELECTION.SmartGuardianMode)
+                        if (fanCtrlOutputEnabled == FanControlOutputModeSelection.SmartGuardianMode)
                         {
                             m_fanControlMode[i] = true;
                             m_fanCtrlCount++;
@@ -73,7 +74,7 @@ namespace bralezo
 
 
         public override void SetProtectValue
-            (int fanCtrlIndex, ref Sensor.SmartGuardianFanConfig fanConfig)
+            (int fanCtrlIndex, ref SmartGuardianFanConfig fanConfig)
         {
             int controlIndex = 0;
 
@@ -92,8 +93,8 @@ namespace bralezo
         }
 
         public override void SetProtectValue
-            (int fanCtrlIndex, ref Sensor.SmartGuardianFanConfig fanConfigS1,
-             ref Sensor.SmartGuardianFanConfig fanConfigS2)
+            (int fanCtrlIndex, ref SmartGuardianFanConfig fanConfigS1,
+             ref SmartGuardianFanConfig fanConfigS2)
         {
             int controlIndex = 0;
 
@@ -111,9 +112,9 @@ namespace bralezo
         }
 
         public override void SetProtectValue
-            (int fanCtrlIndex, ref Sensor.SmartGuardianFanConfig fanConfigS1,
-             ref Sensor.SmartGuardianFanConfig fanConfigS2,
-             ref Sensor.SmartGuardianFanConfig fanConfigS3)
+            (int fanCtrlIndex, ref SmartGuardianFanConfig fanConfigS1,
+             ref SmartGuardianFanConfig fanConfigS2,
+             ref SmartGuardianFanConfig fanConfigS3)
         {
             int controlIndex = 0;
 
@@ -133,9 +134,9 @@ namespace bralezo
 
         public override void SetProtectValue
             (int fanCtrlIndex, bool bCalibrateMode,
-             ref Sensor.SmartGuardianFanConfig fanConfigS1,
-             ref Sensor.SmartGuardianFanConfig fanConfigS2,
-             ref Sensor.SmartGuardianFanConfig fanConfigS3)
+             ref SmartGuardianFanConfig fanConfigS1,
+             ref SmartGuardianFanConfig fanConfigS2,
+             ref SmartGuardianFanConfig fanConfigS3)
         {
             int controlIndex = 0;
 
@@ -155,7 +156,7 @@ namespace bralezo
 
 
         public override void GetProtectValue
-            (int fanCtrlIndex, ref Sensor.SmartGuardianFanConfig fanConfig)
+            (int fanCtrlIndex, ref SmartGuardianFanConfig fanConfig)
         {
             int controlIndex = 0;
 
@@ -173,12 +174,12 @@ namespace bralezo
         }
 
         public override void GetProtectValue
-            (int fanCtrlIndex, ref Sensor.SmartGuardianFanConfig fanConfigS1,
-             ref Sensor.SmartGuardianFanConfig fanConfigS2)
+            (int fanCtrlIndex, ref SmartGuardianFanConfig fanConfigS1,
+             ref SmartGuardianFanConfig fanConfigS2)
         {
             int controlIndex = 0;
-            Sensor.SmartGuardianFanConfig fanSmartGuardianConfig
-                = new Sensor.SmartGuardianFanConfig();
+            SmartGuardianFanConfig fanSmartGuardianConfig
+                = new SmartGuardianFanConfig();
 
             try
             {
@@ -197,13 +198,13 @@ namespace bralezo
         }
 
         public override void GetProtectValue
-            (int fanCtrlIndex, ref Sensor.SmartGuardianFanConfig fanConfigS1,
-             ref Sensor.SmartGuardianFanConfig fanConfigS2,
-             ref Sensor.SmartGuardianFanConfig fanConfigS3)
+            (int fanCtrlIndex, ref SmartGuardianFanConfig fanConfigS1,
+             ref SmartGuardianFanConfig fanConfigS2,
+             ref SmartGuardianFanConfig fanConfigS3)
         {
             int controlIndex = 0;
-            Sensor.SmartGuardianFanConfig fanSmartGuardianConfig
-                = new Sensor.SmartGuardianFanConfig();
+            SmartGuardianFanConfig fanSmartGuardianConfig
+                = new SmartGuardianFanConfig();
 
             try
             {
@@ -352,8 +353,8 @@ namespace bralezo
             int fanCtrlIndex, byte pwmPercentage)
         {
             byte controlIndex = 0;
-            Sensor.SmartGuardianFanConfig fanConfig
-                        = new Sensor.SmartGuardianFanConfig();
+            SmartGuardianFanConfig fanConfig
+                        = new SmartGuardianFanConfig();
             float maxPWM = 0; //EZT-2518 Max PWM value of IT8721 is 0xFF
             float temp_TempLimitValueOfFanStart = 0.0f;
             float temp_TempLimitValueOfFanFullSpeed = 0.0f;
@@ -404,8 +405,8 @@ namespace bralezo
         public override void SetFanSpeedFixedMode(int fanCtrlIndex, byte pwmPercentage)
         {
             byte controlIndex = 0;
-            Sensor.SmartGuardianFanConfig fanConfig
-                        = new Sensor.SmartGuardianFanConfig();
+            SmartGuardianFanConfig fanConfig
+                        = new SmartGuardianFanConfig();
             float maxPWM = 0;
             float temp_TempLimitValueOfFanStart = 0.0f;
             float temp_TempLimitValueOfFanFullSpeed = 0.0f;

@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using bralezo.Sensor;
+using Norrano.EnvironemntControl.Sensor;
+using Chip = bralezo.Sensor.Chip;
+using IT87XX = bralezo.Sensor.IT87XX;
 
 namespace bralezo
 {
@@ -35,7 +38,7 @@ namespace bralezo
                 // controllable. Enabled ones in other modes and disabled ones add nothing.
                 for (Byte i = 0; i < m_iteMgr.MaxFanControlRegister; ++i)
                 {
-                    IT87XX_MODE_SELECTION mode = IT87XX_MODE_SELECTION.OnOffMode;
+                    FanControlOutputModeSelection mode = FanControlOutputModeSelection.OnOffMode;
                     Boolean isEnabled = false;
 
                     m_iteMgr.GetFanTachometerEnableStatus(i, out isEnabled);
@@ -44,7 +47,7 @@ namespace bralezo
                     {
                         m_iteMgr.GetFanCtrlOutputSelection(i, out mode);
 
-                        if (IT87XX_MODE_SELECTION.SmartGuardianMode == mode)
+                        if (FanControlOutputModeSelection.SmartGuardianMode == mode)
                             ++m_fanCtrlCount;
                     }
                 }

@@ -1,4 +1,3 @@
-using return_data;
 
 namespace bralezo
 {

@@ -6,6 +6,8 @@ using System.Xml;
 
 using bralezo.Sensor;
 using bralezo.DataStructure;
+using Norrano.EnvironemntControl.HwMonitor;
+using Norrano.EnvironemntControl.HwMonitor.SystemAlert;
 
 namespace bralezo
 {
@@ -62,13 +64,13 @@ namespace bralezo
         }
 
         /// <summary>
-        /// Any source type other than SDK or XmlFile falls through to HwMonitorSmi.
+        /// Any source type other than Service or XmlFile falls through to HwMonitorSmi.
         /// </summary>
         public void Initialize(HW_MONITOR_SOURCE_TYPE sourceType)
         {
             try
             {
-                if (sourceType == HW_MONITOR_SOURCE_TYPE.SDK)
+                if (sourceType == HW_MONITOR_SOURCE_TYPE.Service)
                     m_hwMonitorMgr = new HwMonitorService();
                 else if (sourceType == HW_MONITOR_SOURCE_TYPE.XmlFile)
                     m_hwMonitorMgr = new HwMonitorXmlFile();
@@ -125,7 +127,7 @@ namespace bralezo
                         if (sensorData.Type == SENSOR_TYPE.Fan)
                         {
                             if (fanAlertConfig.Title == sensorData.Title)
-                                fanAlertConfig.CurrentValue = sensorData.Value;
+                                fanAlertConfig.CurrentLimitValue = sensorData.Value;
                         }
                     }
                 }
@@ -137,7 +139,7 @@ namespace bralezo
                         if (sensorData.Type == SENSOR_TYPE.Temperature)
                         {
                             if (temperatureAlertConfig.Title == sensorData.Title)
-                                temperatureAlertConfig.CurrentValue = sensorData.Value;
+                                temperatureAlertConfig.CurrentLimitValue = sensorData.Value;
                         }
                     }
                 }
@@ -326,14 +328,14 @@ namespace bralezo
                     SystemAlertDataConfig alertConfig = new SystemAlertDataConfig();
                     alertConfig.Title = sensorData.Title;
                     // This live reading is kept only for sensor types not handled below; for fans
-                    // and temperatures CurrentValue is overwritten with the default alert limit.
-                    alertConfig.CurrentValue = sensorData.Value;
+                    // and temperatures CurrentLimitValue is overwritten with the default alert limit.
+                    alertConfig.CurrentLimitValue = sensorData.Value;
 
                     if (sensorData.Type == SENSOR_TYPE.Fan)
                     {
-                        alertConfig.Type = SENSOR_TYPE.Fan;
+                        alertConfig.Type = SensorTypes.Fan;
                         alertConfig.EnableAudio = false;
-                        alertConfig.CurrentValue = VAL_FAN_DEFAULT_LIMIT;
+                        alertConfig.CurrentLimitValue = VAL_FAN_DEFAULT_LIMIT;
                         alertConfig.Unit = "RPM";
                         alertConfig.LimitValueRange.MaximumValue = VAL_FAN_MAX_LIMIT;
                         alertConfig.LimitValueRange.BaseValue = VAL_FAN_MIN_LIMIT;
@@ -344,9 +346,9 @@ namespace bralezo
                     }
                     else if (sensorData.Type == SENSOR_TYPE.Temperature) 
                     {
-                        alertConfig.Type = SENSOR_TYPE.Temperature;
+                        alertConfig.Type = SensorTypes.Temperature;
                         alertConfig.EnableAudio = false;
-                        alertConfig.CurrentValue = VAL_TEMPERATURE_DEFAULT_LIMIT;
+                        alertConfig.CurrentLimitValue = VAL_TEMPERATURE_DEFAULT_LIMIT;
                         alertConfig.Unit = "℃";
                         alertConfig.LimitValueRange.MaximumValue = VAL_TEMPERATURE_MAX_LIMIT;
                         alertConfig.LimitValueRange.BaseValue = VAL_TEMPERATURE_MIN_LIMIT;

@@ -1,4 +1,3 @@
-using ezflib.Common;
 
 namespace bralezo
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using bralezo.Memory;
 using bralezo.CPU;
+using Norrano.EnvironemntControl.Processor.Intel;
 
 namespace bralezo
 {
@@ -27,13 +28,13 @@ namespace bralezo
             {
                 m_intelCpuMgr = new IntelCPU();
 
-                if (m_intelCpuMgr.DieCodeName == CPU.IntelCodeName.SandyBridge || 
-                    m_intelCpuMgr.DieCodeName == CPU.IntelCodeName.IvyBridge)
+                if (m_intelCpuMgr.DieCodeName == IntelCodeName.SandyBridge || 
+                    m_intelCpuMgr.DieCodeName == IntelCodeName.IvyBridge)
                     m_memMgr = new PhysicalMemory();
-                else if (m_intelCpuMgr.DieCodeName == CPU.IntelCodeName.SandyBridgeE ||
-                         m_intelCpuMgr.DieCodeName == CPU.IntelCodeName.IvyBridgeE)
+                else if (m_intelCpuMgr.DieCodeName == IntelCodeName.SandyBridgeE ||
+                         m_intelCpuMgr.DieCodeName == IntelCodeName.IvyBridgeE)
                     m_memMgr = new PhysicalMemoryX79S();
-                else if (m_intelCpuMgr.DieCodeName == CPU.IntelCodeName.Haswell)
+                else if (m_intelCpuMgr.DieCodeName == IntelCodeName.Haswell)
                     m_memMgr = new PhysicalMemoryHaswell();
             }
         }

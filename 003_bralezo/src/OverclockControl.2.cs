@@ -1,8 +1,6 @@
-using ezflib.Common;
 using System.Management;
 
 using bralezo.DataStructure;
-using bralezo.SerialDevice;
 using bralezo.CPU;
 
 namespace bralezo

@@ -9,6 +9,9 @@ using bralezo.Graphic;
 using bralezo.Mainboard;
 using bralezo.OverclockVerification;
 using bralezo.QuickBoost;
+using Norrano.EnvironemntControl.Processor.Intel;
+using Norrano.EnvironemntControl.Processor.Amd;
+using Norrano.WinRegistry;
 
 namespace bralezo
 {

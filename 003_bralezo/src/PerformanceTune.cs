@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using ServiceLib;
 
 namespace bralezo
 {

@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml.Linq;
-using bralezo.Overclock;
-using bralezo.Log;
+using Norrano.Xml;
 
 namespace bralezo
 {
@@ -75,7 +74,7 @@ namespace bralezo
 				{
 					// A malformed element makes the deserializer throw, which aborts the whole
 					// read.
-					var p = bralezo.Xml.XmlGenerater.FromXElement<PerformanceTune>(e);
+					var p = XmlGenerater.FromXElement<PerformanceTune>(e);
 					
 					if (p.Type == OVERCLOCK_CONTROL_TYPE.Cores)
 					{
@@ -126,7 +125,7 @@ namespace bralezo
 				
 				foreach (XElement e in root.Elements())
 				{
-					var p = bralezo.Xml.XmlGenerater.FromXElement<PerformanceTune>(e);
+					var p = XmlGenerater.FromXElement<PerformanceTune>(e);
 					
 					if (p.Type == OVERCLOCK_CONTROL_TYPE.Cores)
 					{
@@ -181,25 +180,25 @@ namespace bralezo
 				
 				foreach (var tune in coresPerformanceTunes)
 				{
-					XElement performanceTune = bralezo.Xml.XmlGenerater.ToXElement<PerformanceTune>(tune);
+					XElement performanceTune = XmlGenerater.ToXElement<PerformanceTune>(tune);
 					root.Add(performanceTune);
 				}
 				
 				foreach (var tune in frequencyPerformanceTunes)
 				{
-					XElement performanceTune = bralezo.Xml.XmlGenerater.ToXElement<PerformanceTune>(tune);
+					XElement performanceTune = XmlGenerater.ToXElement<PerformanceTune>(tune);
 					root.Add(performanceTune);
 				}
 				
 				foreach (var tune in graphicPerformanceTunes)
 				{
-					XElement performanceTune = bralezo.Xml.XmlGenerater.ToXElement<PerformanceTune>(tune);
+					XElement performanceTune = XmlGenerater.ToXElement<PerformanceTune>(tune);
 					root.Add(performanceTune);
 				}
 				
 				foreach (var tune in voltagePerformanceTunes)
 				{
-					XElement performanceTune = bralezo.Xml.XmlGenerater.ToXElement<PerformanceTune>(tune);
+					XElement performanceTune = XmlGenerater.ToXElement<PerformanceTune>(tune);
 					root.Add(performanceTune);
 				}
 				

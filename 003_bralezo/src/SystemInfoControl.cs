@@ -10,10 +10,10 @@ using System.Xml.Serialization;
 using ezflib;
 
 using bralezo.DataStructure;
-using bralezo.Preferences;
 using bralezo.Memory;
 using bralezo.Mainboard;
 using bralezo.CPU;
+using Norrano.EnvironemntControl.Processor;
 
 
 

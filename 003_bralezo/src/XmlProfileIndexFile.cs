@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using System.IO;
+using Norrano.Xml;
 
 namespace bralezo
 {

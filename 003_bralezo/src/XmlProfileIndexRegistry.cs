@@ -2,7 +2,6 @@ using System;
 using Microsoft.Win32;
 using System.Linq;
 
-using ezflib.Common;
 
 
 namespace bralezo

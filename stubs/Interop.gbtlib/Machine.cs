@@ -12,6 +12,7 @@ using System.Xml.Linq;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("System.Management")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("System.ServiceProcess")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("HwMonitorService")]
 
 namespace Interop.gbtlib
 {

@@ -67,8 +67,8 @@ namespace bralezo.CPU{
 
             try
             {
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiRatioValue);
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_SEMAPHORE_TURBO_RATIO_LIMIT, out uiRatioBackup);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiRatioValue);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_SEMAPHORE_TURBO_RATIO_LIMIT, out uiRatioBackup);
 
                 for (int i = 0; i < 8; i++)
                 {
@@ -119,7 +119,7 @@ namespace bralezo.CPU{
 
             try
             {
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_IA32_PERF_CTL, out ulPerfCtl);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_IA32_PERF_CTL, out ulPerfCtl);
                 // Clears bits 8 to 15, the ratio field, and keeps the rest of the low 32 bits; the
                 // upper 32 bits are dropped.
                 ulPerfCtl &= 0xFFFF00FFUL;
@@ -130,7 +130,7 @@ namespace bralezo.CPU{
                 }
                 else
                 {
-                    Interop.belrizo.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out ulBckupMSR);
+                    Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out ulBckupMSR);
                     ulBckupMSR &= 0xFFUL;
                     // For example, a turbo byte of 0x2E gives a field value of 0x2E00.
                     ulPerfCtl |= (ulBckupMSR << 8); 
@@ -142,7 +142,7 @@ namespace bralezo.CPU{
                 for (int i = 0; i < threadcount; i++)
                 {
                     Process.GetCurrentProcess().ProcessorAffinity = new IntPtr(1 << i);
-                    Interop.belrizo.NativeYccMethods.WriteMSR(MSR_IA32_PERF_CTL, ref ulPerfCtl);
+                    Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_IA32_PERF_CTL, ref ulPerfCtl);
                 }
             }
             catch (Exception) { 
@@ -171,17 +171,17 @@ namespace bralezo.CPU{
 
                 int ratio8c = (int)pTunningConfigDatas[0].CurrentValue;
 
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_IA32_PERF_CTL , out ulPerfCtl);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_IA32_PERF_CTL , out ulPerfCtl);
                 ulPerfCtl &= 0xFFFF00FFUL;
                 ulPerfCtl |= ((ulong)ratio8c << 8);
 
                 for (int i = 0; i < pTunningConfigDatas.Count; i++)
                 {
                     Process.GetCurrentProcess().ProcessorAffinity = new IntPtr(1 << i);
-                    Interop.belrizo.NativeYccMethods.WriteMSR(MSR_IA32_PERF_CTL, ref ulPerfCtl);
+                    Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_IA32_PERF_CTL, ref ulPerfCtl);
                 }
 
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out ulOCResult);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out ulOCResult);
 
                 for (int i = 0; i < pTunningConfigDatas.Count; i++)
                 {
@@ -193,14 +193,14 @@ namespace bralezo.CPU{
                     ulOCResult |= iOCRatio;
                 }
 
-                Interop.belrizo.NativeYccMethods.WriteMSR(MSR_TURBO_RATIO_LIMIT, ref ulOCResult);
+                Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_TURBO_RATIO_LIMIT, ref ulOCResult);
 
                 ulOCResult = 0;
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_SEMAPHORE_TURBO_RATIO_LIMIT, out ulOCResult);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_SEMAPHORE_TURBO_RATIO_LIMIT, out ulOCResult);
                 // Bit 63 is set and all other semaphore bits are kept.
                 ulOCResult |= 0x8000000000000000UL;
 
-                Interop.belrizo.NativeYccMethods.WriteMSR(MSR_SEMAPHORE_TURBO_RATIO_LIMIT, ref ulOCResult);
+                Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_SEMAPHORE_TURBO_RATIO_LIMIT, ref ulOCResult);
             }
             catch (Exception) { 
                 throw; 
@@ -213,7 +213,7 @@ namespace bralezo.CPU{
 
             try
             {
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_RING_RATIO_LIMIT, out ulOCResult);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_RING_RATIO_LIMIT, out ulOCResult);
 
                 // Only the low 7 bits hold the ring ratio, so values range from 0 to 127.
                 UncoreRatio = (uint)(ulOCResult & 0x7FUL);

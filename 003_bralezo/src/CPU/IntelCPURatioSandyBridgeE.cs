@@ -61,11 +61,11 @@ namespace bralezo.CPU{
                 uint* pVirtualAddress = null;
                 try
                 {
-                    Interop.belrizo.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiOCResult);
+                    Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiOCResult);
 
                     // Maps the controller word, reads its low byte as the ratio mode, then unmaps.
                     // A zero map result leaves the mode at 0.
-                    ulMapBase = Interop.belrizo.NativeYccMethods.MapMemEx(0xFED15990, 1);
+                    ulMapBase = Interop.gbtlib.NativeYccMethods.MapMemEx(0xFED15990, 1);
 
                     if (ulMapBase > 0)
                     {
@@ -74,7 +74,7 @@ namespace bralezo.CPU{
 
                         iRatioMode = uiRatio & 0xFF;
                         
-                        Interop.belrizo.NativeYccMethods.UnMapMemEx(ulMapBase);                        
+                        Interop.gbtlib.NativeYccMethods.UnMapMemEx(ulMapBase);                        
                     }
 
                     // A mode of 0xFF gives one entry per nonzero turbo byte. Any other mode gives
@@ -175,9 +175,9 @@ namespace bralezo.CPU{
 
                 try
                 {
-                    Interop.belrizo.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiOCResult);
+                    Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiOCResult);
 
-                    ulMapBase = Interop.belrizo.NativeYccMethods.MapMemEx(0xFED15990, 1);
+                    ulMapBase = Interop.gbtlib.NativeYccMethods.MapMemEx(0xFED15990, 1);
                     pVirtualAddress = (uint*)ulMapBase;
 
                     if (iMode > 0)
@@ -189,7 +189,7 @@ namespace bralezo.CPU{
                         *pVirtualAddress = 0xFFu;
                     }
 
-                    Interop.belrizo.NativeYccMethods.UnMapMemEx(ulMapBase);
+                    Interop.gbtlib.NativeYccMethods.UnMapMemEx(ulMapBase);
                 }
                 catch (Exception) { 
                     throw;                     
@@ -203,7 +203,7 @@ namespace bralezo.CPU{
 
             try
             {
-                Interop.belrizo.NativeYccMethods.ReadMSR(MSR_RING_RATIO_LIMIT, out ulOCResult);
+                Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_RING_RATIO_LIMIT, out ulOCResult);
 
                 // Only the low 7 bits hold the ring ratio, so values range from 0 to 127.
                 UncoreRatio = (uint)(ulOCResult & 0x7FUL);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using bralezo.DataStructure;
 using Interop.gbtlib;
+using Norrano.EnvironemntControl.Mainboard;
 
 namespace bralezo.CPU
 {
@@ -33,12 +34,12 @@ namespace bralezo.CPU
 
         public IntelCpuVoltageHaswell()
         {
-            Mainboard.SeriesChipsets chipsetsSeries = Mainboard.SeriesChipsets.Unknow;
+            SeriesChipsets chipsetsSeries = SeriesChipsets.Unknow;
             Mainboard.Motherboard.GetSeriesChipsets(ref chipsetsSeries);
             // Only Z87 and H87 boards set this to false. Every other chipset, including Unknow
             // when the query fails, counts as H8 series and gets the narrower ranges below.
-            IsH8Series = (chipsetsSeries == Mainboard.SeriesChipsets.Intel_Z87Series
-                || chipsetsSeries == Mainboard.SeriesChipsets.Intel_H87Series) ? (false) : (true);
+            IsH8Series = (chipsetsSeries == SeriesChipsets.Intel_Z87Series
+                || chipsetsSeries == SeriesChipsets.Intel_H87Series) ? (false) : (true);
         }
 
         public bool IsH8Series

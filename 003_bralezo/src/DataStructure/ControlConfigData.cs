@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Norrano.EnvironemntControl.DataStructure;
 
 namespace bralezo.DataStructure
 {
@@ -16,7 +17,7 @@ namespace bralezo.DataStructure
         {
             ApplicationId = -1;
             Type = TunningConfigDataType.None;
-            Parameters = new DataStructure.ParameterStringCollection();
+            Parameters = new ParameterStringCollection();
             // -1 means no selection. All three indexes start equal, so IsChanged is false on a new
             // instance. No listener can be attached yet, so the setter's event here reaches
             // nobody.
@@ -50,7 +51,7 @@ namespace bralezo.DataStructure
         /// <summary>
         /// Gets or sets Parameters
         /// </summary>
-        public DataStructure.ParameterStringCollection Parameters { get; set; }
+        public ParameterStringCollection Parameters { get; set; }
 
         private int m_currentIndex; /// <summary>
         /// Gets or Sets CurrentIndex

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Norrano.EnvironemntControl.DataStructure;
 
 namespace bralezo.DataStructure
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using bralezo.Memory;
+using Norrano.EnvironemntControl.DataStructure;
 
 namespace bralezo.DataStructure
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
+using Norrano.Xml;
 
 namespace bralezo.DataStructure
 {

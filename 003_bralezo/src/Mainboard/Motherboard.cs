@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Interop.gbtlib;
 using ezflib;
+using Norrano.EnvironemntControl.Mainboard;
 
 namespace bralezo.Mainboard
 {

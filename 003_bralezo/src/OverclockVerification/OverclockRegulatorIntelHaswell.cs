@@ -8,6 +8,8 @@ using bralezo.Mainboard;
 using bralezo.OverclockVerification;
 using bralezo.QuickBoost;
 using Microsoft.Win32;
+using Norrano.EnvironemntControl.Mainboard;
+using Norrano.WinRegistry;
 
 
 

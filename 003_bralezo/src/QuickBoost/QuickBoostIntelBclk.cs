@@ -1,5 +1,6 @@
 using bralezo.CPU;
 using System;
+using Norrano.EnvironemntControl.Processor.Intel;
 
 namespace bralezo.QuickBoost {
 

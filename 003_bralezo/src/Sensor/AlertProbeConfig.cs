@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 using System.Collections.ObjectModel;
-using bralezo.Log;
+using Norrano.Xml;
 
 namespace bralezo.Sensor
 {
@@ -11,7 +11,7 @@ namespace bralezo.Sensor
 	/// Stores a CycleDetection root attribute plus fan and temperature alert limits; voltage
 	/// entries are skipped.
 	/// </summary>
-	internal class AlertProbeConfigFile : SensorXmlFile
+	internal class AlertProbeConfigFile : XmlBaseFile
 	{
 		public AlertProbeConfigFile()
 		{
@@ -72,7 +72,7 @@ namespace bralezo.Sensor
 					
 					// Voltage entries are skipped, and Write never emits them.
 					if (config.Type == SENSOR_TYPE.Voltage) continue;
-					else if (config.Type == SENSOR_TYPE.Fanspeed)
+					else if (config.Type == SENSOR_TYPE.Fan)
 					{
 						pFanAlertConfigs.Add(config);
 					}

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Xml.Linq;
+using Norrano.EnvironemntControl.CoolingDevice.Fan;
+using Norrano.Xml;
 
 namespace bralezo.Sensor
 {

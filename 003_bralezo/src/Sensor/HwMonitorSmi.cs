@@ -105,15 +105,15 @@ namespace bralezo.Sensor
                     deviceType = (EASY_HEALTH_DEVICE_TYPE)item.Attribute.Classification;
                     switch (deviceType)
                     {
-                        case EASY_HEALTH_DEVICE_TYPE.EasyHealthFanSpeed:
+                        case EASY_HEALTH_DEVICE_TYPE.Fan:
                             hwMonitor.Type = SENSOR_TYPE.Fan;
                             hwMonitor.Unit = "RPM";
                             break;
-                        case EASY_HEALTH_DEVICE_TYPE.EasyHealthTemperature:
+                        case EASY_HEALTH_DEVICE_TYPE.Thermal:
                             hwMonitor.Type = SENSOR_TYPE.Temperature;
                             hwMonitor.Unit = "C";
                             break;
-                        case EASY_HEALTH_DEVICE_TYPE.EasyHealthVoltage:
+                        case EASY_HEALTH_DEVICE_TYPE.Voltage:
                             hwMonitor.Type = SENSOR_TYPE.Voltage;
                             hwMonitor.Unit = "V";
                             break;
@@ -135,7 +135,7 @@ namespace bralezo.Sensor
                         //
                         //  if temp is negative.
                         //
-                        if ((deviceType == EASY_HEALTH_DEVICE_TYPE.EasyHealthTemperature) && (CurrentValue > 1280))
+                        if ((deviceType == EASY_HEALTH_DEVICE_TYPE.Thermal) && (CurrentValue > 1280))
                         {
                             CurrentValue = CurrentValue - 2550;
                         }

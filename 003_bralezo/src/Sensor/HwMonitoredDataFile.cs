@@ -3,6 +3,7 @@ using System.Xml.Linq;
 using System.IO;
 using System.Xml.Serialization;
 using bralezo.DataStructure;
+using Norrano.Xml;
 
 namespace bralezo.Sensor
 {

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Norrano.EnvironemntControl.Sensor;
 
 namespace bralezo.Sensor
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using bralezo.DataStructure;
+using Norrano.Xml;
 
 namespace bralezo.Sensor
 {

@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.Serialization;
+using Norrano.EnvironemntControl.Sensor;
+using Norrano.Xml;
 
 namespace bralezo.Sensor
 {

@@ -2,6 +2,8 @@ using bralezo.DataStructure;
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using Norrano.EnvironemntControl.Sensor;
+using Norrano.Xml;
 
 namespace bralezo.Sensor
 {

@@ -3,7 +3,7 @@ namespace Norrano.EnvironemntControl.Mainboard
     /// <summary>
     /// Chipset families; Unknow is 0, and the rest follow in order from 1.
     /// </summary>
-    enum SeriesChipsets
+    public enum SeriesChipsets
     {
         Unknow = 0,
 
