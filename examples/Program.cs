@@ -15,8 +15,9 @@ namespace Examples
                 case "ezflib": Ezflib(); return 0;
                 case "environment": EnvironmentControl(); return 0;
                 case "bralezo": Bralezo(); return 0;
+                case "overclock": Overclock(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo");
+                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock");
                     return 1;
             }
         }
@@ -102,6 +103,33 @@ namespace Examples
             new bralezo.FanControlProfileModulator().GetStandardModeProfile(ref s1, ref s2);
             fans.SetProtectValue(0, ref s1, ref s2);
             Console.WriteLine("Standard curve on fan control 0: PWM {0} from {1} C, PWM {2} from {3} C", s1.StartPWM, s1.TemperatureLimitValueOfFanStart, s2.StartPWM, s2.TemperatureLimitValueOfFanStart);
+        }
+
+        /// <summary>
+        /// The overclock items of each type with their values, the processor, and one profile
+        /// written and applied.
+        /// </summary>
+        private static void Overclock()
+        {
+            bralezo.OverclockControl overclock = new bralezo.OverclockControl();
+            foreach (bralezo.OVERCLOCK_CONTROL_TYPE type in Enum.GetValues(typeof(bralezo.OVERCLOCK_CONTROL_TYPE)))
+            {
+                List<bralezo.DataStructure.TunningConfigData> items = new List<bralezo.DataStructure.TunningConfigData>();
+                overclock.GetData(type, ref items);
+                foreach (bralezo.DataStructure.TunningConfigData item in items)
+                    Console.WriteLine("{0} {1} ({2}): {3} {4}", type, item.Title, item.ApplicationId, item.CurrentValue, item.Unit);
+            }
+
+            bralezo.ProcessorInfo processor = new bralezo.ProcessorInfo();
+            new bralezo.SystemInfoControl(overclock).GetProcessorInfo(ref processor);
+            Console.WriteLine("{0}: {1} cores, {2} threads, {3}", processor.Name, processor.CoreCount, processor.ThreadCount, processor.Instrcutions);
+
+            overclock.RecreateProfiles();
+            bool reboot;
+            overclock.SetDataFromProfile(1, out reboot);
+            int profileIndex;
+            overclock.GetCurrentProfileIndex(out profileIndex);
+            Console.WriteLine("Profile {0} applied, reboot {1}", profileIndex, reboot);
         }
     }
 }

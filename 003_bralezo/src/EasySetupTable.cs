@@ -178,8 +178,7 @@ namespace bralezo
         }
 
         /// <summary>
-        /// Never throws but, unlike GetBaseClock, does not create the firmware component, so before
-        /// any other call it fails inside and returns null.
+        /// Never throws; like GetBaseClock it creates the firmware component on first use.
         /// </summary>
         public void GetMemoryRatio(out TunningConfigData pMemoryRatioConfigData)
         {
@@ -187,6 +186,11 @@ namespace bralezo
 
             try
             {
+                if (m_EasySetupMgr == null)
+                {
+                    m_EasySetupMgr = new ezflib.EasySetupComWrapper();
+                }
+
                 RetrieveMemoryRatioData(out pMemoryRatioConfigData);
             }
             catch (Exception)

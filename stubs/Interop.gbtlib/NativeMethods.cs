@@ -30,7 +30,8 @@ namespace Interop.gbtlib
         {
             if (length == 0 || length > int.MaxValue)
                 return 0;
-            byte[] bytes = new byte[length];
+            // A mapping covers whole 8-byte words, as the callers read and write words in it.
+            byte[] bytes = new byte[(length + 7) & ~7UL];
             Machine.ReadMemory(physicalAddress, bytes);
             IntPtr pointer = Marshal.AllocHGlobal(bytes.Length);
             Marshal.Copy(bytes, 0, pointer, bytes.Length);
@@ -110,7 +111,8 @@ namespace Interop.gbtlib
 
     /// <summary>
     /// A graphics card's clocks: a Gpu entry lists, per attribute, the values for selector 1 current,
-    /// 2 minimum, 3 maximum, 4 default and 5 step; a change sets the current value.
+    /// 2 minimum, 3 maximum, 4 default and 5 step; a change sets the current value (the NVIDIA
+    /// interface takes clocks and voltage as offsets from the default).
     /// </summary>
     internal static class GpuStore
     {
@@ -128,13 +130,16 @@ namespace Interop.gbtlib
             return selector <= values.Length ? (int)Machine.Number(values[selector - 1]) : 0;
         }
 
-        public static bool Set(string api, string name, int value)
+        /// <summary>
+        /// Sets the current value; with bOffset the value is an offset from the default.
+        /// </summary>
+        public static bool Set(string api, string name, int value, bool bOffset)
         {
             XElement card = Card(api);
             if (card == null || card.Attribute(name) == null)
                 return false;
             string[] values = ((string)card.Attribute(name)).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            values[0] = value.ToString();
+            values[0] = (bOffset ? Machine.Number(values[3]) + value : value).ToString();
             card.SetAttributeValue(name, string.Join(" ", values));
             return true;
         }
@@ -153,10 +158,10 @@ namespace Interop.gbtlib
         public static int GetMemoryClock(IntPtr hGPU, int selector) { return GpuStore.Get("nvidia", "memory", selector); }
         public static int GetGpuVoltage(IntPtr hGPU, int selector) { return GpuStore.Get("nvidia", "voltage", selector); }
         public static int GetPowerInfo(IntPtr hGPU, int selector) { return GpuStore.Get("nvidia", "power", selector); }
-        public static bool ModifyGpuClock(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "core", value); }
-        public static bool ModifyMemClock(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "memory", value); }
-        public static bool ModifyGpuVol(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "voltage", value); }
-        public static bool SetPowerCap(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "power", value); }
+        public static bool ModifyGpuClock(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "core", value, true); }
+        public static bool ModifyMemClock(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "memory", value, true); }
+        public static bool ModifyGpuVol(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "voltage", value, true); }
+        public static bool SetPowerCap(IntPtr hGPU, int value) { return GpuStore.Set("nvidia", "power", value, false); }
     }
 
     public static class NativeATIAPIMethods
@@ -164,8 +169,8 @@ namespace Interop.gbtlib
         public static bool InitializeApi_ATi() { return GpuStore.Card("ati") != null; }
         public static int GetGpuClock_ATi(int selector) { return GpuStore.Get("ati", "core", selector); }
         public static int GetMemoryClock_ATi(int selector) { return GpuStore.Get("ati", "memory", selector); }
-        public static bool ModifyGpuClock(int value) { return GpuStore.Set("ati", "core", value); }
-        public static bool ModifyMemoryClock(int value) { return GpuStore.Set("ati", "memory", value); }
+        public static bool ModifyGpuClock(int value) { return GpuStore.Set("ati", "core", value, false); }
+        public static bool ModifyMemoryClock(int value) { return GpuStore.Set("ati", "memory", value, false); }
     }
 }
 

@@ -10,7 +10,7 @@ namespace bralezo.CPU
     /// Limits reported for one clock. The Ssc fields are byte-sized, and SscPercentMax is the upper
     /// bound for a spread percentage.
     /// </summary>
-    public struct GBT_ICC_CLOCK_RANGES
+    public struct IXTELIO_ICC_CLOCK_RANGES
     {
         public UInt32 FrequencyMax;
         public UInt32 FrequencyMin;
@@ -23,7 +23,7 @@ namespace bralezo.CPU
         public UInt16 UsageMask;
     }
 
-    public struct GBT_ICC_CLOCK_SETTINGS
+    public struct IXTELIO_ICC_CLOCK_SETTINGS
     {
         public GBT_ICC_DMI_PEG_RATIO DmiPegRatio;
         public UInt32 Frequency;
@@ -35,7 +35,7 @@ namespace bralezo.CPU
     /// Unlike the integer clock ranges, these limits are floats. Precision is kept beside them as
     /// an integer.
     /// </summary>
-    public struct GBT_ICC_BASE_CLOCK_RANGES
+    public struct IXTELIO_ICC_BASE_CLOCK_RANGES
     {
         public float FrequencyMax;
         public float FrequencyMin;

@@ -78,10 +78,7 @@ namespace bralezo.CPU{
                     // Byte i is the ratio for i+1 active cores; for example 0x2B2C2D2E gives 0x2E
                     // for byte 0 and 0x2D for byte 1.
                     iRatio = (int)(uiRatioValue >> iRatioShift) & 0xFF;
-                    // The shift is applied to iRatioBackup, which starts at zero, not to
-                    // uiRatioBackup, so DefaultValue stays zero here; RetrieveTurboRatioLimit
-                    // overwrites the defaults afterwards.
-                    iRatioBackup = (int)((iRatioBackup >> iRatioShift) & 0xFF);
+                    iRatioBackup = (int)((uiRatioBackup >> iRatioShift) & 0xFF);
 
                     // Editable range is 12 to 64 in steps of 1.
                     oTunnigConfigData.ValueRanges.Add(
@@ -95,7 +92,7 @@ namespace bralezo.CPU{
                     );
 
                     oTunnigConfigData.ApplicationId = (i + 3);
-                    oTunnigConfigData.Title = string.Format("{0} Active Core", i);
+                    oTunnigConfigData.Title = string.Format("{0} Active Core", i + 1);
                     oTunnigConfigData.DefaultValue = (uint)iRatioBackup;
                     oTunnigConfigData.CurrentValue = (uint)iRatio;
                     oTunnigConfigData.IsEditable = true;

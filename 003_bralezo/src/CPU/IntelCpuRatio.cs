@@ -197,11 +197,9 @@ namespace bralezo.CPU
                             });
                             // Ids start at 3 so they never collide with the live-ratio id 2.
                             tunningConfigData.ApplicationId = i + 3;   //id mapping  //i= 0 ,id=3
-                            tunningConfigData.Title = string.Format("{0} Active Core", i);
-                            // Default and current values are both filled from the mapped word,
-                            // which is 0xff in this branch, and not from the register byte.
-                            tunningConfigData.DefaultValue = turboCommitLimitValue;
-                            tunningConfigData.CurrentValue = turboCommitLimitValue;
+                            tunningConfigData.Title = string.Format("{0} Active Core", i + 1);
+                            tunningConfigData.DefaultValue = (uint)turboLimitValue;
+                            tunningConfigData.CurrentValue = (uint)turboLimitValue;
                             tunningConfigData.IsEditable = true; ;
 
                             pTunningConfigDatas.Add(tunningConfigData);

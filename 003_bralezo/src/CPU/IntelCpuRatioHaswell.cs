@@ -390,7 +390,7 @@ namespace bralezo.CPU
                             });
                             tunningConfigData.ApplicationId = i + 3;   //id mapping  //i= 0 ,id=3
                             tunningConfigData.Type = TunningConfigDataType.OC_Cores;
-                            tunningConfigData.Title = string.Format("{0} Active Core", i);
+                            tunningConfigData.Title = string.Format("{0} Active Core", i + 1);
                             // Unlike the base class, this value is filled from the register byte
                             // itself.
                             tunningConfigData.DefaultValue = Convert.ToUInt32(turboLimitValue);

@@ -129,7 +129,7 @@ namespace bralezo.Memory
         /// The catch block rethrows with a bare throw, so the caller sees the original exception
         /// and stack trace unchanged.
         /// </summary>
-        public override void GetTimingTableEx(ref MemoryConfigCollectionEx pMemoryConfigs)
+        public void GetTimingTableEx(ref MemoryConfigCollectionEx pMemoryConfigs)
         {
             try
             {
@@ -141,18 +141,17 @@ namespace bralezo.Memory
             }
         }
         
-        public override void SetTimingTableEx(ref MemoryConfigCollectionEx pMemoryConfigs)
+        public void SetTimingTableEx(ref MemoryConfigCollectionEx pMemoryConfigs)
         {
             try
             {
-                UpdateTimingTableEx(ref pMemoryConfigs);
+                UpdateTimingTable(ref pMemoryConfigs);
             }
             catch (Exception)
             {
                 throw;
             }
         }
-        public uint ChannelAddress { get { return m_mutualChannelAddress; } }
 
         #region Memory Methods
         private unsafe void RetrieveTimingTable(ref MemoryConfigCollectionEx pMemoryConfigs)

@@ -9,6 +9,7 @@ using bralezo.OverclockVerification;
 using bralezo.QuickBoost;
 using Microsoft.Win32;
 using Norrano.EnvironemntControl.Mainboard;
+using Motherboard = bralezo.Mainboard.Motherboard;
 using Norrano.WinRegistry;
 
 

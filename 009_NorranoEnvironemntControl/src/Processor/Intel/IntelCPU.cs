@@ -27,6 +27,7 @@ namespace Norrano.EnvironemntControl.Processor.Intel{
         }
 
         public IntelCodeName DieCodeName { get; set; }
+        public override string CodeName { get { return DieCodeName.ToString(); } }
         public uint FlexRatio { get; set; }
 
         protected void RetrieveCodeName(uint processorSignature, out IntelCodeName pDieCodeName)

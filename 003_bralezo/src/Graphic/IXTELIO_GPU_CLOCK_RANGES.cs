@@ -1,0 +1,13 @@
+namespace bralezo.Graphic
+{
+    /// <summary>
+    /// Clock range of an integrated graphics core, in MHz.
+    /// </summary>
+    public struct IXTELIO_GPU_CLOCK_RANGES
+    {
+        public uint FrequencyMax;
+        public uint FrequencyMin;
+        public uint FrequencyDefault;
+        public uint StepSize;
+    }
+}

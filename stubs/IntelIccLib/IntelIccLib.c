@@ -1,0 +1,77 @@
+/*
+ * Stand-in for IntelIccLib, the native base-clock (ICC) library that bralezo.CPU.IntelIcc
+ * imports: one simulated clock generator. The base clock starts at 100 MHz and may be set from
+ * 90 to 115 MHz; frequencies are in Hz (MHz x 1000000). State lives for the process.
+ */
+#include <stdint.h>
+#include <stdlib.h>
+
+enum { STATUS_SUCCESS = 0, STATUS_INVALID_PARAMETERS = 1, STATUS_OUT_OF_RANGE = 2 };
+
+typedef struct { uint16_t major, minor; } LIB_VERSION;
+typedef struct {
+    uint32_t frequencyMax, frequencyMin;
+    uint8_t sscCenterAllowed, sscChangeAllowed, sscDownAllowed, sscHaltAllowed, sscPercentMax, sscUpAllowed;
+    uint16_t usageMask;
+} CLOCK_RANGES;
+typedef struct { int32_t dmiPegRatio; uint32_t frequency; int32_t sscMode; uint8_t sscPercent; } CLOCK_SETTINGS;
+typedef struct { uint32_t frequency; } CLOCK_MANAGER;
+
+static const uint32_t DEFAULT_FREQUENCY = 100000000u, MIN_FREQUENCY = 90000000u, MAX_FREQUENCY = 115000000u;
+
+void *CreateInstance(void)
+{
+    CLOCK_MANAGER *manager = malloc(sizeof *manager);
+    if (manager) manager->frequency = DEFAULT_FREQUENCY;
+    return manager;
+}
+
+void DisposeInstance(void *instance) { free(instance); }
+
+int32_t IsSupport(void *instance) { return instance != NULL; }
+
+int32_t GetInfo(void *instance, LIB_VERSION *version, uint8_t *clockCount)
+{
+    if (!instance) return STATUS_INVALID_PARAMETERS;
+    version->major = 1;
+    version->minor = 0;
+    *clockCount = 1;
+    return STATUS_SUCCESS;
+}
+
+int32_t GetBclkFrequency(void *instance, uint32_t *frequency)
+{
+    if (!instance) return STATUS_INVALID_PARAMETERS;
+    *frequency = ((CLOCK_MANAGER *)instance)->frequency;
+    return STATUS_SUCCESS;
+}
+
+int32_t SetBclkFrequency(void *instance, uint32_t frequency)
+{
+    if (!instance) return STATUS_INVALID_PARAMETERS;
+    if (frequency < MIN_FREQUENCY || frequency > MAX_FREQUENCY) return STATUS_OUT_OF_RANGE;
+    ((CLOCK_MANAGER *)instance)->frequency = frequency;
+    return STATUS_SUCCESS;
+}
+
+int32_t GetBclkClockRange(void *instance, CLOCK_RANGES *ranges)
+{
+    if (!instance) return STATUS_INVALID_PARAMETERS;
+    ranges->frequencyMax = MAX_FREQUENCY;
+    ranges->frequencyMin = MIN_FREQUENCY;
+    ranges->sscCenterAllowed = ranges->sscChangeAllowed = ranges->sscDownAllowed = 1;
+    ranges->sscHaltAllowed = ranges->sscUpAllowed = 0;
+    ranges->sscPercentMax = 5;
+    ranges->usageMask = 1;
+    return STATUS_SUCCESS;
+}
+
+int32_t GetBclkDefaultBootSettings(void *instance, CLOCK_SETTINGS *settings)
+{
+    if (!instance) return STATUS_INVALID_PARAMETERS;
+    settings->dmiPegRatio = 0;
+    settings->frequency = DEFAULT_FREQUENCY;
+    settings->sscMode = 0;
+    settings->sscPercent = 0;
+    return STATUS_SUCCESS;
+}
