@@ -132,3 +132,74 @@ namespace System.Management
         }
     }
 }
+
+namespace System.Management
+{
+    using System.Threading;
+    using Microsoft.Win32;
+
+    public class WqlEventQuery
+    {
+        public WqlEventQuery(string queryOrEventClassName)
+        {
+            QueryString = queryOrEventClassName;
+        }
+
+        public string QueryString { get; private set; }
+    }
+
+    public class EventArrivedEventArgs : EventArgs
+    {
+    }
+
+    public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);
+
+    /// <summary>
+    /// Answers a RegistryValueChangeEvent query (Hive, KeyPath, ValueName) by reading the value
+    /// once a second and raising EventArrived when it changes.
+    /// </summary>
+    public class ManagementEventWatcher
+    {
+        private readonly string m_keyPath, m_valueName;
+        private Timer m_timer;
+        private object m_lastValue;
+
+        public ManagementEventWatcher(WqlEventQuery query)
+        {
+            Match keyPath = Regex.Match(query.QueryString, @"KeyPath\s*=\s*'([^']*)'", RegexOptions.IgnoreCase);
+            Match valueName = Regex.Match(query.QueryString, @"ValueName\s*=\s*'([^']*)'", RegexOptions.IgnoreCase);
+            if (!keyPath.Success || !valueName.Success)
+                throw new ManagementException("Unparsable query");
+            m_keyPath = keyPath.Groups[1].Value.Replace(@"\\", @"\").Replace(@"Wow6432Node\", string.Empty);
+            m_valueName = valueName.Groups[1].Value;
+        }
+
+        public event EventArrivedEventHandler EventArrived;
+
+        public void Start()
+        {
+            m_lastValue = Read();
+            m_timer = new Timer(state =>
+            {
+                object value = Read();
+                if (object.Equals(value, m_lastValue)) return;
+                m_lastValue = value;
+                if (EventArrived != null) EventArrived(this, new EventArrivedEventArgs());
+            }, null, 1000, 1000);
+        }
+
+        public void Stop()
+        {
+            if (m_timer != null) m_timer.Dispose();
+            m_timer = null;
+        }
+
+        private object Read()
+        {
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(m_keyPath))
+            {
+                return key == null ? null : key.GetValue(m_valueName);
+            }
+        }
+    }
+}

@@ -8,6 +8,10 @@ using Microsoft.Win32;
 using bralezo;
 using bralezo.DataStructure;
 using bralezo.Sensor;
+using Norrano.WinRegistry;
+using Norrano.EnvironemntControl.HwMonitor.SystemAlert;
+using SmartGuardianFanConfig = Norrano.EnvironemntControl.Sensor.SmartGuardianFanConfig;
+using FanConfigMode = Norrano.EnvironemntControl.Sensor.FanConfigMode;
 
 namespace SensorDetector
 {
@@ -119,7 +123,7 @@ namespace SensorDetector
             try
             {
                 m_hwmMgr = new HardwareMonitorControl();
-                m_hwmMgr.Initialize(HW_MONITOR_SOURCE_TYPE.SIO);
+                m_hwmMgr.Initialize(HW_MONITOR_SOURCE_TYPE.SMI);
                 m_hwmMgr.LoadAlertConfig(ref m_scanInterval, ref m_fanAlertProbeConfigs, ref m_temperatureAlertProbeConfigs);
                 RetrieveAlertConfigFileLastWriteTime(out m_alertConfigFileLastWriteTime);
             }
@@ -215,14 +219,14 @@ namespace SensorDetector
                 // Digit keys have consecutive codes, so Ctrl+Alt+3 gives D3 - D0 = profile 3.
                 profileIndex = (int)e.Key - (int)System.Windows.Forms.Keys.D0;
                 OverclockControl overclockControl = new OverclockControl();
-                overclockControl.SetDataFromProfile(profileIndex, ref needReboot);
+                overclockControl.SetDataFromProfile(profileIndex, out needReboot);
                 // The reboot prompt appears only when the profile reports it needs one, and
                 // declining skips the reboot.
                 if (!needReboot)
                 {
                     return;
                 }
-                if (ctrllib.CustomMessageBox.Show("Easy Tune", "Reboot system?", ctrllib.CustomMessageBoxButton.YesNo, ctrllib.CustomMessageBoxImage.Question) != ctrllib.CustomMessageBoxResult.Yes)
+                if (MessageBox.Show("Reboot system?", "Easy Tune", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 {
                     return;
                 }
@@ -258,6 +262,7 @@ namespace SensorDetector
                     m_alertConfigFileLastWriteTime = lastWriteTime;
                     m_hwmMgr.LoadAlertConfig(ref scanInterval, ref m_fanAlertProbeConfigs, ref m_temperatureAlertProbeConfigs);
                     ScanInterval = scanInterval;
+                    if (scanInterval > 0) m_alertDispatcherTimer.Interval = new TimeSpan(0, 0, scanInterval);
                 }
             }
             catch (Exception)
@@ -478,18 +483,18 @@ namespace SensorDetector
                 {
                     // Only the first reading with a matching title is checked, and break ends the
                     // search whether or not it warns.
-                    if (hwMonitoredData.Type == SENSOR_TYPE.FAN && hwMonitoredData.Title == fanAlertConfig.Title)
+                    if (hwMonitoredData.Type == SENSOR_TYPE.Fan && hwMonitoredData.Title == fanAlertConfig.Title)
                     {
                         // Fan warnings fire at or below the limit: with a limit of 800, a reading
                         // of 800 RPM warns and 801 does not. Configs without EnableAudio never
                         // warn.
-                        if (!fanAlertConfig.EnableAudio || hwMonitoredData.Value > fanAlertConfig.CurrentValue)
+                        if (!fanAlertConfig.EnableAudio || hwMonitoredData.Value > fanAlertConfig.CurrentLimitValue)
                         {
                             break;
                         }
                         fanNotifyObject = new NotifyObject();
                         fanNotifyObject.Title = fanAlertConfig.Title;
-                        fanNotifyObject.Message = string.Format("under {0} RPM", fanAlertConfig.CurrentValue);
+                        fanNotifyObject.Message = string.Format("under {0} RPM", fanAlertConfig.CurrentLimitValue);
                         pNotifyObjects.Add(fanNotifyObject);
                         break;
                     }
@@ -501,17 +506,17 @@ namespace SensorDetector
             {
                 foreach (HwMonitoredData hwMonitoredData in hwMonitoredDatas)
                 {
-                    if (hwMonitoredData.Type == SENSOR_TYPE.TEMPERATURE && hwMonitoredData.Title == temperatureAlertConfig.Title)
+                    if (hwMonitoredData.Type == SENSOR_TYPE.Temperature && hwMonitoredData.Title == temperatureAlertConfig.Title)
                     {
                         // Temperature warnings fire at or above the limit: with a limit of 70, a
                         // reading of 70 ℃ warns and 69 does not.
-                        if (!temperatureAlertConfig.EnableAudio || hwMonitoredData.Value < temperatureAlertConfig.CurrentValue)
+                        if (!temperatureAlertConfig.EnableAudio || hwMonitoredData.Value < temperatureAlertConfig.CurrentLimitValue)
                         {
                             break;
                         }
                         temperatureNotifyObject = new NotifyObject();
                         temperatureNotifyObject.Title = temperatureAlertConfig.Title;
-                        temperatureNotifyObject.Message = string.Format("over {0}℃", temperatureAlertConfig.CurrentValue);
+                        temperatureNotifyObject.Message = string.Format("over {0}℃", temperatureAlertConfig.CurrentLimitValue);
                         pNotifyObjects.Add(temperatureNotifyObject);
                         break;
                     }
@@ -558,7 +563,7 @@ namespace SensorDetector
 
             uint calibrateStatus = 0u;
             RegistryKeyHandle registryKeyHandle = new RegistryKeyHandle();
-            registryKeyHandle.ReadDwordValue(RegistryHive.LocalMachine, REG_SUBKEY_EASYTUNE, REG_FAN_CALIBRATE_STATUS, ref calibrateStatus);
+            registryKeyHandle.ReadDwordValue(RegistryHive.LocalMachine, REG_SUBKEY_EASYTUNE, REG_FAN_CALIBRATE_STATUS, out calibrateStatus);
             // While the calibrate status equals START_FLAG, the protect values are not touched.
             if (calibrateStatus == START_FLAG)
             {
@@ -570,10 +575,10 @@ namespace SensorDetector
             SmartGuardianFanConfig systemProtectConfig;
             foreach (HwMonitoredData hwMonitoredData in pHwMonitoredDatas)
             {
-                if (hwMonitoredData.Type == SENSOR_TYPE.TEMPERATURE)
+                if (hwMonitoredData.Type == SENSOR_TYPE.Temperature)
                 {
                     // Needs config index 0 and at least three entries in SmartModeConfig.
-                    if (hwMonitoredData.Title == "CPU" && m_smartFanConfigs[0].SwHardwareMonitor && m_smartFanConfigs[0].Mode == FanConfigMode.Smart)
+                    if (hwMonitoredData.Title == "CPU" && m_smartFanConfigs[0].SwHardwareMonitor && m_smartFanConfigs[0].Mode == FanConfigMode.SmartFanMode)
                     {
                         cpuProtectConfig = new SmartGuardianFanConfig();
                         // Levels are tested from highest down and switch 2 degrees early. A start
@@ -601,7 +606,7 @@ namespace SensorDetector
                         // Every fan from index 1 up follows the SYSTEM reading.
                         for (fanIndex = 1; fanIndex < m_fanMgr.FanControlCount; fanIndex++)
                         {
-                            if (m_smartFanConfigs[fanIndex].SwHardwareMonitor && m_smartFanConfigs[fanIndex].Mode == FanConfigMode.Smart)
+                            if (m_smartFanConfigs[fanIndex].SwHardwareMonitor && m_smartFanConfigs[fanIndex].Mode == FanConfigMode.SmartFanMode)
                             {
                                 systemProtectConfig = new SmartGuardianFanConfig();
                                 if (hwMonitoredData.Value > m_smartFanConfigs[fanIndex].SmartModeConfig[2].TemperatureLimitValueOfFanStart - 2)
