@@ -16,8 +16,10 @@ namespace Examples
                 case "environment": EnvironmentControl(); return 0;
                 case "bralezo": Bralezo(); return 0;
                 case "overclock": Overclock(); return 0;
+                case "etlib": Etlib(); return 0;
+                case "hwobj": HwObj(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock");
+                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock|etlib|hwobj");
                     return 1;
             }
         }
@@ -130,6 +132,24 @@ namespace Examples
             int profileIndex;
             overclock.GetCurrentProfileIndex(out profileIndex);
             Console.WriteLine("Profile {0} applied, reboot {1}", profileIndex, reboot);
+        }
+
+        /// <summary>
+        /// Quick boost set to its overclock mode, and the level read back.
+        /// </summary>
+        private static void Etlib()
+        {
+            new ET_LIB.OC_Cls().ini_OC();
+            Console.WriteLine("Quick boost level: {0}", new bralezo.QuickBoost.QuickBoostControl().CurrentLevel);
+        }
+
+        /// <summary>
+        /// The tuning tool's base clock and voltage support (GTuner.exe on the PATH).
+        /// </summary>
+        private static void HwObj()
+        {
+            HW_OBJ.Tune tune = new HW_OBJ.Tune();
+            Console.WriteLine("Base clock {0} MHz, voltage tuner {1}", tune.Get_FSB(), tune.Get_Tuner_SUP());
         }
     }
 }

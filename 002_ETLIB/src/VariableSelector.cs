@@ -1,8 +1,9 @@
 using System;
-using Norrano.EasyTune.Overclock;
+using bralezo;
+using OverclockControlEx = bralezo.OverclockControl;
 
 using System.Collections.ObjectModel;
-using Norrano.EasyTune.Overclock.QuickBoost;
+using bralezo.QuickBoost;
 using System.Windows.Forms;
 
 
@@ -68,12 +69,12 @@ namespace ET_LIB
                     // otherwise it is only stored through SetLevel.
                     if (m_ocMgr.IsAutoQuickBoost)
                     {
-                        m_quickBoostMgr.SetLevel_RealTime(QUICK_BOOST_LEVEL.OP_OC_MODE);
+                        m_quickBoostMgr.SetLevel_RealTime(QuickBoostLevels.Level4);
 
                     }
                     else
                     {
-                        m_quickBoostMgr.SetLevel(QUICK_BOOST_LEVEL.OP_OC_MODE);
+                        m_quickBoostMgr.SetLevel(QuickBoostLevels.Level4);
                     }
 
                 }
@@ -97,18 +98,18 @@ namespace ET_LIB
         public int QB_LV;
 
         /// <summary>
-        /// Maps a boost level to a numeric tier: OP_ON and OP_TURBO_PLUS both give 1, OP_OC_MODE
-        /// gives 2, OP_OC3 gives 3, and any other level gives 0.
+        /// Maps a boost level to a numeric tier: Level2 and Level3 both give 1, Level4 gives 2,
+        /// Level5 gives 3, and any other level gives 0.
         /// </summary>
-        private int Return_QBLV(QUICK_BOOST_LEVEL LV)
+        private int Return_QBLV(QuickBoostLevels LV)
         {
-            if (LV == QUICK_BOOST_LEVEL.OP_ON)
+            if (LV == QuickBoostLevels.Level2)
                 return 1;
-            else if (LV == QUICK_BOOST_LEVEL.OP_TURBO_PLUS)
+            else if (LV == QuickBoostLevels.Level3)
                 return 1;
-            else if (LV == QUICK_BOOST_LEVEL.OP_OC_MODE)
+            else if (LV == QuickBoostLevels.Level4)
                 return 2;
-            else if (LV == QUICK_BOOST_LEVEL.OP_OC3)
+            else if (LV == QuickBoostLevels.Level5)
                 return 3;
             else
                 return 0;

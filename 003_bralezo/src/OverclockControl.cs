@@ -2051,5 +2051,90 @@ namespace bralezo
         throw;
       }
     }
+
+    #region Simple overclock interface
+    private const string REG_AUTO_QUICK_BOOST = "AutoQuickBoost";
+    private const uint MSR_PLATFORM_INFO = 0xCE;
+    private const ulong VAL_PROGRAMMABLE_RATIO_LIMIT = 1UL << 28;
+
+    /// <summary>
+    /// True once the processor's managers are made (an Intel processor).
+    /// </summary>
+    public bool Supported
+    {
+      get { return m_intelCpuMgr != null; }
+    }
+
+    /// <summary>
+    /// Whether quick boost follows the processor on its own: the DWORD AutoQuickBoost (1) in the
+    /// EasyTune key.
+    /// </summary>
+    public bool IsAutoQuickBoost
+    {
+      get
+      {
+        uint value = 0;
+        new RegistryKeyHandle().ReadDwordValue(RegistryHive.LocalMachine, REG_SUBKEY_EASYTUNE, REG_AUTO_QUICK_BOOST, out value);
+        return value == 1;
+      }
+    }
+
+    /// <summary>
+    /// A Pentium whose ratio limits are programmable (MSR_PLATFORM_INFO bit 28): an unlocked one.
+    /// </summary>
+    public bool IsPentiumK
+    {
+      get
+      {
+        ulong platformInfo = 0;
+        if (m_intelCpuMgr == null || m_intelCpuMgr.Name.IndexOf("Pentium", StringComparison.OrdinalIgnoreCase) < 0) return false;
+        Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_PLATFORM_INFO, out platformInfo);
+        return (platformInfo & VAL_PROGRAMMABLE_RATIO_LIMIT) != 0;
+      }
+    }
+
+    public void GetProcessorBaseClock(ref TunningConfigData pBaseClockData)
+    {
+      RetrieveFrequencyItem(APPID_CPU_BCLK, ref pBaseClockData);
+    }
+
+    public void GetMemoryRatio(ref TunningConfigData pMemoryRatioData)
+    {
+      RetrieveFrequencyItem(APPID_DDR_RATIO, ref pMemoryRatioData);
+    }
+
+    public void GetProcessorRatio(ref uint pRatioValue, ref CpuRatioRange pRatioRange)
+    {
+      if (m_cpuRatioMgr == null) throw new PlatformNotSupportedException();
+      m_cpuRatioMgr.GetRatio(ref pRatioValue, ref pRatioRange);
+    }
+
+    public void SetProcessorBaseClock(float clockValue, out bool bRebootSystem)
+    {
+      if (m_iccMgr == null) throw new PlatformNotSupportedException();
+      m_iccMgr.SetCurrentBaseClock(clockValue, out bRebootSystem);
+    }
+
+    public void SetProcessorRatio(int ratioValue, out bool bRebootSystem)
+    {
+      if (m_cpuRatioMgr == null) throw new PlatformNotSupportedException();
+      m_cpuRatioMgr.SetRatio((uint)ratioValue, m_cpuRatioMgr.ThreadCount, out bRebootSystem);
+    }
+
+    private void RetrieveFrequencyItem(int applicationId, ref TunningConfigData pConfigData)
+    {
+      List<TunningConfigData> frequencies = new List<TunningConfigData>();
+      GetData(OVERCLOCK_CONTROL_TYPE.Frequency, ref frequencies);
+      foreach (TunningConfigData item in frequencies)
+      {
+        if (item.ApplicationId == applicationId)
+        {
+          pConfigData = item;
+          return;
+        }
+      }
+      throw new NotSupportedException();
+    }
+    #endregion
   }
 }

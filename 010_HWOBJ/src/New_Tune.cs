@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Norrano.EasyTune;
-using Norrano.EasyTune.CPU;
-using Norrano.EasyTune.DataStructure;
-using Norrano.EasyTune.EasyFunctions;
+using bralezo;
+using bralezo.CPU;
+using bralezo.DataStructure;
+using bralezo.QuickBoost;
+using Norrano.EnvironemntControl.EasyFunctions;
+using OverclockControlEx = bralezo.OverclockControl;
+using TuningConfigData = bralezo.DataStructure.TunningConfigData;
+using TuningConfigDataConverter = bralezo.DataStructure.TunningConfigDataConverter;
 
 namespace HW_OBJ
 {
@@ -27,14 +31,14 @@ namespace HW_OBJ
         #region 個人方法
         public int Return_QBLV() //讀取QB Level
         {
-            if (m_quickBoostMgr.IsSupport)
+            if (m_quickBoostMgr.IsSupported)
             {
                 // LEVEL_TWO and LEVEL_THREE both read back as 1, so a level of 0 set by Set_QBLV
                 // (LEVEL_TWO) is reported as 1, and the read does not round-trip.
-                if (m_quickBoostMgr.CurrentLevel == QuickBoost.QUICK_BOOST_LEVEL.LEVEL_TWO) return 1; //快2級 1
-                if (m_quickBoostMgr.CurrentLevel == QuickBoost.QUICK_BOOST_LEVEL.LEVEL_THREE) return 1;//快3級 1
-                if (m_quickBoostMgr.CurrentLevel == QuickBoost.QUICK_BOOST_LEVEL.LEVEL_FOUR) return 2;//快4級 2
-                if (m_quickBoostMgr.CurrentLevel == QuickBoost.QUICK_BOOST_LEVEL.LEVEL_FIVE) return 3;//快5級 3
+                if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level2) return 1; //快2級 1
+                if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level3) return 1;//快3級 1
+                if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level4) return 2;//快4級 2
+                if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level5) return 3;//快5級 3
             }
             // Also returned when quick boost is unsupported or the level is none of the four
             // listed, so 0 cannot tell "unsupported" from "default".
@@ -48,29 +52,29 @@ namespace HW_OBJ
         {
 
 
-            if (m_quickBoostMgr.IsSupport)
+            if (m_quickBoostMgr.IsSupported)
             {
                  
                 switch (LV)
                 {
                     case 0:
                         {
-                            m_quickBoostMgr.SetLevel(QuickBoost.QUICK_BOOST_LEVEL.LEVEL_TWO);//快2級
+                            m_quickBoostMgr.SetLevel(QuickBoostLevels.Level2);//快2級
                         }
                         break;
                     case 1:
                         {
-                            m_quickBoostMgr.SetLevel(QuickBoost.QUICK_BOOST_LEVEL.LEVEL_THREE);//快3級
+                            m_quickBoostMgr.SetLevel(QuickBoostLevels.Level3);//快3級
                         }
                         break;
                     case 2:
                         {
-                            m_quickBoostMgr.SetLevel(QuickBoost.QUICK_BOOST_LEVEL.LEVEL_FOUR);//快4級
+                            m_quickBoostMgr.SetLevel(QuickBoostLevels.Level4);//快4級
                         }
                         break;
                     case 3:
                         {
-                            m_quickBoostMgr.SetLevel(QuickBoost.QUICK_BOOST_LEVEL.LEVEL_FIVE);//快5級
+                            m_quickBoostMgr.SetLevel(QuickBoostLevels.Level5);//快5級
                         }
                         break;
 
@@ -235,7 +239,7 @@ namespace HW_OBJ
 
                 if (oc_mgr.Supported)
                 {
-                    oc_mgr.SetProcessorBaseClock(Value, ref result);
+                    oc_mgr.SetProcessorBaseClock(Value, out result);
                 }
             }
             catch (Exception) { result = false; }
@@ -252,7 +256,7 @@ namespace HW_OBJ
                 {
                     // Support is checked on a new controller, but the ratio is written through
                     // m_ocMgr, which the constructor creates.
-                    m_ocMgr.SetProcessorRatio(Value, ref result);
+                    m_ocMgr.SetProcessorRatio((int)Value, out result);
                 }
             }
             catch (Exception) { result = false; }

@@ -6,18 +6,20 @@ using System.Reflection;
 using System.ServiceProcess;
 
 using SmiInfo.Properties;
-using Norrano.EasyTune.Service;
-using Norrano.EasyTune.Overclock;
-using Norrano.EasyTune.Overclock.QuickBoost;
-using Norrano.EasyTune.Preferences;
-using Norrano.EasyTune.DataStructure;
-using Norrano.EasyTune.EasyFunctions;
+using bralezo;
+using bralezo.QuickBoost;
+using bralezo.DataStructure;
+using Norrano.EnvironemntControl.EasyFunctions;
 using Norrano.SystemManagement;
-using Norrano.EasyTune.AutoTuning;
 
-using Norrano.ComputerSystemHardware.Processor;
-using Norrano.NativeFunctions;
-using Norrano.Diagnostics;
+using Norrano.EnvironemntControl.Processor;
+using Interop.gbtlib;
+using Norrano.EnvironemntControl.Diagnostics;
+using OverclockAdvancedControl = bralezo.OverclockControl;
+using OverclockBasicControl = bralezo.OverclockControl;
+using PowerProtectionControl = bralezo.PowerControl;
+using TuningConfigData = bralezo.DataStructure.TunningConfigData;
+using TuningConfigDataConverter = bralezo.DataStructure.TunningConfigDataConverter;
 
 namespace SmiInfo
 {
@@ -313,7 +315,7 @@ namespace SmiInfo
 
                     bool isQB = false;
                     m_overclockMgr.ReadDataFromProfile(strProfilePath,
-                        ref overclock, ref iot, ref memory, ref voltage, ref ocmode);
+                        ref overclock, ref iot, ref memory, ref voltage);
 
                     // Entries with ApplicationId 9 are taken out of the iot list so SetData does
                     // not apply them.
@@ -322,7 +324,7 @@ namespace SmiInfo
                         if (iot[i].ApplicationId == 9) iot.Remove(iot[i]);
                     }
 
-                    m_overclockMgr.SetData(ref voltage, ref overclock, ref iot, ref memory, ref ocmode, out isQB);
+                    m_overclockMgr.SetData(ref voltage, ref overclock, ref iot, ref memory, out isQB);
 
                 }
 
@@ -350,7 +352,7 @@ namespace SmiInfo
             {
                 #region get data
                 m_tcdConverter = new TuningConfigDataConverter();
-                m_ocMgr.GetVoltageConfig(ref tunningConfigDataList);
+                m_ocMgr.GetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref tunningConfigDataList);
 
                 if (tunningConfigDataList.Count > 0)
                 {
@@ -406,7 +408,7 @@ namespace SmiInfo
 
                 // The first set is written before the loop below changes the same collection
                 // again. The second write carries the flipped editable flags.
-                m_ocMgr.SetVoltageConfig(ref saveTunningConfigDataList);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
                 #endregion
 
                 #region get data for special voltages
@@ -442,7 +444,7 @@ namespace SmiInfo
                 }
                 #endregion
 
-                m_ocMgr.SetVoltageConfig(ref saveTunningConfigDataList);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
 
 
             }
@@ -520,7 +522,7 @@ namespace SmiInfo
             ControlConfigDataCollection controlData = new ControlConfigDataCollection();
             List<SaveTunningConfigData> saveConfigData = new List<SaveTunningConfigData>();
 
-            m_powerControl.GetData(PowerProtectionTypes.PLL, ref configData);
+            m_powerControl.GetData(POWER_CONTROL_TYPE.Phase, ref configData);
             converter.ToControlConfigData(ref configData, ref controlData);
 
             // i tracks the position of ocm so that controlData[i] is the matching entry. Only the
@@ -540,7 +542,7 @@ namespace SmiInfo
             }
 
             converter.ToSaveTunningConfigData(ref configData, ref controlData, ref saveConfigData);
-            m_powerControl.SetData(PowerProtectionTypes.PLL, ref saveConfigData);
+            m_powerControl.SetData(POWER_CONTROL_TYPE.Phase, ref saveConfigData);
 
         }
 
@@ -561,7 +563,7 @@ namespace SmiInfo
                     double newVCore = 1;
 
                     List<TuningConfigData> configData = new List<TuningConfigData>();
-                    m_overclockMgr.GetData(OverClockControlTypes.CPU, ref configData);
+                    m_overclockMgr.GetData(OVERCLOCK_CONTROL_TYPE.Cores, ref configData);
 
                     // configData must hold at least one entry. DefaultValue is read in tenths, and
                     // each unit of (int)pLevel - 2 adds 0.2. With DefaultValue 37 and (int)pLevel
@@ -600,7 +602,7 @@ namespace SmiInfo
 
                 #region get data
                 m_tcdConverter = new TuningConfigDataConverter();
-                m_ocMgr.GetVoltageConfig(ref tunningConfigDataList);
+                m_ocMgr.GetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref tunningConfigDataList);
 
                 if (tunningConfigDataList.Count > 0)
                 {
@@ -673,7 +675,7 @@ namespace SmiInfo
             {
                 #region get data
                 m_tcdConverter = new TuningConfigDataConverter();
-                m_ocMgr.GetVoltageConfig(ref tunningConfigDataList);
+                m_ocMgr.GetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref tunningConfigDataList);
 
                 if (tunningConfigDataList.Count > 0)
                 {
@@ -722,7 +724,7 @@ namespace SmiInfo
                     return;
                 }
 
-                m_ocMgr.SetVoltageConfig(ref saveTunningConfigDataList);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
 
                 #endregion
 
@@ -766,7 +768,7 @@ namespace SmiInfo
                     return;
                 }
 
-                m_ocMgr.SetVoltageConfig(ref saveTunningConfigDataList);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
                 #endregion
 
             }

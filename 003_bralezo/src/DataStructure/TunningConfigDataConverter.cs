@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace bralezo.DataStructure
 {
@@ -27,8 +28,9 @@ namespace bralezo.DataStructure
     public class TunningConfigDataConverter
     {
         /// <summary>
-        /// Puts the profile's values into the live items: as the value to apply (CurrentValue) when
-        /// bUpdateCurrentValue is true, otherwise as the value in force (ActiveValue).
+        /// Puts the profile's values into the live items: as a pending change (CurrentValue only)
+        /// when bUpdateCurrentValue is true, otherwise as the items' values (CurrentValue and
+        /// ActiveValue).
         /// </summary>
         public void ToConfigData(ref List<OverclockProfileData> pProfileDatas, ref List<TunningConfigData> pTunningConfigDatas, bool bUpdateCurrentValue)
         {
@@ -37,9 +39,8 @@ namespace bralezo.DataStructure
                 foreach (TunningConfigData configData in pTunningConfigDatas)
                 {
                     if (configData.ApplicationId != profileData.ApplicationId || configData.Type != profileData.Type) continue;
-                    if (bUpdateCurrentValue)
-                        configData.CurrentValue = profileData.CurrentValue;
-                    else
+                    configData.CurrentValue = profileData.CurrentValue;
+                    if (!bUpdateCurrentValue)
                         configData.ActiveValue = profileData.CurrentValue;
                 }
             }
@@ -89,6 +90,93 @@ namespace bralezo.DataStructure
             {
                 pProfileDatas.Add(new OverclockProfileData { Title = configData.Title, ApplicationId = configData.ApplicationId, Type = configData.Type, CurrentValue = configData.CurrentValue, IsEditable = configData.IsEditable });
             }
+        }
+
+        /// <summary>
+        /// An item as the user interface offers it: every value its ranges allow, as texts
+        /// (value / precision), and the indexes of the current, default and active
+        /// values among them.
+        /// </summary>
+        public void ToControlConfigData(ref TunningConfigData configData, ref ControlConfigData pControlConfigData)
+        {
+            List<uint> values = AllowedValues(configData);
+            pControlConfigData.Title = configData.Title;
+            pControlConfigData.Hint = configData.Hint;
+            pControlConfigData.ApplicationId = configData.ApplicationId;
+            pControlConfigData.Type = configData.Type;
+            pControlConfigData.IsEditable = configData.IsEditable;
+            pControlConfigData.Parameters.Clear();
+            foreach (uint value in values)
+            {
+                uint precision = PrecisionOf(configData, value);
+                pControlConfigData.Parameters.Add(((double)value / precision).ToString(CultureInfo.InvariantCulture));
+            }
+            pControlConfigData.DefaultIndex = values.IndexOf(configData.DefaultValue);
+            pControlConfigData.ActiveIndex = values.IndexOf(configData.ActiveValue);
+            pControlConfigData.CurrentIndex = values.IndexOf(configData.CurrentValue);
+        }
+
+        public void ToControlConfigData(ref List<TunningConfigData> pTunningConfigDatas, ref ControlConfigDataCollection pControlConfigDatas)
+        {
+            pControlConfigDatas.Clear();
+            foreach (TunningConfigData item in pTunningConfigDatas)
+            {
+                TunningConfigData configData = item;
+                ControlConfigData controlData = new ControlConfigData();
+                ToControlConfigData(ref configData, ref controlData);
+                pControlConfigDatas.Add(controlData);
+            }
+        }
+
+        /// <summary>
+        /// The values chosen in the user interface (the value at each item's CurrentIndex) as saved
+        /// items.
+        /// </summary>
+        public void ToSaveTunningConfigData(ref List<TunningConfigData> pTunningConfigDatas, ref ControlConfigDataCollection pControlConfigDatas, ref List<SaveTunningConfigData> pSaveTunningConfigDatas)
+        {
+            pSaveTunningConfigDatas.Clear();
+            foreach (TunningConfigData configData in pTunningConfigDatas)
+            {
+                foreach (ControlConfigData controlData in pControlConfigDatas)
+                {
+                    if (controlData.ApplicationId != configData.ApplicationId || controlData.Type != configData.Type) continue;
+                    List<uint> values = AllowedValues(configData);
+                    SaveTunningConfigData saveData = new SaveTunningConfigData();
+                    saveData.ApplicationId = configData.ApplicationId;
+                    saveData.Type = configData.Type;
+                    saveData.IsEditable = controlData.IsEditable;
+                    saveData.CurrentValue = (controlData.CurrentIndex >= 0 && controlData.CurrentIndex < values.Count) ? values[controlData.CurrentIndex] : configData.CurrentValue;
+                    pSaveTunningConfigDatas.Add(saveData);
+                    break;
+                }
+            }
+        }
+
+        private static List<uint> AllowedValues(TunningConfigData configData)
+        {
+            List<uint> values = new List<uint>();
+            foreach (TunningValueRange range in configData.ValueRanges)
+            {
+                if (range.Increment == 0)
+                {
+                    values.Add(range.BaseValue);
+                    continue;
+                }
+                for (ulong value = range.BaseValue; value <= range.MaximumValue; value += range.Increment)
+                {
+                    values.Add((uint)value);
+                }
+            }
+            return values;
+        }
+
+        private static uint PrecisionOf(TunningConfigData configData, uint value)
+        {
+            foreach (TunningValueRange range in configData.ValueRanges)
+            {
+                if (value >= range.BaseValue && value <= range.MaximumValue) return range.Precision == 0 ? 1 : range.Precision;
+            }
+            return 1;
         }
     }
 }
