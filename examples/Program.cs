@@ -18,8 +18,9 @@ namespace Examples
                 case "overclock": Overclock(); return 0;
                 case "etlib": Etlib(); return 0;
                 case "hwobj": HwObj(); return 0;
+                case "autogreen": AutoGreen(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock|etlib|hwobj");
+                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock|etlib|hwobj|autogreen");
                     return 1;
             }
         }
@@ -150,6 +151,27 @@ namespace Examples
         {
             HW_OBJ.Tune tune = new HW_OBJ.Tune();
             Console.WriteLine("Base clock {0} MHz, voltage tuner {1}", tune.Get_FSB(), tune.Get_Tuner_SUP());
+        }
+
+        /// <summary>
+        /// The auto-logon settings, the Bluetooth devices in reach, and the first device bound to
+        /// the user.
+        /// </summary>
+        private static void AutoGreen()
+        {
+            Norrano.AutoGreen.AutoGreenConfig config = new Norrano.AutoGreen.AutoGreenConfig();
+            uint scanTime = 0;
+            config.ReadDeviceScanTime(ref scanTime);
+            Console.WriteLine("User {0}, scan time {1} s, password on wake-up {2}", config.UserName, scanTime, config.IsEnableRequirePasswordOnWakeup());
+
+            Norrano.AutoGreen.BluetoothControl radio = new Norrano.AutoGreen.BluetoothControl();
+            radio.Init();
+            List<Norrano.AutoGreen.BluetoothDeviceInfo> devices = new List<Norrano.AutoGreen.BluetoothDeviceInfo>();
+            radio.GetDeviceInfos(ref devices);
+            foreach (Norrano.AutoGreen.BluetoothDeviceInfo device in devices)
+                Console.WriteLine("{0} {1}: paired {2}", device.Name, device.Address, device.Authenticated);
+            if (devices.Count > 0)
+                config.WriteBluetoothDeviceInfo(devices[0].Name, devices[0].Address);
         }
     }
 }

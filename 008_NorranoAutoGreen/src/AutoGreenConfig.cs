@@ -5,7 +5,7 @@ using System.DirectoryServices.AccountManagement;
 using System.IO;
 using Microsoft.Win32;
 using Norrano.AutoGreen;
-using Norrano.AutoGreen.WinRegistry;
+using Norrano.WinRegistry;
 
 namespace Norrano.AutoGreen
 {
@@ -901,7 +901,7 @@ namespace Norrano.AutoGreen
         /// </summary>
         private void UpdateRunOnceConfig(bool bEnable)
         {
-            SystemManagement.AppRunOnce appRunOnceMgr = new Norrano.AutoGreen.SystemManagement.AppRunOnce();
+            SystemManagement.AppRunOnce appRunOnceMgr = new Norrano.SystemManagement.AppRunOnce();
             string folderName = String.Empty;
             string fileName = String.Empty;
             string exeFullPath = String.Empty;

@@ -491,7 +491,8 @@ namespace Norrano.AutoGreen
             {
                 // getting the registry entry
                 rootKey     = RegistryKey.OpenBaseKey(hKey, RegistryView.Default);
-                subSubKey   = rootKey.CreateSubKey(subKey);
+                // Doubled separators stand for one, as the framework's registry reads them.
+                subSubKey   = rootKey.CreateSubKey(subKey.Replace("\\\\", "\\"));
 
                 // getting all value name under the subkey
                 String[] userNames = subSubKey.GetValueNames();

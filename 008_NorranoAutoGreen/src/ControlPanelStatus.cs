@@ -21,10 +21,9 @@ namespace Norrano.AutoGreen
         // to ensure WQL command runing properly, or you would find the specified path was not exist!
         private const string REG_WQL_HIV                = "HKEY_LOCAL_MACHINE";
         /// <summary>
-        /// This path differs from REG_PROJECT_ROOT_KEY, so the WQL event query watches a different
-        /// key from the one where the flag is written.
+        /// The key REG_PROJECT_ROOT_KEY names, where the flag is written.
         /// </summary>
-        private const string REG_WQL_PROJECT_ROOT_KEY   = "SOFTWARE\\\\NORRANO\\\\AutoGreen";
+        private const string REG_WQL_PROJECT_ROOT_KEY   = "SOFTWARE\\\\Norrano\\\\AppCenter\\\\ApInfo\\\\CloudStation\\\\AutoGreen";
         #endregion
 
         #region Constant Value Variable

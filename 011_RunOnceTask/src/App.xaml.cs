@@ -7,5 +7,15 @@ namespace RunOnceTask
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>
+        /// The main window's constructor starts the program and closes the window; the
+        /// application then ends.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            new MainWindow();
+            Shutdown();
+        }
     }
 }

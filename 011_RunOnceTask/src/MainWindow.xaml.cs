@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 
-using Norrano.AutoGreen.SystemManagement;
+using Norrano.SystemManagement;
 using System.Threading;
 using System.IO;
 using System.Reflection;

@@ -13,6 +13,8 @@ using System.Xml.Linq;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("System.Management")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("System.ServiceProcess")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("HwMonitorService")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("NativeBtSocket")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PowerCfg")]
 
 namespace Interop.gbtlib
 {

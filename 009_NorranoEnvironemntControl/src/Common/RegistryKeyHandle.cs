@@ -4,13 +4,14 @@ namespace Norrano.WinRegistry
 {
 	/// <summary>
 	/// Reads and writes values of a registry hive through its 32-bit view. Absent keys are created
-	/// on write; an absent value reads as 0 or an empty string.
+	/// on write; an absent value reads as 0 or an empty string. Doubled separators in a subkey name
+	/// stand for one, as the framework's registry reads them.
 	/// </summary>
 	public class RegistryKeyHandle
 	{
 		public bool IsSubkeyExist(RegistryHive hive, string subKey)
 		{
-			using (RegistryKey key = OpenBaseKey(hive).OpenSubKey(subKey))
+			using (RegistryKey key = OpenBaseKey(hive).OpenSubKey(Normalize(subKey)))
 			{
 				return key != null;
 			}
@@ -18,7 +19,7 @@ namespace Norrano.WinRegistry
 
 		public void CreateSubKey(RegistryHive hive, string subKey)
 		{
-			OpenBaseKey(hive).CreateSubKey(subKey).Close();
+			OpenBaseKey(hive).CreateSubKey(Normalize(subKey)).Close();
 		}
 
 		public bool IsValueNameExist(RegistryHive hive, string subKey, string valueName)
@@ -28,7 +29,7 @@ namespace Norrano.WinRegistry
 
 		public void DeleteValue(RegistryHive hive, string subKey, string valueName)
 		{
-			using (RegistryKey key = OpenBaseKey(hive).OpenSubKey(subKey, true))
+			using (RegistryKey key = OpenBaseKey(hive).OpenSubKey(Normalize(subKey), true))
 			{
 				if (key != null)
 				{
@@ -63,9 +64,14 @@ namespace Norrano.WinRegistry
 			return RegistryKey.OpenBaseKey(hive, RegistryView.Registry32);
 		}
 
+		private static string Normalize(string subKey)
+		{
+			return System.Text.RegularExpressions.Regex.Replace(subKey, @"\\+", @"\");
+		}
+
 		private static object ReadValue(RegistryHive hive, string subKey, string valueName)
 		{
-			using (RegistryKey key = OpenBaseKey(hive).OpenSubKey(subKey))
+			using (RegistryKey key = OpenBaseKey(hive).OpenSubKey(Normalize(subKey)))
 			{
 				return (key == null) ? null : key.GetValue(valueName);
 			}
@@ -73,7 +79,7 @@ namespace Norrano.WinRegistry
 
 		private static void WriteValue(RegistryHive hive, string subKey, string valueName, object value, RegistryValueKind kind)
 		{
-			using (RegistryKey key = OpenBaseKey(hive).CreateSubKey(subKey))
+			using (RegistryKey key = OpenBaseKey(hive).CreateSubKey(Normalize(subKey)))
 			{
 				key.SetValue(valueName, value, kind);
 			}
