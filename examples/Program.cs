@@ -19,8 +19,9 @@ namespace Examples
                 case "etlib": Etlib(); return 0;
                 case "hwobj": HwObj(); return 0;
                 case "autogreen": AutoGreen(); return 0;
+                case "hclib": HcLib(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock|etlib|hwobj|autogreen");
+                    Console.WriteLine("usage: Examples.exe ezflib|environment|bralezo|overclock|etlib|hwobj|autogreen|hclib");
                     return 1;
             }
         }
@@ -172,6 +173,23 @@ namespace Examples
                 Console.WriteLine("{0} {1}: paired {2}", device.Name, device.Address, device.Authenticated);
             if (devices.Count > 0)
                 config.WriteBluetoothDeviceInfo(devices[0].Name, devices[0].Address);
+        }
+
+        /// <summary>
+        /// The home-cloud server started: its share folder, web port, firewall rules and router
+        /// map, and a device bound through the login request that part 006 sends.
+        /// </summary>
+        private static void HcLib()
+        {
+            HCLIB.HC_CLass cloud = new HCLIB.HC_CLass();
+            string port = new NETWORK_LIB.MUT().Get_Web_Port(@"SOFTWARE\NORRANO\AppCenter\ApInfo\CloudStation\HOMECLOUD", "Web_Port", "0");
+            Console.WriteLine("Share folder {0}, web port {1}", cloud.SFolder, port);
+            cloud.Set_MAP();
+            cloud.SCAN_ROUTER();
+            foreach (string map in cloud.Map_str)
+                Console.WriteLine("Port map: {0}", map);
+            string reply = new System.Net.WebClient().DownloadString("http://127.0.0.1:" + port + "/Login.xml?Type=FB&FromDev=EXAMPLE");
+            Console.WriteLine("Login: {0}", reply);
         }
     }
 }

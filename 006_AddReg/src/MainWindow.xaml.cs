@@ -152,12 +152,12 @@ namespace AddReg
 
         /// <summary>
         /// Records the owner before notifying the cloud service, so the registry list is written
-        /// even if the HTTP call throws.
+        /// even if the service cannot be reached; the window closes either way.
         /// </summary>
         private void Yes_but_Click(object sender, RoutedEventArgs e)
         {
             Set_OEM_Key(Phone_ID, "Owner");
-            Create_Private_Folder_Http(Phone_ID);        
+            try { Create_Private_Folder_Http(Phone_ID); } catch (WebException) { }
             this.Close();
         }
 
@@ -212,9 +212,8 @@ namespace AddReg
             string[] S12;
             
             RegistryKey RK1;
-            // Unlike the other registry reads, this goes through Registry.LocalMachine, so it uses
-            // the process's own registry view.
-            RK1 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\NORRANO\AppCenter\ApInfo\CloudStation\HOMECLOUD", RegistryKeyPermissionCheck.ReadWriteSubTree);                        
+            // The 32-bit view, as for Web_Port in the same key.
+            RK1 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).CreateSubKey(@"SOFTWARE\NORRANO\AppCenter\ApInfo\CloudStation\HOMECLOUD", RegistryKeyPermissionCheck.ReadWriteSubTree);                        
 
             if (RK1.GetValue(Key_name) != null)
             {
