@@ -124,7 +124,7 @@ namespace CldStn
         public static string GetMultiLangStr(int id, string defStr)
         {
             // Reads the file from the start on every call and returns the first txt element whose
-            // id matches. If no element matches, this returns null rather than defStr.
+            // id matches, or defStr when none matches.
             XmlTextReader textReader = new XmlTextReader(multiLangXml);
             // No external entities or DTDs are fetched while reading.
             textReader.XmlResolver = null;
@@ -159,7 +159,7 @@ namespace CldStn
                 if (textReader != null) textReader.Close();               
             }
 
-            return str;
+            return str ?? defStr;
         }
 
         public static void GetMultiLangXmlFile(string lang)

@@ -31,14 +31,14 @@ namespace CldStn
             switch (icon_type)
             {
                 case IconType.ERR:                    
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Error.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Error.png"));
                     break;
                 case IconType.WARNING:                    
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Alert.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Alert.png"));
                     break;
                 // Any icon type other than ERR or WARNING shows the info icon.
                 default:                    
-                    img_Icon.Source = LoadImg(new Uri("pack://application:,,/Images/icon_Info.png"));
+                    img_Icon.Source = LoadImg(new Uri("pack://application:,,,/Images/icon_Info.png"));
                     break;
             }
 

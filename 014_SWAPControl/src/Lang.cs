@@ -26,7 +26,7 @@ namespace SWAP_Control
             }
             catch
             {
-                dictionary = Application.LoadComponent(new Uri("/SWAP_Control;component/eng.xaml", UriKind.Relative)) as ResourceDictionary;
+                dictionary = Application.LoadComponent(new Uri("/SWAP_Control;component/Lang/eng.xaml", UriKind.Relative)) as ResourceDictionary;
             }
             return dictionary;
         }

@@ -117,7 +117,7 @@ namespace SWAP_Control
             }
             catch (Exception ex)
             {
-                VAP_Obj.Write_to_Log(ex.Message);
+                VAP_Obj?.Write_to_Log(ex.Message);
                 But_Str_Start = "Start";
                 But_Str_Stop = "Stop";
             }
@@ -473,6 +473,9 @@ namespace SWAP_Control
                             Alert_dlg = new Window1(W4);
                             Alert_dlg.Owner = parentWindow;
                             Alert_dlg.ShowDialog();
+                            // The service is restarted only with the settings just applied.
+                            button1.Content = But_Str_Stop;
+                            Kill_Service(true);
                         }
                         else
                         {
@@ -481,10 +484,6 @@ namespace SWAP_Control
                             Alert_dlg.Owner = parentWindow;
                             Alert_dlg.ShowDialog();
                         }
-                        // Reached after either dialog, so the service is restarted whether or not
-                        // both adapters were selected.
-                        button1.Content = But_Str_Stop;
-                        Kill_Service(true);
                     }
                 }
             }

@@ -15,6 +15,7 @@ using System.Xml.Linq;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("HwMonitorService")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("NativeBtSocket")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PowerCfg")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VAP")]
 
 namespace Interop.gbtlib
 {
