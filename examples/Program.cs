@@ -88,8 +88,8 @@ namespace Examples
         }
 
         /// <summary>
-        /// Sensor readings from the firmware, the default alert limits, and the fan curves of the
-        /// standard preset.
+        /// Sensor readings from the firmware, the fan controls, and the standard preset curve on fan
+        /// control 0.
         /// </summary>
         private static void Bralezo()
         {
@@ -110,8 +110,8 @@ namespace Examples
         }
 
         /// <summary>
-        /// The overclock items of each type with their values, the processor, and one profile
-        /// written and applied.
+        /// The overclock items of each type with their values, the processor, and the profiles
+        /// recreated and one applied.
         /// </summary>
         private static void Overclock()
         {
@@ -176,8 +176,8 @@ namespace Examples
         }
 
         /// <summary>
-        /// The home-cloud server started: its share folder, web port, firewall rules and router
-        /// map, and a device bound through the login request that part 006 sends.
+        /// The home-cloud server started: its share folder, web port and router map, and a device
+        /// bound through the login request that part 006 sends.
         /// </summary>
         private static void HcLib()
         {

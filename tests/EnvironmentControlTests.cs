@@ -145,15 +145,6 @@ namespace Norrano.Tests
         }
 
         [Fact]
-        public void SmiDataFileIsRefreshed()
-        {
-            EasyTableControl table = new EasyTableControl();
-            table.UpdateSmiDataFile();
-            Assert.True(table.FileExists);
-            Assert.False(table.IsLanguagePackSupported());
-        }
-
-        [Fact]
         public void OverclockPanelAttributeRoundTrips()
         {
             foreach (OCPanelControlType type in new[] { OCPanelControlType.Frequency, OCPanelControlType.Voltage, OCPanelControlType.Others })

@@ -1,7 +1,7 @@
 namespace CldStn
 {
     /// <summary>
-    /// The cloud station's log; App keeps one for the whole program.
+    /// The cloud station's log: App keeps one, and nothing in this part writes to it yet.
     /// </summary>
     public class LogFile
     {

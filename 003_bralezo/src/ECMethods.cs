@@ -1,7 +1,7 @@
 namespace bralezo.ECMethods
 {
     /// <summary>
-    /// Calibration samples: two neighbouring samples under SECOND RPM apart count as settled.
+    /// Calibration samples: a drop of less than SECOND RPM from one sample to the next counts as settled.
     /// </summary>
     public enum FanSpeedSampleRPMDifference
     {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using bralezo.CPU;
 using System.Collections.ObjectModel;
-using Norrano.EnvironemntControl.Processor.Intel;
-using Norrano.EnvironemntControl.Processor.Amd;
 
 namespace bralezo
 {
@@ -14,8 +12,8 @@ namespace bralezo
     /// </summary>
     public class OverclockControlEx
     {
-        private IntelCPU m_intelCpuMgr;
-        private AmdCPU m_amdCpuMgr;
+        private bralezo.CPU.IntelCPU m_intelCpuMgr;
+        private bralezo.CPU.AmdCPU m_amdCpuMgr;
         private EasySetupTable m_easySetupMgr;
         private VoltageControl m_voltageMgr;
         private bralezo.CPU.IntelCpuVoltageHaswell m_cpuVoltageMgr;

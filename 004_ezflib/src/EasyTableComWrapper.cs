@@ -33,7 +33,7 @@ namespace ezflib
         }
 
         /// <summary>
-        /// True when a title file exists for the current language.
+        /// True when the $EZSETUP title file exists for the current language.
         /// </summary>
         public bool IsLanguagePackSupported()
         {

@@ -28,8 +28,6 @@ void *CreateInstance(void)
 
 void DisposeInstance(void *instance) { free(instance); }
 
-int32_t IsSupport(void *instance) { return instance != NULL; }
-
 int32_t GetInfo(void *instance, LIB_VERSION *version, uint8_t *clockCount)
 {
     if (!instance) return STATUS_INVALID_PARAMETERS;

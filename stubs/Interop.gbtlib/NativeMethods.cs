@@ -75,7 +75,7 @@ namespace Interop.gbtlib
         }
     }
 
-    /// <summary>Board queries (function 2 model, 16 BIOS version) answered by MbApi entries.</summary>
+    /// <summary>Board queries (function 2 model, 16 BIOS version) answered by MbApi entries (none in the default file).</summary>
     public static class NativeMbApi
     {
         public enum _Func_Inquire

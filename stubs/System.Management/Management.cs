@@ -85,11 +85,6 @@ namespace System.Management
             m_objects = (wmi == null) ? new List<ManagementObject>() : wmi.Elements(className).Select(e => new ManagementObject(e)).ToList();
         }
 
-        public int Count
-        {
-            get { return m_objects.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return m_objects.GetEnumerator();
@@ -155,8 +150,8 @@ namespace System.Management
     public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);
 
     /// <summary>
-    /// Answers a RegistryValueChangeEvent query (Hive, KeyPath, ValueName) by reading the value
-    /// once a second and raising EventArrived when it changes.
+    /// Answers a RegistryValueChangeEvent query (KeyPath and ValueName; the hive is always HKLM,
+    /// 32-bit view) by reading the value once a second and raising EventArrived when it changes.
     /// </summary>
     public class ManagementEventWatcher
     {

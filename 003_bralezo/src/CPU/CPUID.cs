@@ -11,7 +11,7 @@ namespace bralezo.CPU
 
     /// <summary>
     /// One CPUID leaf of the first processor, read when constructed (Opcode must be open); leaf 0
-    /// also names the maker.
+    /// names the maker.
     /// </summary>
     public class CPUID
     {
@@ -21,18 +21,10 @@ namespace bralezo.CPU
         {
             uint eax, ebx, ecx, edx;
             Opcode.CpuidTx((uint)leaf, 0, out eax, out ebx, out ecx, out edx, VAL_FIRST_PROCESSOR);
-            Eax = eax;
-            Ebx = ebx;
-            Ecx = ecx;
-            Edx = edx;
             // "AuthenticAMD": EBX "Auth", EDX "enti", ECX "cAMD".
             Vendor = (ebx == 0x68747541 && edx == 0x69746E65 && ecx == 0x444D4163) ? Vendor.AMD : Vendor.Intel;
         }
 
-        public uint Eax { get; private set; }
-        public uint Ebx { get; private set; }
-        public uint Ecx { get; private set; }
-        public uint Edx { get; private set; }
         public Vendor Vendor { get; private set; }
     }
 }

@@ -1,7 +1,7 @@
 namespace bralezo.Graphic
 {
     /// <summary>
-    /// Clock range of an integrated graphics core, in MHz.
+    /// Clock range of an integrated graphics core, as ratios (multiples of 50 MHz).
     /// </summary>
     public struct IXTELIO_GPU_CLOCK_RANGES
     {

@@ -152,6 +152,7 @@ namespace bralezo.Memory
                 throw;
             }
         }
+        public uint ChannelAddress { get { return m_mutualChannelAddress; } }
 
         #region Memory Methods
         private unsafe void RetrieveTimingTable(ref MemoryConfigCollectionEx pMemoryConfigs)

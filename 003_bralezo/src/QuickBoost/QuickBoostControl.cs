@@ -59,11 +59,6 @@ namespace bralezo.QuickBoost
             get { return m_bclkPresets != null; }
         }
 
-        public bool IsSupport
-        {
-            get { return IsSupported; }
-        }
-
         public QuickBoostLevels CurrentLevel
         {
             get
@@ -80,11 +75,6 @@ namespace bralezo.QuickBoost
         public void SetLevel(QuickBoostLevels level)
         {
             m_registryMgr.WriteDwordValue(RegistryHive.LocalMachine, REG_SUBKEY_EASYTUNE, REG_QB_CURRENT_LEVEL, (uint)level);
-        }
-
-        public void SetLevel(QUICK_BOOST_LEVEL level)
-        {
-            SetLevel((QuickBoostLevels)level);
         }
 
         /// <summary>
@@ -108,11 +98,6 @@ namespace bralezo.QuickBoost
                 bool bRebootSystem;
                 overclockMgr.SetData(OVERCLOCK_CONTROL_TYPE.Frequency, ref bclk, out bRebootSystem);
             }
-        }
-
-        public void SetLevel_RealTime(QUICK_BOOST_LEVEL level)
-        {
-            SetLevel_RealTime((QuickBoostLevels)level);
         }
 
         /// <summary>

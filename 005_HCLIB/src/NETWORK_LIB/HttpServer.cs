@@ -9,8 +9,8 @@ namespace NETWORK_LIB
 {
     /// <summary>
     /// The share-folder web server of the home cloud. It serves the files under Phy_Root_Folder on
-    /// the stored web port, at 127.0.0.1 and at each local address, and keeps one private folder per
-    /// owner and one public folder under Root_Folder_Rec. A device that is bound sends
+    /// the stored web port, at 127.0.0.1 and at each local address; it creates the private folder of
+    /// an owner and the public folder under Root_Folder_Rec. A device that is bound sends
     /// Login.xml?Type=FB&amp;FromDev=&lt;id&gt;, which creates its private folder.
     /// </summary>
     public class HttpServer

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -29,14 +28,10 @@ namespace Norrano.EnvironemntControl.HwMonitor
     }
 
     /// <summary>
-    /// Readings for binding, with a single Reset notification after bulk changes.
+    /// Readings for binding.
     /// </summary>
     public class HardwareMonitoredDataCollection : ObservableCollection<HardwareMonitoredData>
     {
-        public void UpdateCollection()
-        {
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-        }
     }
 
     /// <summary>

@@ -81,7 +81,7 @@ namespace Norrano.EnvironemntControl.Processor
         public string Revision { get { return string.Empty; } }
 
         /// <summary>
-        /// Package power limit (MSR 0x614 bits 0-14, in the units of MSR 0x606 bits 0-3).
+        /// Thermal design power (MSR 0x614 bits 0-14, in the units of MSR 0x606 bits 0-3).
         /// </summary>
         public string TDP
         {

@@ -18,7 +18,7 @@ namespace Norrano.EnvironemntControl.Sensor
         /// <summary>
         /// Tachometer pulses are counted against this clock: RPM = 1350000 / (2 × count).
         /// </summary>
-        protected const Single VAL_FAN_COUNT_CLOCK = 1350000F;
+        internal const Single VAL_FAN_COUNT_CLOCK = 1350000F;
         #endregion
 
         #region Properties
@@ -219,12 +219,20 @@ namespace Norrano.EnvironemntControl.Sensor
         public void GetTemperatureInputSelection(int fanControlIndex, ref FanTemperatureInput pTemperatureInput)
         {
             Boolean valid;
-            switch (ReadByte((Byte)m_pwmControlRegisters[fanControlIndex], out valid) & 0x03)
+            pTemperatureInput = ToTemperatureInput(ReadByte((Byte)m_pwmControlRegisters[fanControlIndex], out valid) & 0x03);
+        }
+
+        /// <summary>
+        /// Input code 0 system, 1 PCH, 2 processor.
+        /// </summary>
+        internal static FanTemperatureInput ToTemperatureInput(int inputCode)
+        {
+            switch (inputCode)
             {
-                case 0: pTemperatureInput = FanTemperatureInput.SYSTEM; break;
-                case 1: pTemperatureInput = FanTemperatureInput.PCH; break;
-                case 2: pTemperatureInput = FanTemperatureInput.CPU; break;
-                default: pTemperatureInput = FanTemperatureInput.Unknown; break;
+                case 0: return FanTemperatureInput.SYSTEM;
+                case 1: return FanTemperatureInput.PCH;
+                case 2: return FanTemperatureInput.CPU;
+                default: return FanTemperatureInput.Unknown;
             }
         }
 

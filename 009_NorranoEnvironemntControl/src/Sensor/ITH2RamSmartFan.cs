@@ -70,7 +70,7 @@ namespace Norrano.EnvironemntControl.Sensor
             for (int i = 0; i < FanTachometerCount; i++)
             {
                 int count = ReadByteEx(OFFSET_FAN_COUNT + 2 * i, out valid) | (ReadByteEx(OFFSET_FAN_COUNT + 2 * i + 1, out valid) << 8);
-                m_fanSpeeds.Add((count == 0 || count == 0xFFFF) ? 0 : 1350000F / (2 * count));
+                m_fanSpeeds.Add((count == 0 || count == 0xFFFF) ? 0 : IT87XX.VAL_FAN_COUNT_CLOCK / (2 * count));
                 m_temperatures.Add(ReadByteEx(OFFSET_TEMPERATURE + i, out valid));
             }
         }
@@ -139,13 +139,7 @@ namespace Norrano.EnvironemntControl.Sensor
         public void GetTemperatureInputSelection(int fanControlIndex, ref FanTemperatureInput pTemperatureInput)
         {
             Boolean valid;
-            switch (ReadByteEx(OFFSET_TEMPERATURE_INPUT + fanControlIndex, out valid))
-            {
-                case 0: pTemperatureInput = FanTemperatureInput.SYSTEM; break;
-                case 1: pTemperatureInput = FanTemperatureInput.PCH; break;
-                case 2: pTemperatureInput = FanTemperatureInput.CPU; break;
-                default: pTemperatureInput = FanTemperatureInput.Unknown; break;
-            }
+            pTemperatureInput = IT87XX.ToTemperatureInput(ReadByteEx(OFFSET_TEMPERATURE_INPUT + fanControlIndex, out valid));
         }
 
         public void SetCalibrationPwm(Byte startPwm)

@@ -17,6 +17,8 @@ namespace Norrano.EnvironemntControl.Sensor
         MHID_C003 = 49155,
         MHID_D001 = 53249,
         MHID_A003 = 40963,
+        MHID_A004 = 40964,
+        MHID_A005 = 40965,
         MHID_E001 = 57345,
         MHID_E002 = 57346,
         MHID_E003 = 57347,

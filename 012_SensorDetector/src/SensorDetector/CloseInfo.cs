@@ -10,7 +10,7 @@ namespace SensorDetector
     public class CloseInfo
     {
         private const string REG_SUBKEY_EASYTUNE = @"SOFTWARE\NORRANO\EasyTune";
-        private const string REG_WQL_SUBKEY_EASYTUNE = @"SOFTWARE\\Wow6432Node\\NORRANO\\EasyTune";
+        private const string REG_WQL_SUBKEY_EASYTUNE = @"SOFTWARE\\NORRANO\\EasyTune";
         private const string REG_CLOSE_NAME = "CloseStatus";
 
         public void GetCloseStatus(ref uint pCloseStatus)
@@ -19,7 +19,7 @@ namespace SensorDetector
         }
 
         /// <summary>
-        /// WMI watches the 64-bit view, where 32-bit values lie under Wow6432Node.
+        /// The key path as PreferencesControl writes it for the same key: backslashes doubled for WQL.
         /// </summary>
         public void GetWqlSyntaxForRegisterKeyPath(ref string pWqlSyntax)
         {

@@ -40,9 +40,10 @@ namespace SensorDetector
         /// </summary>
         public void Notify()
         {
+            // Shown first, so that its height is laid out from the content.
+            if (Visibility != Visibility.Visible) Show();
             Left = SystemParameters.WorkArea.Right - Width;
             Top = SystemParameters.WorkArea.Bottom - ActualHeight;
-            if (Visibility != Visibility.Visible) Show();
 
             DoubleAnimationUsingKeyFrames fade = new DoubleAnimationUsingKeyFrames();
             TimeSpan opened = TimeSpan.FromMilliseconds(OpeningMilliseconds);

@@ -84,7 +84,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
         #region Properties
         public ProcessorVendors ProcessorVendor { get; private set; }
         public uint HealthNumber { get; private set; }
-        public bool IsSupported { get { return m_fanMgr != null && m_fanMgr.IsSupported; } }
         public int FanCount { get { return m_fanMgr == null ? 0 : m_fanMgr.FanCount; } }
         public int TemperatureCount { get { return m_fanMgr == null ? 0 : m_fanMgr.TemperatureCount; } }
         public int FanControlCount { get { return m_fanMgr == null ? 0 : m_fanMgr.FanControlCount; } }
@@ -98,11 +97,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
             pFanSpeedDatas.Clear();
             if (m_fanMgr != null)
                 m_fanMgr.GetHardwareMonitorDatas(ref pTemperatureDatas, ref pFanSpeedDatas);
-        }
-
-        public void GetTemperature(int temperatureIndex, out float temperature)
-        {
-            Regulator.GetTemperature(temperatureIndex, out temperature);
         }
 
         public void GetTemperatureDisplayName(int temperatureIndex, out string displayName)
@@ -176,7 +170,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
 
         /// <summary>
         /// The control's curve as a smart configuration, with the fixed curve that goes with it
-        /// (full speed from 70 ℃ at the first stage's start PWM).
+        /// (starting at 70 ℃ and full speed from 71 ℃, at the first stage's start PWM).
         /// </summary>
         public void GetProtectValue(int fanCtrlIndex, ref SmartFanConfig pSmartFanConfig)
         {

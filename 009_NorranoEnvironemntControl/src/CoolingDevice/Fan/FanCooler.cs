@@ -17,8 +17,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
         /// </summary>
         protected const int VAL_MAX_IT87XXFINDER_RETRY_WAITTIME = 1000;
         /// <summary>
-        /// PWM rise that moves the full-speed temperature of an extended curve, and the rise of
-        /// each slope stage.
+        /// PWM rise that moves the full-speed temperature of an extended curve (VAL_SLOPE_STAGE_STEP
+        /// is the rise of each slope stage).
         /// </summary>
         protected const int VAL_DEFAULT_INCREASE_PWM_STEP = 51;
         protected const int VAL_SLOPE_STAGE_STEP = 4;

@@ -131,6 +131,8 @@ namespace Norrano.EnvironemntControl.HwMonitor.Intel.Temperature
                     break;
                 case MotherboardHealthIdentification.MHID_A001:
                 case MotherboardHealthIdentification.MHID_A003:
+                case MotherboardHealthIdentification.MHID_A004:
+                case MotherboardHealthIdentification.MHID_A005:
                     supported = false;
                     break;
                 default:
