@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using bralezo;
 using bralezo.Sensor;
@@ -130,18 +131,46 @@ namespace Norrano.Tests
             Assert.Equal(90, read.StartPWM);
             Assert.Equal(3f, read.Slope);
 
-            float speed;
-            fans.GetFanSpeed(0, out speed);
-            Assert.Equal(1500, Math.Round(speed));
-            string name;
-            fans.GetDisplayName(0, out name);
-            Assert.False(string.IsNullOrEmpty(name));
+            // The H2RAM fans come first, then the IT8620E's (index 5 is its third, 750 counts).
+            string[] names = { "CPU Fan", "CPU OPT", "System Fan 1", "System Fan 4" };
+            int[] indices = { 0, 1, 2, 5 }, rpms = { 1500, 1000, 800, 900 };
+            for (int i = 0; i < indices.Length; i++)
+            {
+                float speed;
+                fans.GetFanSpeed(indices[i], out speed);
+                string name;
+                fans.GetDisplayName(indices[i], out name);
+                Assert.Equal(names[i] + " " + rpms[i], name + " " + Math.Round(speed));
+            }
 
             fans.SetFanSpeedFixedMode(4, 100);
             fans.GetProtectValue(4, ref read);
             Assert.Equal(255, read.StartPWM);
             fans.SetCalibrationPwm(4, 40);
             fans.ResetCalibrationPwm();
+        }
+
+        [Fact]
+        public void ASandyBridgeProcessorGetsTheIT8620FansThroughTheOlderRegulator()
+        {
+            XElement leaf1 = Interop.gbtlib.Machine.Root.Elements("Cpuid").Single(e => (string)e.Attribute("leaf") == "1");
+            string signature = (string)leaf1.Attribute("eax");
+            leaf1.SetAttributeValue("eax", "0x000206A7");
+            try
+            {
+                FanControl fans = new FanControl();
+                float speed;
+                string name;
+                fans.GetFanSpeed(1, out speed);
+                fans.GetDisplayName(1, out name);
+                Assert.Equal("SYSTEM FAN 1099", name + " " + Math.Round(speed));
+                fans.GetDisplayName(0, out name);
+                Assert.Equal("CPU FAN", name);
+            }
+            finally
+            {
+                leaf1.SetAttributeValue("eax", signature);
+            }
         }
 
         [Fact]

@@ -442,8 +442,9 @@ namespace bralezo
         }
 
         /// <summary>
-        /// Fan indices are split by the H2RAM Fans count, not by its control register count. For
-        /// example, with 3 H2RAM fans, fan index 5 reads ITE fan 2.
+        /// Fan indices are split by the H2RAM Fans count, not by its control register count; both
+        /// wrappers read their fans when they are made. For example, with 3 H2RAM fans, fan index 5
+        /// reads ITE fan 2.
         /// </summary>
         public override void GetFanSpeed(int fanIndex, out float fanSpeed)
         {

@@ -16,6 +16,7 @@ using System.Xml.Linq;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("NativeBtSocket")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PowerCfg")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VAP")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
 
 namespace Interop.gbtlib
 {

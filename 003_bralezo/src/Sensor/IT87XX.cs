@@ -50,7 +50,7 @@ namespace bralezo.Sensor
     /// <summary>
     /// The environment controller of a primary Super I/O, driven through the chip drivers of
     /// Norrano.EnvironemntControl (IT8620 and IT8728 layouts); Fans holds one speed a tachometer,
-    /// null for a disabled one.
+    /// null for a disabled one, read when the wrapper is made and again on each Update.
     /// </summary>
     class IT87XX
     {
@@ -64,7 +64,7 @@ namespace bralezo.Sensor
                 case Chip.IT8728F: m_chip = new IT8728(NecChip.IT8728F, environmentControllerAddress, gpioAddress, version); break;
                 default: throw new NotSupportedException();
             }
-            Fans = new float?[0];
+            Update();
         }
 
         public int MaxFanControlRegister { get { return m_chip.FanControlRegisterCount; } }
@@ -108,7 +108,7 @@ namespace bralezo.Sensor
             if (chip != Chip.IT8790F) throw new NotSupportedException();
             m_controller = new ITH2RamSmartFan(NecChip.IT8790F, environmentControllerAddress, gpioAddress, h2ramAddressBits, version);
             if (!m_controller.Supported) throw new NotSupportedException();
-            Fans = new float?[0];
+            Update();
         }
 
         public int MaxFanControlRegister { get { return m_controller.FanControlRegisterCount; } }
