@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using bralezo;
@@ -47,7 +49,14 @@ namespace Norrano.Tests
             Assert.Equal("Core Clock", Read(overclock, OVERCLOCK_CONTROL_TYPE.Graphic).First().Title);
             Assert.Contains(Read(overclock, OVERCLOCK_CONTROL_TYPE.Frequency), i => i.ApplicationId == 9 && i.CurrentValue == 1600);
 
+            // The core voltage goes through the processor's overclocking mailbox (1/1024 V).
             bool reboot;
+            List<SaveTunningConfigData> vcore = Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Where(i => i.ApplicationId == 0x1100).Select(i => Save(i, 1250)).ToList();
+            overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref vcore, out reboot);
+            Assert.Equal(1250u, Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Single(i => i.ApplicationId == 0x1100).CurrentValue);
+            vcore[0].CurrentValue = 1229;
+            overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref vcore, out reboot);
+
             List<SaveTunningConfigData> graphic = Read(overclock, OVERCLOCK_CONTROL_TYPE.Graphic).Take(1).Select(i => Save(i, 1000)).ToList();
             overclock.SetData(OVERCLOCK_CONTROL_TYPE.Graphic, ref graphic, out reboot);
             Assert.Equal(1000u, Read(overclock, OVERCLOCK_CONTROL_TYPE.Graphic).First().CurrentValue);
@@ -58,6 +67,15 @@ namespace Norrano.Tests
             Assert.Contains(Read(overclock, OVERCLOCK_CONTROL_TYPE.Frequency), i => i.ApplicationId == 9 && i.CurrentValue == 1333);
             frequency[0].CurrentValue = 1600;
             overclock.SetData(OVERCLOCK_CONTROL_TYPE.Frequency, ref frequency, out reboot);
+        }
+
+        [Fact]
+        public void ProcessorRatioRangeRunsFromTheMinimumOperatingRatioToTheModeMaximum()
+        {
+            uint ratio = 0;
+            CpuRatioRange range = new CpuRatioRange();
+            new OverclockControl().GetProcessorRatio(ref ratio, ref range);
+            Assert.Equal("35 8..64", ratio + " " + range.RatioMin + ".." + range.RatioMax);
         }
 
         [Fact]
@@ -110,13 +128,36 @@ namespace Norrano.Tests
         }
 
         [Fact]
+        public void TheBaselineRecordedByOneProcessIsThereForTheNext()
+        {
+            using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                hklm.DeleteSubKeyTree(@"SOFTWARE\NORRANO\EasyTune", false);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples.exe") + "\" overclock");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000));
+                Assert.Equal(0, process.ExitCode);
+            }
+
+            // 003 records the baseline, 009 the processor's name, in the same key.
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(@"SOFTWARE\NORRANO\EasyTune"))
+            {
+                Assert.Equal(0x306C3, key.GetValue("ProcessorSignature"));
+                Assert.Equal("Haswell", key.GetValue("CPU_NAME"));
+            }
+        }
+
+        [Fact]
         public void MemoryVoltageRisesWithABaseClockChange()
         {
             OverclockControl overclock = new OverclockControl();
             List<SaveTunningConfigData> frequency = Read(overclock, OVERCLOCK_CONTROL_TYPE.Frequency).Select(i => Save(i, i.CurrentValue)).ToList();
             Assert.False(overclock.IsRequireIncreaseDdrVoltage(ref frequency));
 
-            List<SaveTunningConfigData> voltage = new List<SaveTunningConfigData> { new SaveTunningConfigData { ApplicationId = 15, Type = TunningConfigDataType.OC_Voltage, CurrentValue = 1500, IsEditable = true } };
+            List<SaveTunningConfigData> voltage = new List<SaveTunningConfigData> { new SaveTunningConfigData { ApplicationId = 15, Type = TunningConfigDataType.OC_Voltage, CurrentValue = 150000, IsEditable = true } };
             List<SaveTunningConfigData> cores = new List<SaveTunningConfigData>(), graphic = new List<SaveTunningConfigData>();
             List<SaveTunningConfigData> raisedClock = new List<SaveTunningConfigData> { new SaveTunningConfigData { ApplicationId = 1, Type = TunningConfigDataType.OC_Frequency, CurrentValue = 10500, IsEditable = true } };
             new OverclockRegulatorIntelHaswell().AnalyzeConfig(ref voltage, ref cores, ref raisedClock, ref graphic);

@@ -4,7 +4,6 @@
  * 90 to 115 MHz; frequencies are in Hz (MHz x 1000000). State lives for the process.
  */
 #include <stdint.h>
-#include <stdlib.h>
 
 enum { STATUS_SUCCESS = 0, STATUS_INVALID_PARAMETERS = 1, STATUS_OUT_OF_RANGE = 2 };
 
@@ -15,18 +14,15 @@ typedef struct {
     uint16_t usageMask;
 } CLOCK_RANGES;
 typedef struct { int32_t dmiPegRatio; uint32_t frequency; int32_t sscMode; uint8_t sscPercent; } CLOCK_SETTINGS;
-typedef struct { uint32_t frequency; } CLOCK_MANAGER;
 
-static const uint32_t DEFAULT_FREQUENCY = 100000000u, MIN_FREQUENCY = 90000000u, MAX_FREQUENCY = 115000000u;
+enum { DEFAULT_FREQUENCY = 100000000, MIN_FREQUENCY = 90000000, MAX_FREQUENCY = 115000000 };
 
-void *CreateInstance(void)
-{
-    CLOCK_MANAGER *manager = malloc(sizeof *manager);
-    if (manager) manager->frequency = DEFAULT_FREQUENCY;
-    return manager;
-}
+/* The one clock generator: every instance is a handle to it. */
+static uint32_t s_frequency = DEFAULT_FREQUENCY;
 
-void DisposeInstance(void *instance) { free(instance); }
+void *CreateInstance(void) { return &s_frequency; }
+
+void DisposeInstance(void *instance) { (void)instance; }
 
 int32_t GetInfo(void *instance, LIB_VERSION *version, uint8_t *clockCount)
 {
@@ -40,7 +36,7 @@ int32_t GetInfo(void *instance, LIB_VERSION *version, uint8_t *clockCount)
 int32_t GetBclkFrequency(void *instance, uint32_t *frequency)
 {
     if (!instance) return STATUS_INVALID_PARAMETERS;
-    *frequency = ((CLOCK_MANAGER *)instance)->frequency;
+    *frequency = s_frequency;
     return STATUS_SUCCESS;
 }
 
@@ -48,7 +44,7 @@ int32_t SetBclkFrequency(void *instance, uint32_t frequency)
 {
     if (!instance) return STATUS_INVALID_PARAMETERS;
     if (frequency < MIN_FREQUENCY || frequency > MAX_FREQUENCY) return STATUS_OUT_OF_RANGE;
-    ((CLOCK_MANAGER *)instance)->frequency = frequency;
+    s_frequency = frequency;
     return STATUS_SUCCESS;
 }
 

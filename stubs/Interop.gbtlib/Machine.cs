@@ -31,6 +31,7 @@ namespace Interop.gbtlib
         static readonly Dictionary<ushort, byte> s_ports = new Dictionary<ushort, byte>();
         static readonly Dictionary<ushort, IndexDataPair> s_pairs = new Dictionary<ushort, IndexDataPair>();
         static readonly Dictionary<uint, byte[]> s_pci = new Dictionary<uint, byte[]>();
+        static readonly Dictionary<ulong, ulong> s_mailboxDomains = new Dictionary<ulong, ulong>();
         static uint s_pciAddress;
 
         class IndexDataPair
@@ -71,6 +72,10 @@ namespace Interop.gbtlib
                 WriteMemory(Number(e, "address"), Fields(e));
             foreach (XElement e in root.Elements("Msr"))
                 s_msrs[(uint)Number(e, "index")] = (ulong)Number(e, "value");
+            s_mailboxDomains.Clear();
+            foreach (XElement e in root.Elements("MailboxDomain"))
+                s_mailboxDomains[(ulong)Number(e, "id")] = ((ulong)Number(e, "ratio") & 0xFF) | (((ulong)Number(e, "target") & 0x7FF) << 8)
+                    | (((ulong)Number(e, "mode") & 1) << 20) | (((ulong)Number(e, "offset") & 0x7FF) << 21);
             foreach (XElement e in root.Elements("Port"))
                 s_ports[(ushort)Number(e, "address")] = (byte)Number(e, "value");
             foreach (XElement e in root.Elements("IndexData"))
@@ -245,8 +250,27 @@ namespace Interop.gbtlib
         public static bool WriteMsr(uint index, ulong value)
         {
             object _ = Root;
+            if (index == 0x150 && (value >> 63) != 0)
+                value = AnswerMailbox(value);
             s_msrs[index] = value;
             return true;
+        }
+
+        /// <summary>
+        /// The overclocking mailbox (MSR 0x150) answers a command at once. Per domain (bits 40-47)
+        /// it keeps the ratio, voltage target, target mode and offset (bits 0-31): command 0x10
+        /// (bits 32-39) reads them, 0x11 stores them. The reply has the run bit (63) clear and
+        /// completion code 0.
+        /// </summary>
+        static ulong AnswerMailbox(ulong request)
+        {
+            ulong domain = (request >> 40) & 0xFF, data = request & 0xFFFFFFFF;
+            ulong command = (request >> 32) & 0xFF;
+            if (command == 0x10)
+                s_mailboxDomains.TryGetValue(domain, out data);
+            else if (command == 0x11)
+                s_mailboxDomains[domain] = data;
+            return data | (domain << 40);
         }
         #endregion
     }

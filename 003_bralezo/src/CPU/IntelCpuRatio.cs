@@ -234,9 +234,9 @@ namespace bralezo.CPU
         }
 
         /// <summary>
-        /// Returns the live ratio plus the allowed range. The minimum and maximum are rewritten
-        /// after the mode branch from the platform-info and flex registers, so those later reads
-        /// win.
+        /// Returns the live ratio plus the allowed range. After the mode branch the minimum is
+        /// rewritten from the platform-info register, and the flex register sets the maximum to 80
+        /// or raises it by FlexRatio.
         /// </summary>
         protected virtual void RetrieveTurboRatioLimitMsr(ref uint pRatioValue, ref CpuRatioRange pRatioRange)
         {
@@ -334,14 +334,11 @@ namespace bralezo.CPU
                     }
                     else if (nFlexLock == 0)
                     {
-                        // turboLimit holds the last byte read by the loop, which is the zero that
-                        // ended it unless all 8 bytes were non-zero. In the non-0xff branch it
-                        // stays 0.
-                        pRatioRange.RatioMax = turboLimit;
+                        // The maximum found by the mode branch above stays.
                     }
                     else
                     {
-                        pRatioRange.RatioMax = turboLimit + FlexRatio;
+                        pRatioRange.RatioMax += FlexRatio;
                     }
 
 

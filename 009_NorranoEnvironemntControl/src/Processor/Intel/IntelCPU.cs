@@ -7,7 +7,7 @@ namespace Norrano.EnvironemntControl.Processor.Intel{
 
     public class IntelCPU : GenericCPU
     {
-        const string REG_EASYTUNE_KEY = @"SOFTWARE\\Norrano\\EasyTune";
+        const string REG_EASYTUNE_KEY = @"SOFTWARE\Norrano\EasyTune";
         const string REG_CPU_NAME = "CPU_NAME";
         /// <summary>
         /// Opens Opcode, reads the signature and writes the detected name to the registry, then
