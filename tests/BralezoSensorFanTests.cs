@@ -66,14 +66,26 @@ namespace Norrano.Tests
             }
         }
 
+        /// <summary>
+        /// Starts the firmware source from the program's folder, where the build puts the health
+        /// titles.
+        /// </summary>
+        private void InitializeSmiBesideTheProgram(HardwareMonitorControl monitor)
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            monitor.Initialize(HW_MONITOR_SOURCE_TYPE.SMI);
+            Directory.SetCurrentDirectory(m_folder.Path);
+        }
+
         [Fact]
         public void ReadingsComeFromTheFirmwareAndFromTheSavedFile()
         {
             HardwareMonitorControl monitor = new HardwareMonitorControl();
-            monitor.Initialize(HW_MONITOR_SOURCE_TYPE.SMI);
+            InitializeSmiBesideTheProgram(monitor);
             HwMonitoredDataCollection readings = new HwMonitoredDataCollection();
             monitor.GetCurrentMonitoredData(ref readings);
             Assert.Contains(readings, r => r.Type == SENSOR_TYPE.Temperature && r.Value == 45);
+            Assert.Equal(new[] { "CPU Vcore", "CPU", "SYSTEM", "CPU Fan", "System Fan 1" }, readings.Select(r => r.Title));
 
             monitor.SaveXML(Path.Combine(m_folder.Path, "SensorData.xml"), ref readings);
             string xmlText;
@@ -93,12 +105,9 @@ namespace Norrano.Tests
         [Fact]
         public void AlertSettingsAreMadeSavedAndRenewed()
         {
-            Directory.CreateDirectory(Path.Combine("Language", "eng"));
-            File.WriteAllText(Path.Combine("Language", "eng", (Environment.Is64BitOperatingSystem ? "x64" : "x86") + "EasyHealth16.xml"),
-                "<DeviceStrings><DeviceString Index=\"20\" Name=\"CPU Fan\" /><DeviceString Index=\"21\" Name=\"System Fan\" /></DeviceStrings>");
             HardwareMonitorControl monitor = new HardwareMonitorControl();
             File.Delete(monitor.SystemAlertConfigFilePath);
-            monitor.Initialize(HW_MONITOR_SOURCE_TYPE.SMI);
+            InitializeSmiBesideTheProgram(monitor);
             int cycle = 0;
             List<SystemAlertDataConfig> fans = new List<SystemAlertDataConfig>(), temperatures = new List<SystemAlertDataConfig>();
             monitor.LoadAlertDefaultConfig(ref cycle, ref fans, ref temperatures);

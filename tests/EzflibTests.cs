@@ -124,7 +124,6 @@ namespace Norrano.Tests
             Assert.Equal(string.Empty, title);
 
             WriteLanguagePack("EasySetup32.xml", "<DeviceString Index=\"2\" Name=\"CPU Clock Ratio\" />");
-            WriteLanguagePack("EasyHealth16.xml", "<DeviceString Index=\"9\" Name=\"CPU Temperature\" />");
             EasySetupComWrapper setup = new EasySetupComWrapper();
 
             Assert.True(setup.LanguagePackSupported);
@@ -133,8 +132,6 @@ namespace Norrano.Tests
             Assert.Equal("CPU Clock Ratio", title);
             setup.GetTitle(9, out title);
             Assert.Equal("9", title);
-            new EasyHealthComWrapper().GetTitle(9, out title);
-            Assert.Equal("CPU Temperature", title);
             new EasyHealthComWrapper(false).GetTitle(9, out title);
             Assert.Equal("9", title);
         }

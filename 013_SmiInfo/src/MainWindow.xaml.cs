@@ -335,6 +335,8 @@ namespace SmiInfo
 
         private void AdjustVoltageForPentiumK(QuickBoostLevels pLevel)
         {
+            bool bRebootSystem;
+
             // Off, Level1 and Level2 leave the voltages untouched.
             if (pLevel == QuickBoostLevels.Off ||
             pLevel == QuickBoostLevels.Level1 ||
@@ -408,7 +410,7 @@ namespace SmiInfo
 
                 // The first set is written before the loop below changes the same collection
                 // again. The second write carries the flipped editable flags.
-                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bRebootSystem);
                 #endregion
 
                 #region get data for special voltages
@@ -444,7 +446,7 @@ namespace SmiInfo
                 }
                 #endregion
 
-                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bRebootSystem);
 
 
             }
@@ -662,6 +664,8 @@ namespace SmiInfo
         }
         private void AutoAdjustQuickBoost_Voltage(QuickBoostLevels pLevel)
         {
+            bool bRebootSystem;
+
             // Only Level1 returns early here. Off and Level2 still run both writes, with 4352 set
             // to index 0.
             if (pLevel == QuickBoostLevels.Level1)
@@ -724,7 +728,7 @@ namespace SmiInfo
                     return;
                 }
 
-                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bRebootSystem);
 
                 #endregion
 
@@ -768,7 +772,7 @@ namespace SmiInfo
                     return;
                 }
 
-                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bool _);
+                m_ocMgr.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref saveTunningConfigDataList, out bRebootSystem);
                 #endregion
 
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
@@ -17,8 +18,8 @@ namespace SensorDetector
             m_singleInstance = new Mutex(true, "Norrano.SensorDetector", out bCreatedNew);
             if (!bCreatedNew)
             {
-                Shutdown();
-                return;
+                // Shutdown would still let WPF open the StartupUri window.
+                Environment.Exit(0);
             }
             base.OnStartup(e);
         }

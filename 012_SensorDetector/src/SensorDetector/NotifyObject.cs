@@ -21,6 +21,14 @@ namespace SensorDetector
 
         public string Title { get; set; }
         public string Message { get; set; }
+
+        /// <summary>
+        /// The line the alert list shows: the sensor, then the warning.
+        /// </summary>
+        public override string ToString()
+        {
+            return Title + ": " + Message;
+        }
     }
 
     public class NotifyObjectCollection : ObservableCollection<NotifyObject>

@@ -21,9 +21,8 @@ namespace SensorDetector
             ShowInTaskbar = false;
             Topmost = true;
             Title = "Warning";
-            ItemsControl list = new ItemsControl { ItemsSource = m_notifyContent, Margin = new Thickness(8) };
-            list.DisplayMemberPath = "Message";
-            Content = list;
+            // Each warning shows as its NotifyObject.ToString(): the sensor's title and the message.
+            Content = new ItemsControl { ItemsSource = m_notifyContent, Margin = new Thickness(8) };
         }
 
         public int OpeningMilliseconds { get; set; }
