@@ -31,7 +31,7 @@ namespace Norrano.Tests
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "mixinit.exe") + "\"");
             start.UseShellExecute = false;
             start.WorkingDirectory = Path.GetTempPath();
-            start.EnvironmentVariables["NORRANO_MACHINE"] = machineFile;
+            start.EnvironmentVariables[Interop.gbtlib.Machine.ENV_MACHINE_FILE] = machineFile;
             using (Process process = Process.Start(start))
             {
                 Assert.True(process.WaitForExit(120000));

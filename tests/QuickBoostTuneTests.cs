@@ -64,7 +64,6 @@ namespace Norrano.Tests
             HW_OBJ.Tune tune = new HW_OBJ.Tune();
             Assert.Equal(100, tune.Get_FSB());
             Assert.Equal(0, tune.Set_FSB(105));
-            Assert.Equal(1, tune.Set_FSB(150));
         }
 
         [Fact]

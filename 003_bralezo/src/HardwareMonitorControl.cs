@@ -109,8 +109,8 @@ namespace bralezo
 
         /// <summary>
         /// Copies live readings into existing configs by matching Title within the same sensor
-        /// type; configs with no matching sensor keep their old CurrentValue, and if two sensors
-        /// share a title the last one wins.
+        /// type; configs with no matching sensor keep their old CurrentLimitValue, and if two
+        /// sensors share a title the last one wins.
         /// </summary>
         public void RenewSensorDataInAlertConfig(ref List<SystemAlertDataConfig> pFanAlertConfigs, ref List<SystemAlertDataConfig> pTemperatureAlertConfigs)
         {

@@ -2054,8 +2054,6 @@ namespace bralezo
 
     #region Simple overclock interface
     private const string REG_AUTO_QUICK_BOOST = "AutoQuickBoost";
-    private const uint MSR_PLATFORM_INFO = 0xCE;
-    private const ulong VAL_PROGRAMMABLE_RATIO_LIMIT = 1UL << 28;
 
     /// <summary>
     /// True once the processor's managers are made (an Intel processor).
@@ -2080,16 +2078,15 @@ namespace bralezo
     }
 
     /// <summary>
-    /// A Pentium whose ratio limits are programmable (MSR_PLATFORM_INFO bit 28): an unlocked one.
+    /// A Pentium whose ratio limits are programmable (platform-info bit 28, the ratio manager's
+    /// TurboModeSupport): an unlocked one.
     /// </summary>
     public bool IsPentiumK
     {
       get
       {
-        ulong platformInfo = 0;
         if (m_intelCpuMgr == null || m_intelCpuMgr.Name.IndexOf("Pentium", StringComparison.OrdinalIgnoreCase) < 0) return false;
-        Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_PLATFORM_INFO, out platformInfo);
-        return (platformInfo & VAL_PROGRAMMABLE_RATIO_LIMIT) != 0;
+        return ((IntelCpuRatio)m_cpuRatioMgr).TurboModeSupport;
       }
     }
 

@@ -95,6 +95,21 @@ namespace ezflib
             return nCmdIndex == 0;
         }
 
+        /// <summary>
+        /// Copies the table from physical memory into m_dataBuffer; false when it cannot be mapped.
+        /// </summary>
+        protected bool RetrieveDataBuffer()
+        {
+            ulong mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(m_bufferPhysicalAddress, (ulong)m_headerParser.Length);
+            if (0 == mappedLinearAddr)
+            {
+                return false;
+            }
+            MarshalCopyRawData(mappedLinearAddr, m_dataBuffer, m_headerParser.Length);
+            Interop.gbtlib.NativeYccMethods.UnMapMemEx(mappedLinearAddr);
+            return true;
+        }
+
         protected unsafe void MarshalCopyRawData(ulong mapmemPhysicalAddress, byte[] destination, int length)
         {
             Marshal.Copy(new IntPtr((byte*)mapmemPhysicalAddress), destination, 0, length);

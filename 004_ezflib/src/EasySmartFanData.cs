@@ -49,7 +49,7 @@ namespace ezflib
         public void GetCurrentValue(ulong ulDeviceIndex, ref EasySmartDeviceDescription pVal)
         {
             if (ulDeviceIndex >= m_headerParser.DeviceDescriptorCount) { throw new IndexOutOfRangeException(); }
-            RetrieveDataBuffer();
+            RetrieveTable();
 
             int position = 32 + 16 * (int)ulDeviceIndex;
             pVal.StringTokenId = BitConverter.ToUInt64(m_dataBuffer, position);
@@ -77,18 +77,14 @@ namespace ezflib
         /// </summary>
         public void GetGroupNumber(out uint pGroupNumber)
         {
-            RetrieveDataBuffer();
+            RetrieveTable();
             pGroupNumber = BitConverter.ToUInt32(m_dataBuffer, 12);
         }
 
-        private void RetrieveDataBuffer()
+        private void RetrieveTable()
         {
             if (!m_headerParser.Supported) { throw new NotSupportedException(); }
-
-            ulong mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(m_bufferPhysicalAddress, (ulong)m_headerParser.Length);
-            if (mappedLinearAddr == 0) { throw new InvalidOperationException(); }
-            MarshalCopyRawData(mappedLinearAddr, m_dataBuffer, m_headerParser.Length);
-            Interop.gbtlib.NativeYccMethods.UnMapMemEx(mappedLinearAddr);
+            if (!RetrieveDataBuffer()) { throw new InvalidOperationException(); }
         }
 
         #region Private Utilities

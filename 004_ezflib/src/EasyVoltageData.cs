@@ -60,13 +60,10 @@ namespace ezflib
                 return;
             }
 
-            ulong mappedLinearAddr = Interop.gbtlib.NativeYccMethods.MapMemEx(m_bufferPhysicalAddress, (ulong)m_headerParser.Length);
-            if (0 == mappedLinearAddr)
+            if (!RetrieveDataBuffer())
             {
                 return;
             }
-            MarshalCopyRawData(mappedLinearAddr, m_dataBuffer, m_headerParser.Length);
-            Interop.gbtlib.NativeYccMethods.UnMapMemEx(mappedLinearAddr);
 
             using (BinaryReader reader = new BinaryReader(new MemoryStream(m_dataBuffer), Encoding.ASCII))
             {

@@ -33,8 +33,8 @@ namespace HW_OBJ
         {
             if (m_quickBoostMgr.IsSupported)
             {
-                // LEVEL_TWO and LEVEL_THREE both read back as 1, so a level of 0 set by Set_QBLV
-                // (LEVEL_TWO) is reported as 1, and the read does not round-trip.
+                // Level2 and Level3 both read back as 1, so a level of 0 set by Set_QBLV
+                // (Level2) is reported as 1, and the read does not round-trip.
                 if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level2) return 1; //快2級 1
                 if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level3) return 1;//快3級 1
                 if (m_quickBoostMgr.CurrentLevel == QuickBoostLevels.Level4) return 2;//快4級 2
@@ -45,7 +45,7 @@ namespace HW_OBJ
             return 0;//回復預設值 0
         }
         /// <summary>
-        /// Maps 0..3 to LEVEL_TWO..LEVEL_FIVE; any other value, or an unsupported controller,
+        /// Maps 0..3 to Level2..Level5; any other value, or an unsupported controller,
         /// leaves the level unchanged without reporting it.
         /// </summary>
         public void Set_QBLV(int LV)//設定QB Level

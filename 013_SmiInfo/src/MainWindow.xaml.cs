@@ -311,7 +311,6 @@ namespace SmiInfo
                     List<SaveTunningConfigData> iot = new List<SaveTunningConfigData>();
                     List<SaveTunningConfigData> memory = new List<SaveTunningConfigData>();
                     List<SaveTunningConfigData> voltage = new List<SaveTunningConfigData>();
-                    List<SaveTunningConfigData> ocmode = new List<SaveTunningConfigData>();
 
                     bool isQB = false;
                     m_overclockMgr.ReadDataFromProfile(strProfilePath,

@@ -76,8 +76,6 @@ namespace Interop.gbtlib
             foreach (XElement e in root.Elements("MailboxDomain"))
                 s_mailboxDomains[(ulong)Number(e, "id")] = ((ulong)Number(e, "ratio") & 0xFF) | (((ulong)Number(e, "target") & 0x7FF) << 8)
                     | (((ulong)Number(e, "mode") & 1) << 20) | (((ulong)Number(e, "offset") & 0x7FF) << 21);
-            foreach (XElement e in root.Elements("Port"))
-                s_ports[(ushort)Number(e, "address")] = (byte)Number(e, "value");
             foreach (XElement e in root.Elements("IndexData"))
             {
                 IndexDataPair pair = new IndexDataPair();

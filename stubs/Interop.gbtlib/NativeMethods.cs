@@ -17,7 +17,7 @@ namespace Interop.gbtlib
         public static byte gb_inp(ushort port) { return Machine.InByte(port); }
         public static void gb_outp(ushort port, byte value) { Machine.OutByte(port, value); }
         public static uint gb_inpd(uint port) { return Machine.InDword((ushort)port); }
-        public static void gb_outpd(uint port, uint value) { Machine.OutDword((ushort)port, value); }
+        public static void gb_outpd(uint port, ulong value) { Machine.OutDword((ushort)port, (uint)value); }
 
         public static bool ReadMSR(uint index, out ulong value) { return Machine.ReadMsr(index, out value); }
         public static bool WriteMSR(uint index, ref ulong value) { return Machine.WriteMsr(index, value); }
@@ -85,6 +85,11 @@ namespace Interop.gbtlib
         }
 
         public static int GBFunc(int function, int index, string input, StringBuilder answer)
+        {
+            return Answer("MbApi", function, index, answer);
+        }
+
+        public static int GBFunc(int function, int index, StringBuilder input, StringBuilder answer)
         {
             return Answer("MbApi", function, index, answer);
         }

@@ -30,7 +30,6 @@ namespace bralezo.QuickBoost
     {
         internal const string REG_SUBKEY_EASYTUNE = @"SOFTWARE\NORRANO\EasyTune";
         internal const string REG_QB_CURRENT_LEVEL = "QBCurrentLevel";
-        private const byte APPID_CPU_BCLK = 1;
 
         private readonly OverclockControl m_overclockMgr;
         private readonly QuickBoostIntelBclk m_bclkPresets;
@@ -86,18 +85,14 @@ namespace bralezo.QuickBoost
             SetLevel(level);
 
             OverclockControl overclockMgr = m_overclockMgr ?? new OverclockControl();
-            List<TunningConfigData> frequencies = new List<TunningConfigData>();
-            overclockMgr.GetData(OVERCLOCK_CONTROL_TYPE.Frequency, ref frequencies);
-            foreach (TunningConfigData item in frequencies)
+            TunningConfigData item = null;
+            overclockMgr.GetProcessorBaseClock(ref item);
+            List<SaveTunningConfigData> bclk = new List<SaveTunningConfigData>
             {
-                if (item.ApplicationId != APPID_CPU_BCLK) continue;
-                List<SaveTunningConfigData> bclk = new List<SaveTunningConfigData>
-                {
-                    new SaveTunningConfigData { ApplicationId = item.ApplicationId, Type = item.Type, IsEditable = true, CurrentValue = (uint)(BaseClock(level) * item.ValueRanges[0].Precision) }
-                };
-                bool bRebootSystem;
-                overclockMgr.SetData(OVERCLOCK_CONTROL_TYPE.Frequency, ref bclk, out bRebootSystem);
-            }
+                new SaveTunningConfigData { ApplicationId = item.ApplicationId, Type = item.Type, IsEditable = true, CurrentValue = (uint)(BaseClock(level) * item.ValueRanges[0].Precision) }
+            };
+            bool bRebootSystem;
+            overclockMgr.SetData(OVERCLOCK_CONTROL_TYPE.Frequency, ref bclk, out bRebootSystem);
         }
 
         /// <summary>

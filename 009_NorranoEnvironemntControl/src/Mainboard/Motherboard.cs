@@ -160,7 +160,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 
 			try
 			{
-				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_BIOS_Version, 0, "", bufS);
+				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_BIOS_Version, 0, bufP, bufS);
 				pBiosVersion = bufS.ToString();
 			}
 			catch (Exception)
@@ -178,7 +178,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 
 			try
 			{
-				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_Product_Name, 0, "", bufS);
+				NativeMbApi.GBFunc((int)NativeMbApi._Func_Inquire.FI_Product_Name, 0, bufP, bufS);
 				pModel = bufS.ToString();
 			}
 			catch (Exception)
@@ -282,7 +282,7 @@ namespace Norrano.EnvironemntControl.Mainboard
 				configAdd = reg;
 				configAdd |= (bus << 16) | (dev << 11) | (fun << 8) | vap;
 
-				NativeYccMethods.gb_outpd(0x0CF8, configAdd);
+				NativeYccMethods.gb_outpd(0x0CF8, (UInt64)configAdd);
 				rData = NativeYccMethods.gb_inpd(0x0CFC);
 
 				// A zero read leaves the series number at 0, which callers treat as unknown.

@@ -4,7 +4,7 @@ using Norrano.Utilities;
 namespace Norrano.EnvironemntControl.OCPanel
 {
     /// <summary>
-    /// The ordinals 0 to 2 are the codes stored in attribute bits 1 to 3.
+    /// Type n is stored as attribute bit n + 1 (bits 1 to 3).
     /// </summary>
     public enum OCPanelControlType
     {
@@ -37,9 +37,6 @@ namespace Norrano.EnvironemntControl.OCPanel
         /// </summary>
         public static void ToType(UInt32 sourceAttribute, out Boolean pbReadOnly, out OCPanelControlType pControlType, out Boolean pbActiveBit4, out Boolean pbRefreshBit30, out Boolean pbRefreshBit31)
         {
-            UInt32 iTempValue1 = 0;
-            UInt32 iTempvalue2 = 0;
-
             pbReadOnly = false;
             pControlType = OCPanelControlType.Frequency;
             pbActiveBit4 = false;

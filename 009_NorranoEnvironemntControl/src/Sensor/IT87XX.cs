@@ -18,7 +18,7 @@ namespace Norrano.EnvironemntControl.Sensor
         /// <summary>
         /// Tachometer pulses are counted against this clock: RPM = 1350000 / (2 × count).
         /// </summary>
-        internal const Single VAL_FAN_COUNT_CLOCK = 1350000F;
+        private const Single VAL_FAN_COUNT_CLOCK = 1350000F;
         #endregion
 
         #region Properties
@@ -61,7 +61,7 @@ namespace Norrano.EnvironemntControl.Sensor
             {
                 int count = ReadByte((Byte)m_fanTachometerReadingLsbRegisters[i], out valid)
                           | (ReadByte((Byte)m_fanTachometerReadingMsbRegisters[i], out valid) << 8);
-                m_fanSpeeds.Add((count == 0 || count == 0xFFFF) ? 0 : VAL_FAN_COUNT_CLOCK / (2 * count));
+                m_fanSpeeds.Add(ToFanSpeed(count));
             }
             m_temperatures.Clear();
             foreach (int register in m_temperatureReadingRegisters)
@@ -96,7 +96,15 @@ namespace Norrano.EnvironemntControl.Sensor
             GetVoltageHardwareMonitorDatas(ref pVoltageDatas);
         }
 
-        private static void Copy(List<Single> source, ref List<float> pDestination)
+        /// <summary>
+        /// RPM of a tachometer count; 0 for no count (0) or a stalled fan (0xFFFF).
+        /// </summary>
+        internal static Single ToFanSpeed(int count)
+        {
+            return (count == 0 || count == 0xFFFF) ? 0 : VAL_FAN_COUNT_CLOCK / (2 * count);
+        }
+
+        internal static void Copy(List<Single> source, ref List<float> pDestination)
         {
             if (pDestination == null) pDestination = new List<float>();
             pDestination.Clear();

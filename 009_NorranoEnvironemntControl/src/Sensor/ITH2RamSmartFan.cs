@@ -70,21 +70,19 @@ namespace Norrano.EnvironemntControl.Sensor
             for (int i = 0; i < FanTachometerCount; i++)
             {
                 int count = ReadByteEx(OFFSET_FAN_COUNT + 2 * i, out valid) | (ReadByteEx(OFFSET_FAN_COUNT + 2 * i + 1, out valid) << 8);
-                m_fanSpeeds.Add((count == 0 || count == 0xFFFF) ? 0 : IT87XX.VAL_FAN_COUNT_CLOCK / (2 * count));
+                m_fanSpeeds.Add(IT87XX.ToFanSpeed(count));
                 m_temperatures.Add(ReadByteEx(OFFSET_TEMPERATURE + i, out valid));
             }
         }
 
         public void GetFanHardwareMonitorDatas(ref List<float> pFanSpeedDatas)
         {
-            pFanSpeedDatas.Clear();
-            pFanSpeedDatas.AddRange(m_fanSpeeds);
+            IT87XX.Copy(m_fanSpeeds, ref pFanSpeedDatas);
         }
 
         public void GetTemperatureHardwareMonitorDatas(ref List<float> pTemperatureDatas)
         {
-            pTemperatureDatas.Clear();
-            pTemperatureDatas.AddRange(m_temperatures);
+            IT87XX.Copy(m_temperatures, ref pTemperatureDatas);
         }
 
         public void GetFanSmartGuardianConfig(int fanControlIndex, int slopeCount, ref SmartGuardianFanConfigCollection pConfigs)

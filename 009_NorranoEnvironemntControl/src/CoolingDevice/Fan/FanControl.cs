@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.Win32;
 using Norrano.EnvironemntControl.CoolingDevice.Fan.Amd;
 using Norrano.EnvironemntControl.CoolingDevice.Fan.Intel;
 using Norrano.EnvironemntControl.DataStructure;
 using Norrano.EnvironemntControl.Processor;
 using Norrano.EnvironemntControl.Sensor;
-using Norrano.WinRegistry;
 
 namespace Norrano.EnvironemntControl.CoolingDevice.Fan
 {
@@ -25,8 +23,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
         private const string STR_PROFILE_FOLDER_NAME = "Profile";
         private const string STR_PROFILE_FILE_NAME = "FanConfig{0}.xml";
         private const string STR_CALIBRATE_FILE_NAME = "FanCalibrate{0}.xml";
-        private const string REG_SUBKEY_ROOT_FOLDER = "ThermalConsole";
-        private const string REG_CALIBRATE_STATUS = "Calibrate_Status";
         private const uint VAL_MIN_SIGNATURE_HASWELL = 0x000306C0;
         /// <summary>
         /// The fixed-mode curve a profile keeps beside the smart curve.
@@ -230,7 +226,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
 
         public void ConvertPwm2Percetage(int dutyCycle, out int dutyCyclePercetage)
         {
-            dutyCyclePercetage = (MaxPwmValue == 0) ? 0 : (int)Math.Round(ConvertSmartFanConfig.ToPercetage(MaxPwmValue, dutyCycle));
+            dutyCyclePercetage = (int)Math.Round(ConvertSmartFanConfig.ToPercetage(MaxPwmValue, dutyCycle));
         }
 
         public void ConvertPercetage2Pwm(int dutyCyclePercetage, out int dutyCycle)
@@ -244,14 +240,12 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
         /// </summary>
         public void EnableCalibrateStatus(Boolean bEnable)
         {
-            new RegistryKeyHandle().WriteDwordValue(RegistryHive.LocalMachine, RegistrySubkey(), REG_CALIBRATE_STATUS, bEnable ? 1u : 0u);
+            new FanRelatedWinRegistry().WriteCalibrateStatus(bEnable ? 1u : 0u);
         }
 
         public Boolean IsEnableCalibrateStatus()
         {
-            uint status;
-            new RegistryKeyHandle().ReadDwordValue(RegistryHive.LocalMachine, RegistrySubkey(), REG_CALIBRATE_STATUS, out status);
-            return status == 1;
+            return new FanRelatedWinRegistry().ReadCalibrateStatus() == 1;
         }
         #endregion
 
@@ -388,13 +382,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
             string folder = Path.Combine(Directory.GetCurrentDirectory(), STR_PROFILE_FOLDER_NAME);
             Directory.CreateDirectory(folder);
             return Path.Combine(folder, string.Format(fileNameFormat, fanControlIndex));
-        }
-
-        private static string RegistrySubkey()
-        {
-            string companySubkey;
-            RegistryNorranoKeyPath.Get(out companySubkey);
-            return companySubkey + "\\" + REG_SUBKEY_ROOT_FOLDER;
         }
         #endregion
     }

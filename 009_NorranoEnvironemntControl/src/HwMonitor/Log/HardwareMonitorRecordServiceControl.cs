@@ -23,6 +23,14 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
             this.ServiceName = STR_NAME_SERVICE;
             InitObjects(this.ServiceName);
         }
+        /// <summary>
+        /// The same control over another service.
+        /// </summary>
+        protected HardwareMonitorRecordServiceControl(string serviceName)
+        {
+            this.ServiceName = serviceName;
+            InitObjects(this.ServiceName);
+        }
         //-------------------------------------------------------------------------------------
         public string ServiceName
         {

@@ -286,9 +286,25 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
 
             if (textToken.Length == 0) return sType;
 
-            if (!Enum.TryParse(textToken, true, out sType))
+            if (String.Compare(textToken, (SensorTypes.Voltage).ToString(), true) == 0)
             {
-                sType = SensorTypes.None;
+                sType = SensorTypes.Voltage;
+            }
+            else if (String.Compare(textToken, (SensorTypes.Temperature).ToString(), true) == 0)
+            {
+                sType = SensorTypes.Temperature;
+            }
+            else if (String.Compare(textToken, (SensorTypes.Frequency).ToString(), true) == 0)
+            {
+                sType = SensorTypes.Frequency;
+            }
+            else if (String.Compare(textToken, (SensorTypes.Fan).ToString(), true) == 0)
+            {
+                sType = SensorTypes.Fan;
+            }
+            else if (String.Compare(textToken, (SensorTypes.Power).ToString(), true) == 0)
+            {
+                sType = SensorTypes.Power;
             }
             return sType;
         }

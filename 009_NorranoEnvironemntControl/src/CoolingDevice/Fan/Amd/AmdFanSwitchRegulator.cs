@@ -396,7 +396,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
         }
 
         /// <summary>
-        /// Returns true for IT8620E, IT8628E (driven as an IT8620) and IT8728F.
+        /// Returns true only for IT8620E and IT8728F. IT8628E is sent to the IT8620 setup but fails
+        /// this check, so that setup does nothing for it.
         /// </summary>
         bool CheckIteChipSupported(Chip chipIdentifier)
         {
@@ -405,7 +406,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             switch (chipIdentifier)
             {
                 case Chip.IT8620E:
-                case Chip.IT8628E:
                 case Chip.IT8728F:
                     {
                         bDone = true;
@@ -467,7 +467,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             HealthID = healthNumber;
             HealthNumber = (UInt32)healthNumber;
 
-            if (m_iteMgr.chip == Chip.IT8620E || m_iteMgr.chip == Chip.IT8628E)
+            if (m_iteMgr.chip == Chip.IT8620E)
             {
                 // Null unless the object really is an IT8620, so every group case below skips the
                 // hardware writes and leaves the counts at zero.

@@ -386,7 +386,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
         }
 
         /// <summary>
-        /// IT8728F, IT8620E and IT8628E (driven as an IT8620) pass.
+        /// Only IT8728F and IT8620E pass, so the IT8628E case in SetupFanTachometers reaches this
+        /// method and then returns without enabling anything.
         /// </summary>
         private bool CheckIteChipSupported(Chip chipIdentifier)
         {
@@ -396,7 +397,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
             {
                 case Chip.IT8728F:
                 case Chip.IT8620E:
-                case Chip.IT8628E:
                     {
                         bRet = true;
                     }
@@ -454,7 +454,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
 
             // Only one of the two casts is tried; a group expecting the other chip type breaks out
             // with zero counts.
-            if (m_iteMgr.chip == Chip.IT8620E || m_iteMgr.chip == Chip.IT8628E)
+            if (m_iteMgr.chip == Chip.IT8620E)
             {
                 vIte8620 = m_iteMgr as IT8620;
             }
