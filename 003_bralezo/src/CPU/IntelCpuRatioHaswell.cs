@@ -166,12 +166,15 @@ namespace bralezo.CPU
                         {
 
                             #region modify turboratio
-                            // The mapping result is not checked before the pointer is used.
+                            // The word is written only when the mapping succeeds.
                             memBaseAddress = NativeYccMethods.MapMemEx(REALTIME_CHANGE_ADDRESS, 1);
 
-                            mem = (uint*)(memBaseAddress);
-                            *(mem) = 0xff;
-                            NativeYccMethods.UnMapMemEx(memBaseAddress);
+                            if (memBaseAddress != 0)
+                            {
+                                mem = (uint*)(memBaseAddress);
+                                *(mem) = 0xff;
+                                NativeYccMethods.UnMapMemEx(memBaseAddress);
+                            }
                             #endregion
 
                             #region modify PERF_CTL
@@ -242,9 +245,12 @@ namespace bralezo.CPU
                             #region modify turboratio
                             memBaseAddress = NativeYccMethods.MapMemEx(REALTIME_CHANGE_ADDRESS, 1);
 
-                            mem = (uint*)(memBaseAddress);
-                            *(mem) = (uint)ratioValue;
-                            NativeYccMethods.UnMapMemEx(memBaseAddress);
+                            if (memBaseAddress != 0)
+                            {
+                                mem = (uint*)(memBaseAddress);
+                                *(mem) = (uint)ratioValue;
+                                NativeYccMethods.UnMapMemEx(memBaseAddress);
+                            }
                             #endregion
 
                             #region modify PERF_CTL
@@ -433,7 +439,7 @@ namespace bralezo.CPU
 
         /// <summary>
         /// Only the mapped word is written: 0x08 in saving mode, 0xff otherwise. The register value
-        /// read first, and threadcount, are not used, and the mapping result is not checked.
+        /// read first, and threadcount, are not used. Nothing is written if the mapping fails.
         /// </summary>
         protected override void EnableSavingMode(int iMode, int threadcount)
         {
@@ -453,6 +459,10 @@ namespace bralezo.CPU
 
                     //read realtime address
                     returnValue = NativeYccMethods.MapMemEx(REALTIME_CHANGE_ADDRESS, 1);
+                    if (returnValue == 0)
+                    {
+                        return;
+                    }
 
                     mem = (uint*)(returnValue);
 
