@@ -258,10 +258,10 @@ namespace bralezo.CPU
                             else
                             {
                                 // On H8 boards a nonzero reading is turned into an index by
-                                // subtracting 1025. Because the value is UInt64, any reading below
-                                // 1025 wraps to a huge number.
+                                // subtracting the range base. Because the value is UInt64, any
+                                // reading below the base wraps to a huge number.
                                 if (this.IsH8Series)
-                                    targetIndex -= 1025;
+                                    targetIndex -= pTunningConfigData.ValueRanges[0].BaseValue;
                             }
 
                             if (!isLocked)
@@ -297,7 +297,7 @@ namespace bralezo.CPU
                             else
                             {
                                 if (this.IsH8Series)
-                                    targetIndex -= 1025;
+                                    targetIndex -= pTunningConfigData.ValueRanges[0].BaseValue;
                             }
 
                             if (!isLocked)
@@ -333,7 +333,7 @@ namespace bralezo.CPU
                             else
                             {
                                 if (this.IsH8Series)
-                                    targetIndex -= 1025;
+                                    targetIndex -= pTunningConfigData.ValueRanges[0].BaseValue;
                             }
 
                             if (!isLocked)
@@ -422,22 +422,27 @@ namespace bralezo.CPU
                     }
                     else
                     {
+                        // On H8 boards a raw 0 offset lands at index 102, the middle of the -102
+                        // to 103 range, for core, graphics and ring, and at index 1024 of the
+                        // -1024 to 1024 range for the other domains.
+                        UInt64 zeroIndex = (command == OverclockMainboxDomainID.IA_CORE
+                            || command == OverclockMainboxDomainID.GT
+                            || command == OverclockMainboxDomainID.LLC_RING) ? 102UL : 1024UL;
                         if (targetIndex < 1024)
                         {
-                            // On H8 boards the index is shifted by 102, so that a raw 0 offset
-                            // lands at the middle of the -102 to 103 range.
-                            targetIndex = targetIndex + 102;
+                            targetIndex = targetIndex + zeroIndex;
                         }
                         else
                         {
                             targetIndex = targetIndex & 0x3FF;
-                            // The inverted low 10 bits give the size of the negative offset minus
-                            // one. For example, raw 0x7FF gives 0, so the index is 102. The
-                            // following check stops a larger offset from going below zero.
-                            targetIndex = (~targetIndex) & 0x3FF;
-                            targetIndex = 102 - targetIndex;
-                            if (targetIndex > 102)
-                                targetIndex = 102;
+                            // The inverted low 10 bits plus one give the size of the negative
+                            // offset. For example, raw 0x7FF gives 1, so the index is one below
+                            // zeroIndex. The following check stops a larger offset from going
+                            // below zero.
+                            targetIndex = ((~targetIndex) & 0x3FF) + 1;
+                            if (targetIndex > zeroIndex)
+                                targetIndex = zeroIndex;
+                            targetIndex = zeroIndex - targetIndex;
                         }
                     }
                 }
@@ -469,14 +474,14 @@ namespace bralezo.CPU
             // Converts the step index into an actual value. An index past the end of the range
             // gives 0.
             this.RetrieveCurrentValueFromValueRange((int)targetIndex, ref pTunningValueRange, ref targetVoltage);
-            if (targetVoltage > pTunningValueRange.MaximumValue)
+            if ((Int32)targetVoltage > (Int32)pTunningValueRange.MaximumValue)
                 targetVoltage = pTunningValueRange.MaximumValue;
 
-            // In override mode the result is capped at BaseValue. In adaptive mode, BaseValue
-            // serves as the floor instead.
+            // In override mode the values are signed and BaseValue serves as the floor. In
+            // adaptive mode, BaseValue serves as the floor as well.
             if (mode == OverclockMainboxVoltageTargetMode.Override)
             {
-                if (pTunningValueRange.BaseValue < targetVoltage)
+                if ((Int32)targetVoltage < (Int32)pTunningValueRange.BaseValue)
                     targetVoltage = pTunningValueRange.BaseValue;
             }
             else
