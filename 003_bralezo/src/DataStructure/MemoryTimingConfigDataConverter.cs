@@ -59,6 +59,10 @@ namespace bralezo.DataStructure
                 // with an exception.
                 arrayIndex = this.SearchIndexOf(ctrlData.Register, ref pDestDatas);
                 var configData = pDestDatas[arrayIndex];
+                if (ctrlData.CurrentIndex < 0)
+                {
+                    continue;
+                }
                 this.RetrieveCurrentValue(configData, ctrlData.CurrentIndex, ref settingValue);
                 configData.CurrentValue = settingValue;
                 //sync the selected index to active index
