@@ -120,13 +120,6 @@ namespace bralezo.DataStructure
             {
                 throw new ArgumentException();
             }
-            //delete old profile
-            if (File.Exists(this.FilePath))
-            {
-                // The old file is deleted before the new content is built, so a failure while
-                // serializing leaves no file.
-                File.Delete(this.FilePath);
-            }
             //write
             try
             {
@@ -153,7 +146,15 @@ namespace bralezo.DataStructure
                     var el = XmlGenerater.ToXElement<OverclockProfileData>(item);
                     root.Add(el);
                 }
-                root.Save(this.FilePath);
+                string tempPath = this.FilePath + ".tmp";
+                root.Save(tempPath);
+                //delete old profile
+                if (File.Exists(this.FilePath))
+                {
+                    // The old file is deleted only after the new content has been saved aside.
+                    File.Delete(this.FilePath);
+                }
+                File.Move(tempPath, this.FilePath);
             }
             catch (Exception)
             {
