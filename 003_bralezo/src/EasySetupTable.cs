@@ -146,6 +146,7 @@ namespace bralezo
                     case EASY_SETUP_CONTROL_TYPE.Memory:
                     case EASY_SETUP_CONTROL_TYPE.XMP:
                     case EASY_SETUP_CONTROL_TYPE.Ratio:
+                    case EASY_SETUP_CONTROL_TYPE.TurboRatio:
                     case EASY_SETUP_CONTROL_TYPE.GFX:
                     case EASY_SETUP_CONTROL_TYPE.Voltage:
                         UpdateSettingData(ref pSaveTunningConfigDatas);
@@ -239,7 +240,7 @@ namespace bralezo
                     }
                     
                     // Each Auto or Normal choice the firmware puts ahead of the numeric options
-                    // shifts the index by one, so both are added here; UpdateSettingData adds the
+                    // shifts the index by one, so both are added here; UpdateSettingData removes the
                     // same shifts on the way back, and the two must stay in step.
                     if (deviceDescription.Attribute.bAutoOption)
                     {
@@ -327,23 +328,23 @@ namespace bralezo
                             {
                                 assignCurrentValue = item.CurrentValue;
                                 // Values 0 and 1 are passed through unshifted; only values of 2 or
-                                // more get the Auto and Normal offsets added, mirroring the read
+                                // more get the Auto and Normal offsets removed, mirroring the read
                                 // side.
                                 if (assignCurrentValue >= 2)
                                 {
                                     if (refDeviceDescription.Attribute.bAutoOption)
                                     {
-                                        assignCurrentValue += 1;
+                                        assignCurrentValue -= 1;
                                     }
                                     if (refDeviceDescription.Attribute.bNormalOptionExistence)
                                     {
-                                        assignCurrentValue += 1;
+                                        assignCurrentValue -= 1;
                                     }
                                 }
-                                // For the base clock, a value above 8000 has the first range's
-                                // base taken off again, undoing the addition made on read; for
-                                // example 1020 with base 1000 is written as 20.
-                                if ((item.ApplicationId == 1) && (assignCurrentValue > 8000))    // for bclk option
+                                // For the base clock, a value at or above the first range's base
+                                // has that base taken off again, undoing the addition made on
+                                // read; for example 1020 with base 1000 is written as 20.
+                                if ((item.ApplicationId == 1) && (assignCurrentValue >= refDeviceDescription.ValueRanges[0].BaseValue))    // for bclk option
                                 {
                                     assignCurrentValue -= refDeviceDescription.ValueRanges[0].BaseValue;
                                 }
