@@ -144,7 +144,7 @@ namespace bralezo
 
                     // Math.Round without a mode rounds halves to even. For example, slope 1.7 from
                     // 20 to 50 with StartPWM 77 gives 1.7 * 30 + 77 = 128.
-                    oCreateFanConfig.StartPWM = (byte)Math.Round(y2);
+                    oCreateFanConfig.StartPWM = (byte)Math.Round(Math.Min(y2, byte.MaxValue));
 
                     // The running counter, not the entry's own data, decides which controller file
                     // this entry goes to.
