@@ -100,7 +100,7 @@ namespace bralezo
             dDurtyPowerPercetage = dutyPowerPercetage;
             dMaxPWM = (double)MAX_PWM;
             dMaxDutyPowerPercetage = 100.0d;
-            dCalculatedPwm = (dMaxPWM / dMaxDutyPowerPercetage) * dDurtyPowerPercetage;
+            dCalculatedPwm = Math.Min((dMaxPWM / dMaxDutyPowerPercetage) * dDurtyPowerPercetage, dMaxPWM);
 
             calculatedPwm = (byte)Math.Round(dCalculatedPwm, 0, MidpointRounding.AwayFromZero);
 
