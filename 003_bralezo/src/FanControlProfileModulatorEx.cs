@@ -405,8 +405,8 @@ namespace bralezo
             }            
 
             // A value of 0 means no pair passed the filters. In that case the second-to-last
-            // sample is used instead.
-            if (holdingIdx == 0) holdingIdx = totalDataCount - 2;
+            // sample, or the only sample when there is just one, is used instead.
+            if (holdingIdx == 0) holdingIdx = Math.Max(0, totalDataCount - 2);
 
             holdingDutyPowerPercetage = (int)(fanSpeedDatas[holdingIdx].PwmPercetage);
 
