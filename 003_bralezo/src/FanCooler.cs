@@ -447,8 +447,8 @@ namespace bralezo
             fanConfigS2.DeltaTemperature = originalFanConfig.DeltaTemperature;
             fanConfigS2.TargetZoneBoundary = originalFanConfig.TargetZoneBoundary;
             pwmS2ExtendValue = (originalFanConfig.Slope * (originalFanConfig.TemperatureLimitValueOfFanFullSpeed - originalFanConfig.TemperatureLimitValueOfFanStart) + originalFanConfig.StartPWM);
-            // The rounded value is cast to byte with no clamp to 255.
-            fanConfigS2.StartPWM = (byte)Math.Round(pwmS2ExtendValue);
+            // The value is capped at 255 before it is rounded and cast to byte.
+            fanConfigS2.StartPWM = (byte)Math.Round(Math.Min(pwmS2ExtendValue, 255));
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace bralezo
                 fanConfigS2.DeltaTemperature = originalFanConfig.DeltaTemperature;
                 fanConfigS2.TargetZoneBoundary = originalFanConfig.TargetZoneBoundary;
                 pwmS2ExtendValue = (originalFanConfig.Slope * (originalFanConfig.TemperatureLimitValueOfFanFullSpeed - originalFanConfig.TemperatureLimitValueOfFanStart) + originalFanConfig.StartPWM);
-                fanConfigS2.StartPWM = (byte)Math.Round(pwmS2ExtendValue);
+                fanConfigS2.StartPWM = (byte)Math.Round(Math.Min(pwmS2ExtendValue, 255));
 
                 //SF4
                 fanConfigS3.TemperatureLimitValueOfFanOff = originalFanConfig.TemperatureLimitValueOfFanOff;
@@ -487,7 +487,7 @@ namespace bralezo
                 fanConfigS3.Slope = 0;
                 fanConfigS3.DeltaTemperature = originalFanConfig.DeltaTemperature;
                 fanConfigS3.TargetZoneBoundary = originalFanConfig.TargetZoneBoundary;
-                fanConfigS3.StartPWM = (byte)Math.Round(pwmS2ExtendValue);
+                fanConfigS3.StartPWM = (byte)Math.Round(Math.Min(pwmS2ExtendValue, 255));
             }
             catch (Exception)
             {
@@ -528,7 +528,7 @@ namespace bralezo
 
                 pwmExtendValue = (originalFanConfig.Slope * (originalFanConfig.TemperatureLimitValueOfFanFullSpeed - originalFanConfig.TemperatureLimitValueOfFanStart) + originalFanConfig.StartPWM);
 
-                fanConfigS2.StartPWM = (byte)Math.Round(pwmExtendValue);
+                fanConfigS2.StartPWM = (byte)Math.Round(Math.Min(pwmExtendValue, 255));
 
                 pwmExtendS2Value = pwmExtendValue + 4;
 
