@@ -502,13 +502,16 @@ namespace bralezo
                 if (!fanControlMode[i])
                 {
                     // A channel that is not in automatic mode is skipped, except channel 0, whose
-                    // slot is filled with chip channel 2. The slot is written before the j >=
-                    // length check, so with m_fanCtrlCount of 1 and channel 0 off, chip channel 2
-                    // at i == 2 writes past the end and throws.
+                    // slot is filled with chip channel 2. If that fills the table, the scan
+                    // stops there.
                     if (i == 0)
                     {
                         fanControlTable[j] = 2; //Use second fan for CPU
                         j++;
+                        if (j >= fanControlTable.Count())
+                        {
+                            return;
+                        }
                     }
                     continue;
                 }
