@@ -75,7 +75,11 @@ namespace bralezo.Graphic
             try
             {
                 // Maps one 4096-byte page at the OC interface address; if discovery failed this
-                // address is zero and the mapping is still attempted.
+                // address is zero and nothing is mapped.
+                if (m_gttmmAddress == 0)
+                {
+                    return;
+                }
                 result = NativeYccMethods.MapMemEx((long)m_gttmmAddress, 4096);
                 if (result == 0)
                 {
@@ -135,6 +139,10 @@ namespace bralezo.Graphic
 
             try
             {
+                if (m_gttmmAddress == 0)
+                {
+                    return;
+                }
                 result = NativeYccMethods.MapMemEx((long)m_gttmmAddress, 4096);
                 if (result == 0)
                 {
@@ -188,6 +196,10 @@ namespace bralezo.Graphic
 
             try
             {
+                if (m_gttmmAddress == 0)
+                {
+                    return;
+                }
                 result = NativeYccMethods.MapMemEx((long)m_gttmmAddress, 4096);
                 if (result == 0)
                 {
