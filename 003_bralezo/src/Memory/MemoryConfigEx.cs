@@ -296,7 +296,7 @@ namespace bralezo.Memory
                     memoryConfig.Register = MemoryRegister.tWR;
                     memoryConfig.Hint = string.Format("{0} displayed for this element in the user interface", memoryConfig.Register);
                     memoryConfig.Increament = 1;
-                    memoryConfig.Value = TC_TRAS_OFFSET;
+                    memoryConfig.Value = UpdateMRC(*pRegister4, RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
                     memoryConfig.Maximum = 31;
                     memoryConfig.Minimum = 6;
                     memoryConfig.Parameters = GenerateParameterCollection(memoryConfig.Register, memoryConfig.Maximum, memoryConfig.Minimum, memoryConfig.Increament);
@@ -447,19 +447,19 @@ namespace bralezo.Memory
                             WriteMRC(addr, memoryConfig.Value, TC_TRRD_OFFSET, TC_TRRD_MASK);
                             break;
                         case MemoryRegister.tWTP:
-                            WriteMRC((addr + (TC_RANK_B - TC_REG)), memoryConfig.Value, TC_TWTP_OFFSET, TC_TWTP_MASK);
+                            WriteMRC(addr, memoryConfig.Value, TC_TWTP_OFFSET, TC_TWTP_MASK);
                             break;
                         case MemoryRegister.tWTR:
-                            WriteMRC((addr + (TC_RANK_B - TC_REG)), memoryConfig.Value, RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
+                            WriteMRC((addr + (TC_RANK_B - TC_REG)), memoryConfig.Value, RANK_B_TWTR_OFFSET, RANK_B_TWTR_MASK);
                             break;
                         case MemoryRegister.tWL:
                             WriteMRC((addr + (TC_RANK_D - TC_REG)), memoryConfig.Value, RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
                             break;
                         case MemoryRegister.tRTP:
-                            WriteMRC((addr + (TC_RANK_A - TC_REG)), memoryConfig.Value, TC_TRTP_OFFSET, TC_TRTP_MASK);
+                            WriteMRC(addr, memoryConfig.Value, TC_TRTP_OFFSET, TC_TRTP_MASK);
                             break;
                         case MemoryRegister.tFAW:
-                            WriteMRC(addr, memoryConfig.Value, RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
+                            WriteMRC((addr + (TC_RANK_A - TC_REG)), memoryConfig.Value, RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
                             break;
                         case MemoryRegister.CMD:
                             // CR_CMD_RATE - TC_REG = 0x10. The mask 0x0E limits the write to the
