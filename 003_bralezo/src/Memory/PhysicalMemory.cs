@@ -487,31 +487,31 @@ namespace bralezo.Memory
                     // 类型
                     temp1.Clear();
                     temp2.Clear();
-                    NativeMemoryApi.GBFunc1(2,   0, temp1, IntPtr.Zero, temp2);
+                    NativeMemoryApi.GBFunc1(2,   i, temp1, IntPtr.Zero, temp2);
                     info.Type = temp2.ToString();
 
                     // 容量
                     temp1.Clear();
                     temp2.Clear();
-                    NativeMemoryApi.GBFunc1(3,   0, temp1, IntPtr.Zero, temp2);
+                    NativeMemoryApi.GBFunc1(3,   i, temp1, IntPtr.Zero, temp2);
                     info.Capacity = temp2.ToString();
 
                     // 最大频率
                     temp1.Clear();
                     temp2.Clear();
-                    NativeMemoryApi.GBFunc1(4,   0, temp1, IntPtr.Zero, temp2);
+                    NativeMemoryApi.GBFunc1(4,   i, temp1, IntPtr.Zero, temp2);
                     info.MaxFrequency = temp2.ToString();
 
                     // 厂商
                     temp1.Clear();
                     temp2.Clear();
-                    NativeMemoryApi.GBFunc1(5,   0, temp1, IntPtr.Zero, temp2);
+                    NativeMemoryApi.GBFunc1(5,   i, temp1, IntPtr.Zero, temp2);
                     info.Manufacture = temp2.ToString();
 
                     // 日期(最早的产品生产日期)
                     temp1.Clear();
                     temp2.Clear();
-                    NativeMemoryApi.GBFunc1(8,   0, temp1, IntPtr.Zero, temp2);
+                    NativeMemoryApi.GBFunc1(8,   i, temp1, IntPtr.Zero, temp2);
                     info.Date = temp2.ToString();
 
                     pCollection.Add(info);
@@ -775,7 +775,7 @@ namespace bralezo.Memory
                     configData.CurrentValue = (int)(UpdateMRC(*(uint*)((ulong)ptr+664), RFTP_TRFC_OFFSET, RFTP_TRFC_MASK));
                     configData.IsEditable = true;
                     // The 9-bit tRFC field holds at most 511.
-                    configData.ValueRanges.Add(new MemoryTimingValueRange() { BaseValue = 50, MaximumValue = 512, Increment = 1, Precision = 1 });
+                    configData.ValueRanges.Add(new MemoryTimingValueRange() { BaseValue = 50, MaximumValue = 511, Increment = 1, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(configData);     
                 }
             }
