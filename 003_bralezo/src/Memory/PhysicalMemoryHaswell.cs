@@ -206,7 +206,7 @@ namespace bralezo.Memory
         {
             try
             {
-                UpdateTimingTableEx(ref pMemoryTimingConfigDatas);
+                UpdateTimingTable(ref pMemoryTimingConfigDatas);
             }
             catch (System.Exception)
             {
@@ -320,9 +320,7 @@ namespace bralezo.Memory
                     stPhysicalMemeryData3901Mhz.Channel = MemoryChannel.ChannelMutual;
                     stPhysicalMemeryData3901Mhz.Register = MemoryRegister.tWR;
                     stPhysicalMemeryData3901Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3901Mhz.Register);
-                    // tWR is reported as the fixed value 10 (0xA) rather than read from a
-                    // register.
-                    stPhysicalMemeryData3901Mhz.CurrentValue = 0xa;
+                    stPhysicalMemeryData3901Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
                     stPhysicalMemeryData3901Mhz.IsEditable = false;
                     stPhysicalMemeryData3901Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3901Mhz);
@@ -452,19 +450,19 @@ namespace bralezo.Memory
                             WriteMRC(tempAddress, (UInt32)item.CurrentValue, TC_TRRD_OFFSET, TC_TRRD_MASK);
                             break;
                         case MemoryRegister.tWTP:
-                            WriteMRC((tempAddress + (TC_RANK_B - TC_REG)), (UInt32)item.CurrentValue, TC_TWTP_OFFSET, TC_TWTP_MASK);
+                            WriteMRC(tempAddress, (UInt32)item.CurrentValue, TC_TWTP_OFFSET, TC_TWTP_MASK);
                             break;
                         case MemoryRegister.tWTR:
-                            WriteMRC((tempAddress + (TC_RANK_B - TC_REG)), (UInt32)item.CurrentValue, RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
+                            WriteMRC((tempAddress + (TC_RANK_B - TC_REG)), (UInt32)item.CurrentValue, RANK_B_TWTR_OFFSET, RANK_B_TWTR_MASK);
                             break;
                         case MemoryRegister.tWL:
                             WriteMRC((tempAddress + (TC_RANK_D - TC_REG)), (UInt32)item.CurrentValue, RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
                             break;
                         case MemoryRegister.tRTP:
-                            WriteMRC((tempAddress + (TC_RANK_A - TC_REG)), (UInt32)item.CurrentValue, TC_TRTP_OFFSET, TC_TRTP_MASK);
+                            WriteMRC(tempAddress, (UInt32)item.CurrentValue, TC_TRTP_OFFSET, TC_TRTP_MASK);
                             break;
                         case MemoryRegister.tFAW:
-                            WriteMRC(tempAddress, (UInt32)item.CurrentValue, RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
+                            WriteMRC((tempAddress + (TC_RANK_A - TC_REG)), (UInt32)item.CurrentValue, RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
                             break;
                         case MemoryRegister.CMD:
                             WriteMRC((tempAddress + (CR_CMD_RATE - TC_REG)), (UInt32)item.CurrentValue, CR_CMD_RATE_CMD_RATE_OFFSET, CR_CMD_RATE_CMD_RATE_MASK);
