@@ -334,18 +334,15 @@ namespace bralezo.Memory
                     stPhysicalMemeryData1600MhzFAW.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1600MhzFAW.Register);
                     stPhysicalMemeryData1600MhzFAW.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
                     stPhysicalMemeryData1600MhzFAW.IsEditable = true;
-                    // The maximum of 0x80 is larger than the 6-bit tFAW field can hold, which is
-                    // 0x3F.
-                    stPhysicalMemeryData1600MhzFAW.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x80, BaseValue = 5, Precision = 1 });
+                    // The maximum of 0x3F is the largest value the 6-bit tFAW field can hold.
+                    stPhysicalMemeryData1600MhzFAW.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3F, BaseValue = 5, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1600MhzFAW);
 
                     MemoryTimingConfigData stPhysicalMemeryData2600ms = new MemoryTimingConfigData();
                     stPhysicalMemeryData2600ms.Channel = MemoryChannel.ChannelMutual;
                     stPhysicalMemeryData2600ms.Register = MemoryRegister.tWR;
                     stPhysicalMemeryData2600ms.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData2600ms.Register);
-                    // tWR is reported as the fixed value 10 (0xA). It is not taken from the tWR
-                    // field of the register at 4 bytes in.
-                    stPhysicalMemeryData2600ms.CurrentValue = 0xa;
+                    stPhysicalMemeryData2600ms.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWR_OFFSET, RANK_A_TWR_MASK);
                     stPhysicalMemeryData2600ms.IsEditable = true;
                     stPhysicalMemeryData2600ms.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(stPhysicalMemeryData2600ms);
@@ -458,7 +455,7 @@ namespace bralezo.Memory
                             WriteMRC(tempAddress, (UInt32)item.CurrentValue, TC_TCL_OFFSET, TC_TCL_MASK);
                             break;
                         case MemoryRegister.tWL:
-                            WriteMRC((tempAddress + TC_TRAS_D4), (UInt32)item.CurrentValue, TC_TWCL_OFFSET, TC_TWCL_MASK);
+                            WriteMRC(tempAddress, (UInt32)item.CurrentValue, TC_TWCL_OFFSET, TC_TWCL_MASK);
                             break;
                         case MemoryRegister.tRAS:
                             WriteMRC(tempAddress, (UInt32)item.CurrentValue, TC_TRAS_OFFSET, TC_TRAS_MASK);
