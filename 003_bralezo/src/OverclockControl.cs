@@ -1955,11 +1955,16 @@ namespace bralezo
           }
           else if (m_intelCpuMgr.DieCodeName == IntelCodeName.IvyBridge)
           {
-            // On IvyBridge only the first entry is used, whatever its ApplicationId. The list must
-            // be non-empty and ordered with the GFX ratio first.
-            SaveTunningConfigData pSaveGpuCfgData = pSaveTunningConfigDatas[0];
-            memGpuMultiplier = pSaveGpuCfgData.CurrentValue / 50;
-            this.m_gpuMgr.SetFrequency(memGpuMultiplier);
+            // On IvyBridge the first entry with the GFX ratio ApplicationId is used.
+            foreach (SaveTunningConfigData pSaveGpuCfgData in pSaveTunningConfigDatas)
+            {
+              if (pSaveGpuCfgData.ApplicationId == APPID_GFX_RATIO)
+              {
+                memGpuMultiplier = pSaveGpuCfgData.CurrentValue / 50;
+                this.m_gpuMgr.SetFrequency(memGpuMultiplier);
+                break;
+              }
+            }
           }
           else if (m_intelCpuMgr.DieCodeName == IntelCodeName.Haswell)
           {
