@@ -221,6 +221,10 @@ namespace bralezo
                             break;
                         }
                     }
+                    if (bRetVal)
+                    {
+                        break;
+                    }
                 }
                 if (bRetVal == false)
                 {
@@ -238,8 +242,8 @@ namespace bralezo
         #endregion
         #region CPU & CHIPSET Voltage Control
         /// <summary>
-        /// CPU voltages are appended before chipset voltages; SetVoltageData relies on the caller
-        /// keeping them in separate lists matching each manager's count.
+        /// CPU voltages are appended before chipset voltages; SetVoltageData splits such a list at
+        /// the CPU manager's entry count.
         /// </summary>
         public void GetVoltageData(ref List<TuningParameter> pTuningParameters)
         {
@@ -248,8 +252,25 @@ namespace bralezo
         }
         public void SetVoltageData(ref List<TuningParameter> pTuningParameters)
         {
-            UpdaqteCpuVoltageData(ref pTuningParameters);
-            UpdaqteVoltageData(ref pTuningParameters);
+            PerformanceTuneCollection _uiCpuCollection = new PerformanceTuneCollection();
+            if (m_cpuVoltageMgr != null)
+            {
+                m_cpuVoltageMgr.GetVoltage(ref _uiCpuCollection);
+            }
+            int cpuCount = Math.Min(_uiCpuCollection.Count, pTuningParameters.Count);
+            if (cpuCount == 0)
+            {
+                UpdaqteCpuVoltageData(ref pTuningParameters);
+                UpdaqteVoltageData(ref pTuningParameters);
+                return;
+            }
+            List<TuningParameter> cpuParameters = pTuningParameters.GetRange(0, cpuCount);
+            List<TuningParameter> chipsetParameters = pTuningParameters.GetRange(cpuCount, pTuningParameters.Count - cpuCount);
+            UpdaqteCpuVoltageData(ref cpuParameters);
+            if (chipsetParameters.Count > 0)
+            {
+                UpdaqteVoltageData(ref chipsetParameters);
+            }
         }
         /// <summary>
         /// Fills the list only for parameters flagged RequireFormula with a nonzero ApplicationID;
