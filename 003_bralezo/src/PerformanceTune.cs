@@ -154,9 +154,9 @@ namespace bralezo
         public ulong GetValueFromCollection(int index)
         {
             ulong dwValueRet = 0;
-            // An index past the end gives 0 instead of throwing. Only the upper bound is checked,
+            // An index outside the list gives 0 instead of throwing. Both bounds are checked,
             // and the CurrentIndex setter returns early on negative indexes.
-            if (index >= m_paramValues.Count)
+            if (index < 0 || index >= m_paramValues.Count)
             {
                 return dwValueRet;
             }
