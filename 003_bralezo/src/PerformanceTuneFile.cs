@@ -167,9 +167,8 @@ namespace bralezo
 			if (graphicPerformanceTunes.Count == 0) throw new ArgumentException();
 			if (voltagePerformanceTunes.Count == 0) throw new ArgumentException();
 			
-			// The old file is deleted before the new tree is built, so a failure inside the try
-			// leaves no file at all.
-			if (File.Exists(FilePath)) File.Delete(FilePath);
+			// The new tree is saved beside the old file first, so a failure inside the try
+			// leaves the old file in place.
 			
 			try
 			{
@@ -202,7 +201,10 @@ namespace bralezo
 					root.Add(performanceTune);
 				}
 				
-				root.Save(FilePath);
+				string tempPath = FilePath + ".tmp";
+				root.Save(tempPath);
+				if (File.Exists(FilePath)) File.Delete(FilePath);
+				File.Move(tempPath, FilePath);
 			}
 			catch (Exception)
 			{
