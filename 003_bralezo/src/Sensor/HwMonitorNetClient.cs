@@ -74,9 +74,10 @@ namespace bralezo.Sensor
                 // before the new connect.
                 if (m_tcpClient.Connected)
                 {
-                    m_tcpClient.Close();
                     m_procedureStatus = PROCEDURE_STATE.Disscount;
                 }
+                m_tcpClient.Close();
+                m_tcpClient = new TcpClient();
 
                 // The server must be a literal IP address; IPAddress.Parse does not resolve host
                 // names.
@@ -137,8 +138,8 @@ namespace bralezo.Sensor
                 SendCommand(CMD_START_SENT);
                 if (networkStream.CanRead)
                 {
-                    // Polls every 500 ms until a chunk containing "[EOF]" arrives; with no data
-                    // and no marker this loop never ends.
+                    // Polls every 500 ms until the gathered text contains "[EOF]"; with no data
+                    // and no marker from a live server this loop never ends.
                     do
                     {   
                         if (networkStream.DataAvailable)
@@ -149,11 +150,15 @@ namespace bralezo.Sensor
                         }
                         else
                         {
+                            if (m_tcpClient.Client.Poll(0, SelectMode.SelectRead) && !networkStream.DataAvailable)
+                            {
+                                throw new SocketException((int)SocketError.ConnectionReset);
+                            }
                             Thread.Sleep(500);
                             tempStr = string.Empty;
                         }
                     }
-                    while (tempStr.IndexOf(STR_EOF) == -1);
+                    while (ssbb.ToString().IndexOf(STR_EOF) == -1);
                 }
 
                 //
@@ -274,9 +279,9 @@ namespace bralezo.Sensor
                     case PROCEDURE_STATE.DataReceived:
                         m_stringBuffer += recevDatas;
 
-                        // Only the chunk just received is checked for the marker, so a marker
-                        // split across two reads is never found.
-                        if (recevDatas.IndexOf(STR_EOF) != -1)
+                        // All text gathered so far is checked for the marker, so a marker
+                        // split across two reads is still found.
+                        if (m_stringBuffer.IndexOf(STR_EOF) != -1)
                         {
                             // The marker is assumed to sit at the end of the buffer, the same way
                             // ReadData handles it.
@@ -313,7 +318,7 @@ namespace bralezo.Sensor
             catch (Exception)
             {
 
-                throw;
+                CloseConnection();
             }
 
         }
