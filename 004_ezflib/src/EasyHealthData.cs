@@ -173,7 +173,7 @@ namespace ezflib {
 
 			pVal = string.Empty;
 
-			if (m_deviceStrings.Count == 0) {
+			if (m_deviceStrings == null) {
 				return;
 			}
 
@@ -433,7 +433,7 @@ namespace ezflib {
 					return;
 				}
 				// Skips the rest of the header so the reader sits at the first 32-byte record.
-				reader.ReadChars(32 - ezflib.EasyHealthData.MAX_LEN_EZHEALTH_SIGNATURE);// 사실...이짓을 한 번 하긴 해야 하는 데 말이지?...	음하하하...ㅡㅡ;
+				reader.ReadBytes(32 - ezflib.EasyHealthData.MAX_LEN_EZHEALTH_SIGNATURE);// 사실...이짓을 한 번 하긴 해야 하는 데 말이지?...	음하하하...ㅡㅡ;
 
 				UInt64 deviceInfo1 = 0;
 				UInt32 deviceInfo2 = 0;
@@ -506,7 +506,7 @@ namespace ezflib {
 				if (signature.CompareTo(SIGNATURE) != 0) {
 					return;
 				}
-				reader.ReadChars(32 - ezflib.EasyHealthData.MAX_LEN_EZHEALTH_SIGNATURE);	// 사실...이짓을 한 번 하긴 해야 하는 데 말이지?...	음하하하...ㅡㅡ;
+				reader.ReadBytes(32 - ezflib.EasyHealthData.MAX_LEN_EZHEALTH_SIGNATURE);	// 사실...이짓을 한 번 하긴 해야 하는 데 말이지?...	음하하하...ㅡㅡ;
 
 				UInt64 deviceInfo1 = 0;
 				UInt32 deviceInfo2 = 0;
