@@ -34,7 +34,7 @@ namespace HCLIB
             // set.
             SFolder = Get_SF_folder();
 
-            if (!Directory.Exists(SFolder))
+            if (!string.IsNullOrEmpty(SFolder) && !Directory.Exists(SFolder))
             {
                 Directory.CreateDirectory(SFolder);
             }
