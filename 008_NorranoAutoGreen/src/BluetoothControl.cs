@@ -104,9 +104,8 @@ namespace Norrano.AutoGreen
 
                 /// Query Remote Device Count
                 lResult = NativeBtSocket.GBFunc((int)BtFunction.BTS_REMOTE_DEVICE_COUNTS, (int)this.TimeoutMultiplier, sbBuf, sbDevName);
-                // The native return value is cast directly to uint, so a negative result would
-                // turn into a very large count.
-                this.DeviceCount    = (uint)lResult;
+                // A negative native return value is treated as no remote devices.
+                this.DeviceCount    = (lResult > 0) ? (uint)lResult : 0;
             }
             catch (System.Exception)
             {
