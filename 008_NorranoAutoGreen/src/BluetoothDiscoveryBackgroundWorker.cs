@@ -90,7 +90,7 @@ namespace Norrano.AutoGreen
         }
 
         /// <summary>
-        /// Hands back the internal list itself, not a copy, so the caller's list changes if a later
+        /// Hands back a copy of the internal list, so the caller's list does not change if a later
         /// discovery clears it.
         /// </summary>
         public void GetRemoteDeviceInfos(ref List<BluetoothDeviceInfo> pbtDeviceInfos)
@@ -105,7 +105,7 @@ namespace Norrano.AutoGreen
                 return;
             }
 
-            pbtDeviceInfos  = this.mBluetoothDeviceInfos;
+            pbtDeviceInfos  = new List<BluetoothDeviceInfo>(this.mBluetoothDeviceInfos);
         }
 
         #endregion
