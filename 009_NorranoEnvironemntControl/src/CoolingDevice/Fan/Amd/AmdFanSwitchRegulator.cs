@@ -161,9 +161,9 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                 FanCount = nFanCount;
                 TemperatureInputCount = nTemperatureInputCount;
 
-                // Throws NullReferenceException when no chip was found; the catch below resets the
-                // counts and rethrows it.
-                switch (m_iteMgr.chip)
+                // When no chip was found no tachometer setup is done, but the counts are still
+                // stored.
+                switch (m_iteMgr?.chip)
                 {
                     case Chip.IT8620E:
                     case Chip.IT8628E:
@@ -396,8 +396,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
         }
 
         /// <summary>
-        /// Returns true only for IT8620E and IT8728F. IT8628E is sent to the IT8620 setup but fails
-        /// this check, so that setup does nothing for it.
+        /// Returns true only for IT8620E, IT8628E and IT8728F. IT8628E is sent to the IT8620 setup.
         /// </summary>
         bool CheckIteChipSupported(Chip chipIdentifier)
         {
@@ -406,6 +405,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             switch (chipIdentifier)
             {
                 case Chip.IT8620E:
+                case Chip.IT8628E:
                 case Chip.IT8728F:
                     {
                         bDone = true;
