@@ -1191,13 +1191,14 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
                 return;
             }
 
-            // Other chips get no table, so later index mapping would fail on a null table.
+            // Other chips use the IT8728F table, as the other chip switches in this class do.
             switch (this.m_iteMgr.chip)
             {
                 case Chip.IT8620E:
                     InitFanMappingTable4it8620(this.m_iteMgr.ActualFanControlRegisterCount);
                     break;
                 case Chip.IT8728F:
+                default:
                     InitFanMappingTable4it8728(this.m_iteMgr.ActualFanControlRegisterCount);
                     break;
             }
