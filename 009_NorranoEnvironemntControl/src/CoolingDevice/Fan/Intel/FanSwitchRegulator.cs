@@ -189,9 +189,9 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
                     FanCount = vFanCount;
                     TemperatureInputCount = vTemperatureInputCount;
 
-					// This branch reads m_iteMgr.chip without a null check, so a missing chip
-					// throws here and lands in the catch below.
-					switch (m_iteMgr.chip)
+					// A missing chip is treated as Chip.Unknown, so no tachometer is set up and
+					// the counts are still saved.
+					switch (m_iteMgr != null ? m_iteMgr.chip : Sensor.Chip.Unknown)
 					{
 						case Sensor.Chip.IT8728F:
 							SetupFanTachometers4Smi4IT8728(vFanCount);
@@ -386,8 +386,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
         }
 
         /// <summary>
-        /// Only IT8728F and IT8620E pass, so the IT8628E case in SetupFanTachometers reaches this
-        /// method and then returns without enabling anything.
+        /// Only IT8728F, IT8620E and IT8628E pass; SetupFanTachometers sends IT8628E to the
+        /// IT8620 setup.
         /// </summary>
         private bool CheckIteChipSupported(Chip chipIdentifier)
         {
@@ -397,6 +397,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
             {
                 case Chip.IT8728F:
                 case Chip.IT8620E:
+                case Chip.IT8628E:
                     {
                         bRet = true;
                     }
