@@ -52,7 +52,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
         public override void GetDisplayName(int voltageIndex, out string pDisplayName)
         {
             pDisplayName = string.Empty;
-            if (m_iteMgr.VoltageCount == 0) return;
+            if (m_iteMgr == null || m_iteMgr.VoltageCount == 0) return;
             if (voltageIndex < m_iteMgr.VoltageCount)
             {
                 RetrieveDisplayName(HealthID, voltageIndex, out pDisplayName);
@@ -98,6 +98,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
                 if (m_finder == null) m_finder = new IT87XXFinder();
 
                 InitIT87XX(healthid, out m_iteMgr, out voltageCount);
+                if (m_iteMgr == null) { bFailedCreate = true; return; }
 
                 // Both branches give 5, which matches the five fixed labels in RetrieveDisplayName
                 // and the five-entry cap in the B001 adjustment.
