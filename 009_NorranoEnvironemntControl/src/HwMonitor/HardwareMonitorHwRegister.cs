@@ -87,6 +87,8 @@ namespace Norrano.EnvironemntControl.HwMonitor
         {
             try
             {
+                if (m_allHardwareMonitorDatas == null)
+                    m_allHardwareMonitorDatas = new HardwareMonitoredDataCollection();
                 RetrieveCurrentMonitoredData(ref m_allHardwareMonitorDatas);
                 RetrieveCurrentMonitoredData(sensorType, ref m_allHardwareMonitorDatas, ref pHwMonitoredDatas);
             }
@@ -376,8 +378,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                 Console.WriteLine(ex);
             }
             //----------------------------------------------------------------------------
-            if (bFrequencyDatas == false)
-                return;
+            if (bFrequencyDatas == true)
             try
             {
                 HardwareMonitoredDataCollection allFrequencyRetrievalObjects = new HardwareMonitoredDataCollection();
