@@ -207,8 +207,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
             {
             }
             //-------------------------------------
-            if (bFrequencyDatas == false)
-                return;
+            if (bFrequencyDatas == true)
             try
             {
                 HardwareMonitoredDataCollection allFreqDatas = new HardwareMonitoredDataCollection();
