@@ -68,7 +68,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Intel.Voltage
 		{
 			pDisplayName = string.Empty;
 
-			if (m_iteMgr.VoltageCount == 0)
+			if (m_iteMgr == null || m_iteMgr.VoltageCount == 0)
 			{
 				return;
 			}
@@ -499,12 +499,12 @@ namespace Norrano.EnvironemntControl.HwMonitor.Intel.Voltage
 				return;
 			}
 
-			// MHID_A003 takes every second-chip reading; other boards take only the reading at
-			// index 5.
+			// MHID_A003 takes every second-chip reading but inputs 2 and 3; other boards take
+			// only the reading at index 5.
 			switch (healthid)
 			{
 			case	MotherboardHealthIdentification.MHID_A003:
-					pVoltageCount = pEnvironmentController.VoltageCount;
+					pVoltageCount = pEnvironmentController.VoltageCount - 2;
 					break;
 
 			default:
