@@ -290,7 +290,7 @@ namespace Norrano.EnvironemntControl.Memory.Intel
                     pNewClockFrequency = 1333;
                     return;
 
-                case 1600:
+                case 1596:
                     pNewClockFrequency = 1600;
                     return;
 
