@@ -317,11 +317,11 @@ namespace Norrano.EnvironemntControl.Sensor
                 case 0:
                     // Index 0 is plugged in unless its reading equals the probe 1 unplugged
                     // marker.
-                    bValue = (targetTemperature != VAL_SUBZERO1_NO_PLUGIN);
+                    bValue = ((UInt16)targetTemperature != VAL_SUBZERO1_NO_PLUGIN);
                     break;
                 case 1:
-                    // Index 1 is compared against the probe 1 marker as well, not the probe 2 one.
-                    bValue = (targetTemperature != VAL_SUBZERO1_NO_PLUGIN);
+                    // Index 1 is compared against the probe 2 marker.
+                    bValue = ((UInt16)targetTemperature != VAL_SUBZERO2_NO_PLUGIN);
                     break;
             }
 
