@@ -261,8 +261,11 @@ namespace SensorDetector
                     }
                     m_alertConfigFileLastWriteTime = lastWriteTime;
                     m_hwmMgr.LoadAlertConfig(ref scanInterval, ref m_fanAlertProbeConfigs, ref m_temperatureAlertProbeConfigs);
+                    if (scanInterval > 0)
+                    {
+                        m_alertDispatcherTimer.Interval = new TimeSpan(0, 0, scanInterval);
+                    }
                     ScanInterval = scanInterval;
-                    if (scanInterval > 0) m_alertDispatcherTimer.Interval = new TimeSpan(0, 0, scanInterval);
                 }
             }
             catch (Exception)
