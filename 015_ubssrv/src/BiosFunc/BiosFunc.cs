@@ -9,7 +9,7 @@ namespace ubssrv.BiosFunc
     /*BIOS 结构体*/
     /*项目结构*/
     [Serializable()]
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
     public struct ITEMTABLE
     {
         /// <summary>
