@@ -178,6 +178,10 @@ namespace bralezo.CPU{
                     Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out uiOCResult);
 
                     ulMapBase = Interop.gbtlib.NativeYccMethods.MapMemEx(0xFED15990, 1);
+                    if (ulMapBase == 0)
+                    {
+                        return;
+                    }
                     pVirtualAddress = (uint*)ulMapBase;
 
                     if (iMode > 0)

@@ -408,9 +408,12 @@ namespace bralezo.CPU
                         // ratio.
                         maximumNonTurboratio = (turbomsrValue & 0x0000FF00) >> 8;
 
-                        // The mapping result is not checked on this path, unlike the id-2 path
-                        // above.
+                        // As on the id-2 path above, nothing is written if the mapping fails.
                         memBaseAddress = NativeYccMethods.MapMemEx(REALTIME_CHANGE_ADDRESS, 1);
+                        if (memBaseAddress == 0)
+                        {
+                            return;
+                        }
                         if (ratioValue >= maximumNonTurboratio)//==>turbocore
                         {
                             currentSettingValue = pSaveTunningConfigDatas[0].CurrentValue;
