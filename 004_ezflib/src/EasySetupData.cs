@@ -492,8 +492,8 @@ namespace ezflib
                     return;
                 }
 
-                // Skips the rest of the 32-byte header; ASCII means one byte per char.
-                pEasySetupReader.ReadChars(32 - STR_EZSETUP_SIGNATURE.Length);
+                // Skips the rest of the 32-byte header as raw bytes.
+                pEasySetupReader.ReadBytes(32 - STR_EZSETUP_SIGNATURE.Length);
                 
                 for (l = 0; l < ulDeviceDescriptorCount; l++)
                 {
@@ -664,7 +664,7 @@ namespace ezflib
                     return;
                 }
 
-                pEasySetupReader.ReadChars(32 - STR_EZSETUP_SIGNATURE.Length);
+                pEasySetupReader.ReadBytes(32 - STR_EZSETUP_SIGNATURE.Length);
 
                 // The l--, paired with the ++l below, makes the increment happen inside the body,
                 // and only then is the next position sought.
