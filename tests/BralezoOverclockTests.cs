@@ -54,6 +54,10 @@ namespace Norrano.Tests
             List<SaveTunningConfigData> vcore = Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Where(i => i.ApplicationId == 0x1100).Select(i => Save(i, 1250)).ToList();
             overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref vcore, out reboot);
             Assert.Equal(1250u, Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Single(i => i.ApplicationId == 0x1100).CurrentValue);
+            // A negative core offset reads back as itself, not as the top of the range.
+            List<SaveTunningConfigData> offset = Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Where(i => i.ApplicationId == 0x1101).Select(i => Save(i, unchecked((uint)-10))).ToList();
+            overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref offset, out reboot);
+            Assert.Equal(-10, (int)Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Single(i => i.ApplicationId == 0x1101).CurrentValue);
             vcore[0].CurrentValue = 1229;
             overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref vcore, out reboot);
 
@@ -189,6 +193,17 @@ namespace Norrano.Tests
             List<MemoryTimingConfigData> timings = new List<MemoryTimingConfigData>();
             new MemoryTimingControl().GetMemoryTiming(ref timings);
             Assert.Contains(timings, t => t.Register == MemoryRegister.tCL && t.CurrentValue == 9);
+
+            // Each timing is written to the field it is read from, and leaves the others alone.
+            List<MemoryTimingConfigData> changed = timings.Where(t => t.Register == MemoryRegister.tWTR || t.Register == MemoryRegister.tFAW).ToList();
+            changed.ForEach(t => t.CurrentValue += 1);
+            new MemoryTimingControl().SetMemoryTiming(ref changed);
+            List<MemoryTimingConfigData> after = new List<MemoryTimingConfigData>();
+            new MemoryTimingControl().GetMemoryTiming(ref after);
+            Func<MemoryRegister, int> value = r => after.Single(t => t.Register == r).CurrentValue;
+            Assert.Equal(new[] { 6, 21, 10 }, new[] { value(MemoryRegister.tWTR), value(MemoryRegister.tFAW), value(MemoryRegister.tWR) });
+            changed.ForEach(t => t.CurrentValue -= 1);
+            new MemoryTimingControl().SetMemoryTiming(ref changed);
         }
 
         [Fact]
@@ -206,7 +221,7 @@ namespace Norrano.Tests
             Assert.Equal("3500.00 MHz", cpu);
             MemoryInfoCollection modules = new MemoryInfoCollection();
             info.GetMemoryInfos(ref modules);
-            Assert.Equal(2, modules.Count);
+            Assert.Equal("4096 MB 8192 MB", string.Join(" ", modules.Select(m => m.Capacity)));
             int xmpMode = 0, speed = 0;
             info.GetXMPInfos(ref xmpMode, ref speed);
             Assert.Equal(1, xmpMode);
