@@ -99,8 +99,6 @@ namespace bralezo.Sensor
 			if (pFanAlertConfigs.Count == 0) throw new ArgumentException();
 			if (pTemperatureAlertConfigs.Count == 0) throw new ArgumentException();
 			
-			if (File.Exists(FilePath)) File.Delete(FilePath);
-			
 			try
 			{
 				XElement root = new XElement("AlertProbeConfigs",
@@ -154,7 +152,10 @@ namespace bralezo.Sensor
 						pAlertProbeConfig.ActiveIndex = pAlertProbeConfig.SelectedIndex;
 				}
 				
-				root.Save(FilePath);
+				string tempPath = FilePath + ".tmp";
+				root.Save(tempPath);
+				if (File.Exists(FilePath)) File.Delete(FilePath);
+				File.Move(tempPath, FilePath);
 				
 				// The file is marked hidden after each save; the check skips setting the attribute
 				// when it is already there.

@@ -81,13 +81,6 @@ namespace bralezo.Sensor
                 throw new FileNotFoundException();
             }
 
-            // The existing file is removed before the new one is built, so an exception while
-            // converting items leaves no file at all.
-            if (File.Exists(FilePath))
-            {
-                File.Delete(FilePath);
-            }
-
             try
             {
                 // An empty collection still writes a file holding just the empty root element.
@@ -99,7 +92,10 @@ namespace bralezo.Sensor
                     root.Add(elem);
                 }
 
-                root.Save(FilePath);
+                string tempPath = FilePath + ".tmp";
+                root.Save(tempPath);
+                if (File.Exists(FilePath)) File.Delete(FilePath);
+                File.Move(tempPath, FilePath);
             }
             catch (Exception)
             {

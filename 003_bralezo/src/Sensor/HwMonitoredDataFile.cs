@@ -78,11 +78,6 @@ namespace bralezo.Sensor
                 throw new ArgumentException();
             }
 
-            if (File.Exists(FilePath))
-            {
-                File.Delete(FilePath);
-            }
-
             try
             {
                 XElement root = new XElement("HwMonitoredDatas");
@@ -101,7 +96,10 @@ namespace bralezo.Sensor
                 }
 
                 // Hidden is set only after the save has succeeded.
-                root.Save(FilePath);
+                string tempPath = FilePath + ".tmp";
+                root.Save(tempPath);
+                if (File.Exists(FilePath)) File.Delete(FilePath);
+                File.Move(tempPath, FilePath);
                 {
                     FileAttributes attributes = File.GetAttributes(FilePath);
                     if ((attributes & FileAttributes.Hidden) != FileAttributes.Hidden)

@@ -58,16 +58,12 @@ namespace bralezo.Sensor
                 throw new FileNotFoundException();
             }
 
-            // The old file is deleted first, so if serialization then fails, no settings file is
-            // left on disk.
-            if (File.Exists(FilePath))
-            {
-                File.Delete(FilePath);
-            }
-
             try
             {
-                XmlGenerater.SerializeObjectToXML<SmartFanConfig>(pFanConfig, FilePath);
+                string tempPath = FilePath + ".tmp";
+                XmlGenerater.SerializeObjectToXML<SmartFanConfig>(pFanConfig, tempPath);
+                if (File.Exists(FilePath)) File.Delete(FilePath);
+                File.Move(tempPath, FilePath);
                 // The file is marked hidden after every write; the attribute is only added when
                 // missing so other attributes stay as they are.
                 FileAttributes attributes = File.GetAttributes(FilePath);

@@ -82,13 +82,6 @@ namespace bralezo.Sensor
             {
                 throw new ArgumentException();
             }
-            // The old file is removed before the new content is built, so if building or saving
-            // throws, no file is left.
-            if (File.Exists(FilePath))
-            {
-                // If file is existed, delete it...
-                File.Delete(FilePath);
-            }
 
             try
             {
@@ -111,7 +104,10 @@ namespace bralezo.Sensor
                 }
 
                 // step2: write it to *.xml file
-                configElements.Save(FilePath);
+                string tempPath = FilePath + ".tmp";
+                configElements.Save(tempPath);
+                if (File.Exists(FilePath)) File.Delete(FilePath);
+                File.Move(tempPath, FilePath);
                 // Profile files are kept hidden. Hidden is added only when missing, and the file's
                 // other attributes are kept.
                 FileAttributes fileatt = File.GetAttributes(FilePath);

@@ -63,20 +63,16 @@ namespace bralezo.Sensor
                 throw new FileNotFoundException();
             }
 
-            // The existing file is removed first, so a failed serialize leaves no file behind.
-            if (File.Exists(FilePath))
-            {
-                // If file is existed, delete it...
-                File.Delete(FilePath);
-            }
-
             try
             {
                 // step1: Create XmlSerializer...
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(SmartGuardianFanConfig));
-                TextWriter textWriter = new StreamWriter(FilePath);
+                string tempPath = FilePath + ".tmp";
+                TextWriter textWriter = new StreamWriter(tempPath);
                 xmlSerializer.Serialize(textWriter, pSmartGuardianFanConfig);
                 textWriter.Close();
+                if (File.Exists(FilePath)) File.Delete(FilePath);
+                File.Move(tempPath, FilePath);
                 // Hidden is added only after the writer is closed, keeping the file's other
                 // attributes.
                 FileAttributes fileatt = File.GetAttributes(FilePath);

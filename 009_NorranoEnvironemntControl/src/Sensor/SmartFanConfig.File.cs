@@ -43,13 +43,13 @@ namespace Norrano.EnvironemntControl.Sensor
         public void Write(ref SmartFanConfig pFanConfig)
         {
             if (base.FilePath.Length == 0) throw new FileNotFoundException();
-            // The old file is deleted before serializing, so a failure part-way through leaves no
-            // file at all rather than the previous one.
-            if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
 
             try
             {
-                XmlGenerater.SerializeObjectToXML<SmartFanConfig>(pFanConfig, base.FilePath);
+                string tempPath = base.FilePath + ".tmp";
+                XmlGenerater.SerializeObjectToXML<SmartFanConfig>(pFanConfig, tempPath);
+                if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
+                File.Move(tempPath, base.FilePath);
                 // The file is marked hidden after each write, and any attributes it already has
                 // are kept.
                 FileAttributes iAttr = File.GetAttributes(base.FilePath);

@@ -57,8 +57,6 @@ namespace Norrano.EnvironemntControl.Sensor
         {
             if (base.FilePath.Length == 0) throw new FileNotFoundException();
             if (pSmartGuardianFanConfigs.Count == 0) throw new ArgumentException();
-            // Deleting before saving means a throw from Save leaves no file behind.
-            if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
 
             try
             {
@@ -78,7 +76,10 @@ namespace Norrano.EnvironemntControl.Sensor
                                new XElement("TargetZoneBoundary", item.TargetZoneBoundary));
                     iRootElement.Add(iFanElement);
                 }
-                iRootElement.Save(base.FilePath);
+                string tempPath = base.FilePath + ".tmp";
+                iRootElement.Save(tempPath);
+                if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
+                File.Move(tempPath, base.FilePath);
 
                 FileAttributes iAttr = File.GetAttributes(base.FilePath);
                 if ((iAttr & FileAttributes.Hidden) != FileAttributes.Hidden)

@@ -45,22 +45,24 @@ namespace Norrano.EnvironemntControl.Sensor
         }
 
         /// <summary>
-        /// Deletes any existing file, serializes, and then sets the hidden attribute; an empty path
-        /// throws FileNotFoundException.
+        /// Serializes beside any existing file, moves it over that file, and then sets the hidden
+        /// attribute; an empty path throws FileNotFoundException.
         /// </summary>
         public void Write(ref SmartGuardianFanConfig pSmartGuardianFanConfig)
         {
             if (base.FilePath.Length == 0) throw new FileNotFoundException();
-            if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
 
             try
             {
                 XmlSerializer iXmlSerializer = new XmlSerializer(typeof(SmartGuardianFanConfig));
-                using (TextWriter textWriter = new StreamWriter(base.FilePath))
+                string tempPath = base.FilePath + ".tmp";
+                using (TextWriter textWriter = new StreamWriter(tempPath))
                 {
                     iXmlSerializer.Serialize(textWriter, pSmartGuardianFanConfig);
                     textWriter.Close();
                 }
+                if (File.Exists(base.FilePath)) File.Delete(base.FilePath);
+                File.Move(tempPath, base.FilePath);
 
                 FileAttributes iAttr = File.GetAttributes(base.FilePath);
                 if ((iAttr & FileAttributes.Hidden) != FileAttributes.Hidden)

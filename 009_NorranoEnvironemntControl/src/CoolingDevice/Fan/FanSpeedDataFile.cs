@@ -113,11 +113,6 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
             if (FilePath.Length == 0)
                 throw new FileNotFoundException();
 
-            // The old file is removed before the new XML is built. If serialization or saving
-            // throws, no file is left on disk.
-            if (File.Exists(FilePath))
-                File.Delete(FilePath);
-
             try
             {                                
                 XElement rootElement = new XElement("FanSpeedDatas");
@@ -128,7 +123,10 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan
                     rootElement.Add(product);                                        
                 }
 
-                rootElement.Save(FilePath);
+                string tempPath = FilePath + ".tmp";
+                rootElement.Save(tempPath);
+                if (File.Exists(FilePath)) File.Delete(FilePath);
+                File.Move(tempPath, FilePath);
             }
             catch
             {

@@ -342,14 +342,6 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
                 throw (new ArgumentException());
             }
 
-            // The old file is removed before saving because each write marks the file hidden, and
-            // on Windows opening an existing hidden file with create-and-overwrite fails. If
-            // saving then fails, no file is left.
-            if (File.Exists(this.FilePath))
-            {
-                File.Delete(this.FilePath);
-            }
-
             try
             {
                 // The scan time is stored as the root attribute that every Read overload parses
@@ -372,7 +364,10 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
                     xRoot.Add(xElementTemAlert);
                 }
 
-                xRoot.Save(this.FilePath);
+                string tempPath = this.FilePath + ".tmp";
+                xRoot.Save(tempPath);
+                if (File.Exists(this.FilePath)) File.Delete(this.FilePath);
+                File.Move(tempPath, this.FilePath);
 
                 // The Hidden flag is added on top of the attributes the file already has, so the
                 // others are kept.
@@ -410,11 +405,6 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
                 throw (new ArgumentException());
             }
 
-            if (File.Exists(this.FilePath))
-            {
-                File.Delete(this.FilePath);
-            }
-
             try
             {
                 XElement xRoot = new XElement(STR_XML_ROOT_ELEMENT_NAME,
@@ -446,7 +436,10 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
                     xRoot.Add(xElementConfig);
                 }
 
-                xRoot.Save(this.FilePath);
+                string tempPath = this.FilePath + ".tmp";
+                xRoot.Save(tempPath);
+                if (File.Exists(this.FilePath)) File.Delete(this.FilePath);
+                File.Move(tempPath, this.FilePath);
 
                 FileAttributes attrs = File.GetAttributes(this.FilePath);
                 if ((attrs & FileAttributes.Hidden) != FileAttributes.Hidden)
@@ -481,11 +474,6 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
             if (pFrequencyAlertConfigs.Count == 0 || pVoltageAlertConfigs.Count == 0 || pFanAlertConfigs.Count == 0 || pTemperatureAlertConfigs.Count == 0)
             {
                 throw (new ArgumentException());
-            }
-
-            if (File.Exists(this.FilePath))
-            {
-                File.Delete(this.FilePath);
             }
 
             try
@@ -526,7 +514,10 @@ namespace Norrano.EnvironemntControl.HwMonitor.SystemAlert
                 }
 
 
-                xRoot.Save(this.FilePath);
+                string tempPath = this.FilePath + ".tmp";
+                xRoot.Save(tempPath);
+                if (File.Exists(this.FilePath)) File.Delete(this.FilePath);
+                File.Move(tempPath, this.FilePath);
 
                 FileAttributes attrs = File.GetAttributes(this.FilePath);
                 if ((attrs & FileAttributes.Hidden) != FileAttributes.Hidden)
