@@ -254,141 +254,141 @@ namespace bralezo.Memory
                     //Cast long to char                    
                     UInt32* pBufferBegin = (UInt32*)((char*)(nativeAddress));
 
-                    MemoryTimingConfigData stPhysicalMemeryData3840Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3840Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3840Mhz.Register = MemoryRegister.tCL;
-                    stPhysicalMemeryData3840Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3840Mhz.Register);
+                    MemoryTimingConfigData tCLTiming = new MemoryTimingConfigData();
+                    tCLTiming.Channel = MemoryChannel.ChannelMutual;
+                    tCLTiming.Register = MemoryRegister.tCL;
+                    tCLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tCLTiming.Register);
                     // The byte offset 0x14 is added through a byte pointer. Adding it to the
                     // UInt32 pointer instead would move 0x14 * 4 bytes.
-                    stPhysicalMemeryData3840Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG)))), RANK_D_TCL_OFFSET, RANK_D_TCL_MASK);
+                    tCLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG)))), RANK_D_TCL_OFFSET, RANK_D_TCL_MASK);
                     // Every entry in this table is reported read-only, so the user interface shows
                     // these values but does not offer them for editing.
-                    stPhysicalMemeryData3840Mhz.IsEditable = false;
+                    tCLTiming.IsEditable = false;
                     // BaseValue and MaximumValue give the range offered for the field: here 5 to
                     // 15 in steps of 1.
-                    stPhysicalMemeryData3840Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3840Mhz);
+                    tCLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tCLTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3851Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3851Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3851Mhz.Register = MemoryRegister.tRCD;
-                    stPhysicalMemeryData3851Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3851Mhz.Register);
+                    MemoryTimingConfigData tRCDTiming = new MemoryTimingConfigData();
+                    tRCDTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRCDTiming.Register = MemoryRegister.tRCD;
+                    tRCDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRCDTiming.Register);
                     // tRCD, tRP, tRAS, tRRD, tWTP and tRTP all come from the single register at
                     // offset 0. Each read takes a fresh value through the pointer.
-                    stPhysicalMemeryData3851Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRCD_OFFSET, TC_TRCD_MASK);
-                    stPhysicalMemeryData3851Mhz.IsEditable = false;
-                    stPhysicalMemeryData3851Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3851Mhz);
+                    tRCDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRCD_OFFSET, TC_TRCD_MASK);
+                    tRCDTiming.IsEditable = false;
+                    tRCDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRCDTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3861Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3861Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3861Mhz.Register = MemoryRegister.tRP;
-                    stPhysicalMemeryData3861Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3861Mhz.Register);
-                    stPhysicalMemeryData3861Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRP_OFFSET, TC_TRP_MASK);
-                    stPhysicalMemeryData3861Mhz.IsEditable = false;
-                    stPhysicalMemeryData3861Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3861Mhz);
+                    MemoryTimingConfigData tRPTiming = new MemoryTimingConfigData();
+                    tRPTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRPTiming.Register = MemoryRegister.tRP;
+                    tRPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRPTiming.Register);
+                    tRPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRP_OFFSET, TC_TRP_MASK);
+                    tRPTiming.IsEditable = false;
+                    tRPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRPTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3871Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3871Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3871Mhz.Register = MemoryRegister.tRAS;
-                    stPhysicalMemeryData3871Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3871Mhz.Register);
-                    stPhysicalMemeryData3871Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRAS_OFFSET, TC_TRAS_MASK);
-                    stPhysicalMemeryData3871Mhz.IsEditable = false;
-                    stPhysicalMemeryData3871Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3f, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3871Mhz);
+                    MemoryTimingConfigData tRASTiming = new MemoryTimingConfigData();
+                    tRASTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRASTiming.Register = MemoryRegister.tRAS;
+                    tRASTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRASTiming.Register);
+                    tRASTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRAS_OFFSET, TC_TRAS_MASK);
+                    tRASTiming.IsEditable = false;
+                    tRASTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3f, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRASTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3881Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3881Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3881Mhz.Register = MemoryRegister.tRRD;
-                    stPhysicalMemeryData3881Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3881Mhz.Register);
-                    stPhysicalMemeryData3881Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRRD_OFFSET, TC_TRRD_MASK);
-                    stPhysicalMemeryData3881Mhz.IsEditable = false;
-                    stPhysicalMemeryData3881Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3881Mhz);
+                    MemoryTimingConfigData tRRDTiming = new MemoryTimingConfigData();
+                    tRRDTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRRDTiming.Register = MemoryRegister.tRRD;
+                    tRRDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRRDTiming.Register);
+                    tRRDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRRD_OFFSET, TC_TRRD_MASK);
+                    tRRDTiming.IsEditable = false;
+                    tRRDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRRDTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3891Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3891Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3891Mhz.Register = MemoryRegister.tWTR;
-                    stPhysicalMemeryData3891Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3891Mhz.Register);
-                    stPhysicalMemeryData3891Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWTR_OFFSET, RANK_B_TWTR_MASK);
-                    stPhysicalMemeryData3891Mhz.IsEditable = false;
-                    stPhysicalMemeryData3891Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3891Mhz);
+                    MemoryTimingConfigData tWTRTiming = new MemoryTimingConfigData();
+                    tWTRTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWTRTiming.Register = MemoryRegister.tWTR;
+                    tWTRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWTRTiming.Register);
+                    tWTRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWTR_OFFSET, RANK_B_TWTR_MASK);
+                    tWTRTiming.IsEditable = false;
+                    tWTRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWTRTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3901Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3901Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3901Mhz.Register = MemoryRegister.tWR;
-                    stPhysicalMemeryData3901Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3901Mhz.Register);
-                    stPhysicalMemeryData3901Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
-                    stPhysicalMemeryData3901Mhz.IsEditable = false;
-                    stPhysicalMemeryData3901Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3901Mhz);
+                    MemoryTimingConfigData tWRTiming = new MemoryTimingConfigData();
+                    tWRTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWRTiming.Register = MemoryRegister.tWR;
+                    tWRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWRTiming.Register);
+                    tWRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
+                    tWRTiming.IsEditable = false;
+                    tWRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWRTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1328Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1328Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1328Mhz.Register = MemoryRegister.tWTP;
-                    stPhysicalMemeryData1328Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1328Mhz.Register);
-                    stPhysicalMemeryData1328Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TWTP_OFFSET, TC_TWTP_MASK);
-                    stPhysicalMemeryData1328Mhz.IsEditable = false;
+                    MemoryTimingConfigData tWTPTiming = new MemoryTimingConfigData();
+                    tWTPTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWTPTiming.Register = MemoryRegister.tWTP;
+                    tWTPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWTPTiming.Register);
+                    tWTPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TWTP_OFFSET, TC_TWTP_MASK);
+                    tWTPTiming.IsEditable = false;
                     // The maximum of 0x40 is one above what the 6-bit field at mask 0x3F00000 can
                     // hold, which is 0x3F.
-                    stPhysicalMemeryData1328Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x40, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1328Mhz);
+                    tWTPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x40, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWTPTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3861MhzWCL = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3861MhzWCL.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3861MhzWCL.Register = MemoryRegister.tWL;
-                    stPhysicalMemeryData3861MhzWCL.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3861MhzWCL.Register);
-                    stPhysicalMemeryData3861MhzWCL.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG)))), RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
-                    stPhysicalMemeryData3861MhzWCL.IsEditable = false;
-                    stPhysicalMemeryData3861MhzWCL.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3861MhzWCL);
+                    MemoryTimingConfigData tWLTiming = new MemoryTimingConfigData();
+                    tWLTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWLTiming.Register = MemoryRegister.tWL;
+                    tWLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWLTiming.Register);
+                    tWLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG)))), RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
+                    tWLTiming.IsEditable = false;
+                    tWLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWLTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3901MhzRFC = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3901MhzRFC.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3901MhzRFC.Register = MemoryRegister.tRFC;
-                    stPhysicalMemeryData3901MhzRFC.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3901MhzRFC.Register);
+                    MemoryTimingConfigData tRFCTiming = new MemoryTimingConfigData();
+                    tRFCTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRFCTiming.Register = MemoryRegister.tRFC;
+                    tRFCTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRFCTiming.Register);
                     // The refresh register is read at byte offset 0x298, the farthest read inside
                     // the mapped window.
-                    stPhysicalMemeryData3901MhzRFC.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RFTP - TC_REG)))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
-                    stPhysicalMemeryData3901MhzRFC.IsEditable = false;
+                    tRFCTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RFTP - TC_REG)))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
+                    tRFCTiming.IsEditable = false;
                     // The range of 50 to 0x200 matches the 9-bit tRFC field, which holds at most
                     // 0x1FF.
-                    stPhysicalMemeryData3901MhzRFC.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x200, BaseValue = 50, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3901MhzRFC);
+                    tRFCTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x200, BaseValue = 50, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRFCTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3881MhzWTR = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3881MhzWTR.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3881MhzWTR.Register = MemoryRegister.tRTP;
-                    stPhysicalMemeryData3881MhzWTR.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3881MhzWTR.Register);
-                    stPhysicalMemeryData3881MhzWTR.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRTP_OFFSET, TC_TRTP_MASK);
-                    stPhysicalMemeryData3881MhzWTR.IsEditable = false;
-                    stPhysicalMemeryData3881MhzWTR.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3881MhzWTR);
+                    MemoryTimingConfigData tRTPTiming = new MemoryTimingConfigData();
+                    tRTPTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRTPTiming.Register = MemoryRegister.tRTP;
+                    tRTPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRTPTiming.Register);
+                    tRTPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRTP_OFFSET, TC_TRTP_MASK);
+                    tRTPTiming.IsEditable = false;
+                    tRTPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRTPTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData3891Mhzt2w1r = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3891Mhzt2w1r.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3891Mhzt2w1r.Register = MemoryRegister.tFAW;
-                    stPhysicalMemeryData3891Mhzt2w1r.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3891Mhzt2w1r.Register);
-                    stPhysicalMemeryData3891Mhzt2w1r.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
-                    stPhysicalMemeryData3891Mhzt2w1r.IsEditable = false;
+                    MemoryTimingConfigData tFAWTiming = new MemoryTimingConfigData();
+                    tFAWTiming.Channel = MemoryChannel.ChannelMutual;
+                    tFAWTiming.Register = MemoryRegister.tFAW;
+                    tFAWTiming.Hint = string.Format("{0} displayed for this element in the user interface", tFAWTiming.Register);
+                    tFAWTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
+                    tFAWTiming.IsEditable = false;
                     // The maximum of 0x80 fits within the 8-bit tFAW field, which holds at most
                     // 0xFF.
-                    stPhysicalMemeryData3891Mhzt2w1r.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x80, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3891Mhzt2w1r);
+                    tFAWTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x80, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tFAWTiming);
 
 
-                    MemoryTimingConfigData stPhysicalMemeryData3861MhzCR = new MemoryTimingConfigData();
-                    stPhysicalMemeryData3861MhzCR.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData3861MhzCR.Register = MemoryRegister.CMD;
-                    stPhysicalMemeryData3861MhzCR.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData3861MhzCR.Register);
+                    MemoryTimingConfigData cmdTiming = new MemoryTimingConfigData();
+                    cmdTiming.Channel = MemoryChannel.ChannelMutual;
+                    cmdTiming.Register = MemoryRegister.CMD;
+                    cmdTiming.Hint = string.Format("{0} displayed for this element in the user interface", cmdTiming.Register);
                     // Only the 3-bit command-rate field is returned here. The enable bit at bit 0
                     // of the same register is not reported.
-                    stPhysicalMemeryData3861MhzCR.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (CR_CMD_RATE - TC_REG)))), CR_CMD_RATE_CMD_RATE_OFFSET, CR_CMD_RATE_CMD_RATE_MASK);
-                    stPhysicalMemeryData3861MhzCR.IsEditable = false;
-                    stPhysicalMemeryData3861MhzCR.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x4, BaseValue = 1, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData3861MhzCR);
+                    cmdTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (CR_CMD_RATE - TC_REG)))), CR_CMD_RATE_CMD_RATE_OFFSET, CR_CMD_RATE_CMD_RATE_MASK);
+                    cmdTiming.IsEditable = false;
+                    cmdTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x4, BaseValue = 1, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(cmdTiming);
                 }
             }
             catch (System.Exception)

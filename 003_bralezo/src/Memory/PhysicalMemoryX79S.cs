@@ -242,115 +242,115 @@ namespace bralezo.Memory
                     //Cast long to char                    
                     UInt32* pBufferBegin = (UInt32*)((char*)(nativeAddress));
 
-                    MemoryTimingConfigData stPhysicalMemeryData1066Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1066Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1066Mhz.Register = MemoryRegister.tRCD;
-                    stPhysicalMemeryData1066Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1066Mhz.Register);
+                    MemoryTimingConfigData tRCDTiming = new MemoryTimingConfigData();
+                    tRCDTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRCDTiming.Register = MemoryRegister.tRCD;
+                    tRCDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRCDTiming.Register);
                     // tRCD, tRP, tCL, tWL and tRAS are all read from the register at offset 0.
-                    stPhysicalMemeryData1066Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRCD_OFFSET, TC_TRCD_MASK);
+                    tRCDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRCD_OFFSET, TC_TRCD_MASK);
                     // On this platform, the timing entries are offered as editable. The command
                     // rate further down is the exception.
-                    stPhysicalMemeryData1066Mhz.IsEditable = true;
-                    stPhysicalMemeryData1066Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1066Mhz);
+                    tRCDTiming.IsEditable = true;
+                    tRCDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRCDTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1332Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1332Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1332Mhz.Register = MemoryRegister.tRP;
-                    stPhysicalMemeryData1332Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1332Mhz.Register);
-                    stPhysicalMemeryData1332Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRP_OFFSET, TC_TRP_MASK);
-                    stPhysicalMemeryData1332Mhz.IsEditable = true;
-                    stPhysicalMemeryData1332Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1332Mhz);
+                    MemoryTimingConfigData tRPTiming = new MemoryTimingConfigData();
+                    tRPTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRPTiming.Register = MemoryRegister.tRP;
+                    tRPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRPTiming.Register);
+                    tRPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRP_OFFSET, TC_TRP_MASK);
+                    tRPTiming.IsEditable = true;
+                    tRPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRPTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1664Mhz = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1664Mhz.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1664Mhz.Register = MemoryRegister.tCL;
-                    stPhysicalMemeryData1664Mhz.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1664Mhz.Register);
-                    stPhysicalMemeryData1664Mhz.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TCL_OFFSET, TC_TCL_MASK);
-                    stPhysicalMemeryData1664Mhz.IsEditable = true;
-                    stPhysicalMemeryData1664Mhz.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1664Mhz);
+                    MemoryTimingConfigData tCLTiming = new MemoryTimingConfigData();
+                    tCLTiming.Channel = MemoryChannel.ChannelMutual;
+                    tCLTiming.Register = MemoryRegister.tCL;
+                    tCLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tCLTiming.Register);
+                    tCLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TCL_OFFSET, TC_TCL_MASK);
+                    tCLTiming.IsEditable = true;
+                    tCLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tCLTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1332MhzWCL = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1332MhzWCL.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1332MhzWCL.Register = MemoryRegister.tWL;
-                    stPhysicalMemeryData1332MhzWCL.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1332MhzWCL.Register);
-                    stPhysicalMemeryData1332MhzWCL.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TWCL_OFFSET, TC_TWCL_MASK);
-                    stPhysicalMemeryData1332MhzWCL.IsEditable = true;
-                    stPhysicalMemeryData1332MhzWCL.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1332MhzWCL);
+                    MemoryTimingConfigData tWLTiming = new MemoryTimingConfigData();
+                    tWLTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWLTiming.Register = MemoryRegister.tWL;
+                    tWLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWLTiming.Register);
+                    tWLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TWCL_OFFSET, TC_TWCL_MASK);
+                    tWLTiming.IsEditable = true;
+                    tWLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWLTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1332MhzRAS = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1332MhzRAS.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1332MhzRAS.Register = MemoryRegister.tRAS;
-                    stPhysicalMemeryData1332MhzRAS.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1332MhzRAS.Register);
-                    stPhysicalMemeryData1332MhzRAS.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRAS_OFFSET, TC_TRAS_MASK);
-                    stPhysicalMemeryData1332MhzRAS.IsEditable = true;
-                    stPhysicalMemeryData1332MhzRAS.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3f, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1332MhzRAS);
+                    MemoryTimingConfigData tRASTiming = new MemoryTimingConfigData();
+                    tRASTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRASTiming.Register = MemoryRegister.tRAS;
+                    tRASTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRASTiming.Register);
+                    tRASTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRAS_OFFSET, TC_TRAS_MASK);
+                    tRASTiming.IsEditable = true;
+                    tRASTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3f, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRASTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1600MhzRRD = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1600MhzRRD.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1600MhzRRD.Register = MemoryRegister.tRRD;
-                    stPhysicalMemeryData1600MhzRRD.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1600MhzRRD.Register);
+                    MemoryTimingConfigData tRRDTiming = new MemoryTimingConfigData();
+                    tRRDTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRRDTiming.Register = MemoryRegister.tRRD;
+                    tRRDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRRDTiming.Register);
                     // The register at 4 bytes in is read again for each field. Each read takes a
                     // fresh value through the pointer.
-                    stPhysicalMemeryData1600MhzRRD.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TRRD_OFFSET, RANK_A_TRRD_MASK);
-                    stPhysicalMemeryData1600MhzRRD.IsEditable = true;
-                    stPhysicalMemeryData1600MhzRRD.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x7, BaseValue = 3, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1600MhzRRD);
+                    tRRDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TRRD_OFFSET, RANK_A_TRRD_MASK);
+                    tRRDTiming.IsEditable = true;
+                    tRRDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x7, BaseValue = 3, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRRDTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1330MhzWTR = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1330MhzWTR.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1330MhzWTR.Register = MemoryRegister.tRTP;
-                    stPhysicalMemeryData1330MhzWTR.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1330MhzWTR.Register);
-                    stPhysicalMemeryData1330MhzWTR.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TRTP_OFFSET, RANK_A_TRTP_MASK);
-                    stPhysicalMemeryData1330MhzWTR.IsEditable = true;
-                    stPhysicalMemeryData1330MhzWTR.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1330MhzWTR);
+                    MemoryTimingConfigData tRTPTiming = new MemoryTimingConfigData();
+                    tRTPTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRTPTiming.Register = MemoryRegister.tRTP;
+                    tRTPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRTPTiming.Register);
+                    tRTPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TRTP_OFFSET, RANK_A_TRTP_MASK);
+                    tRTPTiming.IsEditable = true;
+                    tRTPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRTPTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1389ms = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1389ms.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1389ms.Register = MemoryRegister.tCKE;
-                    stPhysicalMemeryData1389ms.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1389ms.Register);
-                    stPhysicalMemeryData1389ms.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TCKE_OFFSET, RANK_A_TCKE_MASK);
-                    stPhysicalMemeryData1389ms.IsEditable = true;
-                    stPhysicalMemeryData1389ms.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1389ms);
+                    MemoryTimingConfigData tCKETiming = new MemoryTimingConfigData();
+                    tCKETiming.Channel = MemoryChannel.ChannelMutual;
+                    tCKETiming.Register = MemoryRegister.tCKE;
+                    tCKETiming.Hint = string.Format("{0} displayed for this element in the user interface", tCKETiming.Register);
+                    tCKETiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TCKE_OFFSET, RANK_A_TCKE_MASK);
+                    tCKETiming.IsEditable = true;
+                    tCKETiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tCKETiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1467ms = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1467ms.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1467ms.Register = MemoryRegister.tWTR;
-                    stPhysicalMemeryData1467ms.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1467ms.Register);
-                    stPhysicalMemeryData1467ms.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWTR_OFFSET, RANK_A_TWTR_MASK);
-                    stPhysicalMemeryData1467ms.IsEditable = true;
-                    stPhysicalMemeryData1467ms.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1467ms);
+                    MemoryTimingConfigData tWTRTiming = new MemoryTimingConfigData();
+                    tWTRTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWTRTiming.Register = MemoryRegister.tWTR;
+                    tWTRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWTRTiming.Register);
+                    tWTRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWTR_OFFSET, RANK_A_TWTR_MASK);
+                    tWTRTiming.IsEditable = true;
+                    tWTRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWTRTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1600MhzFAW = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1600MhzFAW.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1600MhzFAW.Register = MemoryRegister.tFAW;
-                    stPhysicalMemeryData1600MhzFAW.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1600MhzFAW.Register);
-                    stPhysicalMemeryData1600MhzFAW.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
-                    stPhysicalMemeryData1600MhzFAW.IsEditable = true;
+                    MemoryTimingConfigData tFAWTiming = new MemoryTimingConfigData();
+                    tFAWTiming.Channel = MemoryChannel.ChannelMutual;
+                    tFAWTiming.Register = MemoryRegister.tFAW;
+                    tFAWTiming.Hint = string.Format("{0} displayed for this element in the user interface", tFAWTiming.Register);
+                    tFAWTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
+                    tFAWTiming.IsEditable = true;
                     // The maximum of 0x3F is the largest value the 6-bit tFAW field can hold.
-                    stPhysicalMemeryData1600MhzFAW.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3F, BaseValue = 5, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1600MhzFAW);
+                    tFAWTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3F, BaseValue = 5, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tFAWTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData2600ms = new MemoryTimingConfigData();
-                    stPhysicalMemeryData2600ms.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData2600ms.Register = MemoryRegister.tWR;
-                    stPhysicalMemeryData2600ms.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData2600ms.Register);
-                    stPhysicalMemeryData2600ms.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWR_OFFSET, RANK_A_TWR_MASK);
-                    stPhysicalMemeryData2600ms.IsEditable = true;
-                    stPhysicalMemeryData2600ms.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData2600ms);
+                    MemoryTimingConfigData tWRTiming = new MemoryTimingConfigData();
+                    tWRTiming.Channel = MemoryChannel.ChannelMutual;
+                    tWRTiming.Register = MemoryRegister.tWR;
+                    tWRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWRTiming.Register);
+                    tWRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWR_OFFSET, RANK_A_TWR_MASK);
+                    tWRTiming.IsEditable = true;
+                    tWRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tWRTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1600CR = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1600CR.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1600CR.Register = MemoryRegister.CMD;
-                    stPhysicalMemeryData1600CR.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1600CR.Register);
+                    MemoryTimingConfigData cmdTiming = new MemoryTimingConfigData();
+                    cmdTiming.Channel = MemoryChannel.ChannelMutual;
+                    cmdTiming.Register = MemoryRegister.CMD;
+                    cmdTiming.Hint = string.Format("{0} displayed for this element in the user interface", cmdTiming.Register);
                     // The raw 2-bit field is converted to the displayed command rate. For example,
                     // 0 is shown as 1, 2 as 2 and 3 as 3.
                     UInt32 cmd = (UInt32)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_CMD_OFFSET, RANK_A_CMD_MASK);
@@ -358,18 +358,18 @@ namespace bralezo.Memory
                     {
                                 case 0x0:
                                 {
-                                    stPhysicalMemeryData1600CR.CurrentValue = 1;
+                                    cmdTiming.CurrentValue = 1;
                                     break;
                                 }           
 
                                 case 0x2:
                                 {
-                                    stPhysicalMemeryData1600CR.CurrentValue = 2;
+                                    cmdTiming.CurrentValue = 2;
                                     break;
                                 }           
                                 case 0x3:
                                 {
-                                    stPhysicalMemeryData1600CR.CurrentValue = 3;
+                                    cmdTiming.CurrentValue = 3;
                                     break;
                                 }
 
@@ -382,24 +382,24 @@ namespace bralezo.Memory
                     }
 
                     // The command rate is read-only here, and the write method has no case for it.
-                    stPhysicalMemeryData1600CR.IsEditable = false;
+                    cmdTiming.IsEditable = false;
                     // The range of 1 to 3 matches the values that the conversion above can
                     // produce.
-                    stPhysicalMemeryData1600CR.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3, BaseValue = 1, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1600CR);
+                    cmdTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3, BaseValue = 1, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(cmdTiming);
 
-                    MemoryTimingConfigData stPhysicalMemeryData1066MhzRFC = new MemoryTimingConfigData();
-                    stPhysicalMemeryData1066MhzRFC.Channel = MemoryChannel.ChannelMutual;
-                    stPhysicalMemeryData1066MhzRFC.Register = MemoryRegister.tRFC;
-                    stPhysicalMemeryData1066MhzRFC.Hint = string.Format("{0} displayed for this element in the user interface", stPhysicalMemeryData1066MhzRFC.Register);
+                    MemoryTimingConfigData tRFCTiming = new MemoryTimingConfigData();
+                    tRFCTiming.Channel = MemoryChannel.ChannelMutual;
+                    tRFCTiming.Register = MemoryRegister.tRFC;
+                    tRFCTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRFCTiming.Register);
                     // The byte offset used here is the value of TC_TRAS_D4, which is 20 or 0x14
                     // bytes past the base.
-                    stPhysicalMemeryData1066MhzRFC.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + TC_TRAS_D4))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
-                    stPhysicalMemeryData1066MhzRFC.IsEditable = true;
+                    tRFCTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + TC_TRAS_D4))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
+                    tRFCTiming.IsEditable = true;
                     // The maximum of 0x200 fits within the 10-bit tRFC field, which holds at most
                     // 0x3FF.
-                    stPhysicalMemeryData1066MhzRFC.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1 , MaximumValue = 0x200 , BaseValue = 50, Precision = 1 });
-                    pMemoryTimingConfigDatas.Add(stPhysicalMemeryData1066MhzRFC);
+                    tRFCTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1 , MaximumValue = 0x200 , BaseValue = 50, Precision = 1 });
+                    pMemoryTimingConfigDatas.Add(tRFCTiming);
 
                 }
             }
