@@ -260,7 +260,7 @@ namespace bralezo.Memory
                     tCLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tCLTiming.Register);
                     // The byte offset 0x14 is added through a byte pointer. Adding it to the
                     // UInt32 pointer instead would move 0x14 * 4 bytes.
-                    tCLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG)))), RANK_D_TCL_OFFSET, RANK_D_TCL_MASK);
+                    tCLTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG))), RANK_D_TCL_OFFSET, RANK_D_TCL_MASK);
                     // Every entry in this table is reported read-only, so the user interface shows
                     // these values but does not offer them for editing.
                     tCLTiming.IsEditable = false;
@@ -275,7 +275,7 @@ namespace bralezo.Memory
                     tRCDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRCDTiming.Register);
                     // tRCD, tRP, tRAS, tRRD, tWTP and tRTP all come from the single register at
                     // offset 0. Each read takes a fresh value through the pointer.
-                    tRCDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRCD_OFFSET, TC_TRCD_MASK);
+                    tRCDTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRCD_OFFSET, TC_TRCD_MASK);
                     tRCDTiming.IsEditable = false;
                     tRCDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRCDTiming);
@@ -284,7 +284,7 @@ namespace bralezo.Memory
                     tRPTiming.Channel = MemoryChannel.ChannelMutual;
                     tRPTiming.Register = MemoryRegister.tRP;
                     tRPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRPTiming.Register);
-                    tRPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRP_OFFSET, TC_TRP_MASK);
+                    tRPTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRP_OFFSET, TC_TRP_MASK);
                     tRPTiming.IsEditable = false;
                     tRPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRPTiming);
@@ -293,7 +293,7 @@ namespace bralezo.Memory
                     tRASTiming.Channel = MemoryChannel.ChannelMutual;
                     tRASTiming.Register = MemoryRegister.tRAS;
                     tRASTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRASTiming.Register);
-                    tRASTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRAS_OFFSET, TC_TRAS_MASK);
+                    tRASTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRAS_OFFSET, TC_TRAS_MASK);
                     tRASTiming.IsEditable = false;
                     tRASTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3f, BaseValue = 5, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRASTiming);
@@ -302,7 +302,7 @@ namespace bralezo.Memory
                     tRRDTiming.Channel = MemoryChannel.ChannelMutual;
                     tRRDTiming.Register = MemoryRegister.tRRD;
                     tRRDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRRDTiming.Register);
-                    tRRDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRRD_OFFSET, TC_TRRD_MASK);
+                    tRRDTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRRD_OFFSET, TC_TRRD_MASK);
                     tRRDTiming.IsEditable = false;
                     tRRDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRRDTiming);
@@ -311,7 +311,7 @@ namespace bralezo.Memory
                     tWTRTiming.Channel = MemoryChannel.ChannelMutual;
                     tWTRTiming.Register = MemoryRegister.tWTR;
                     tWTRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWTRTiming.Register);
-                    tWTRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWTR_OFFSET, RANK_B_TWTR_MASK);
+                    tWTRTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG))), RANK_B_TWTR_OFFSET, RANK_B_TWTR_MASK);
                     tWTRTiming.IsEditable = false;
                     tWTRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tWTRTiming);
@@ -320,7 +320,7 @@ namespace bralezo.Memory
                     tWRTiming.Channel = MemoryChannel.ChannelMutual;
                     tWRTiming.Register = MemoryRegister.tWR;
                     tWRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWRTiming.Register);
-                    tWRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG)))), RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
+                    tWRTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_B - TC_REG))), RANK_B_TWR_OFFSET, RANK_B_TWR_MASK);
                     tWRTiming.IsEditable = false;
                     tWRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tWRTiming);
@@ -329,7 +329,7 @@ namespace bralezo.Memory
                     tWTPTiming.Channel = MemoryChannel.ChannelMutual;
                     tWTPTiming.Register = MemoryRegister.tWTP;
                     tWTPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWTPTiming.Register);
-                    tWTPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TWTP_OFFSET, TC_TWTP_MASK);
+                    tWTPTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TWTP_OFFSET, TC_TWTP_MASK);
                     tWTPTiming.IsEditable = false;
                     // The maximum of 0x40 is one above what the 6-bit field at mask 0x3F00000 can
                     // hold, which is 0x3F.
@@ -340,7 +340,7 @@ namespace bralezo.Memory
                     tWLTiming.Channel = MemoryChannel.ChannelMutual;
                     tWLTiming.Register = MemoryRegister.tWL;
                     tWLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWLTiming.Register);
-                    tWLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG)))), RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
+                    tWLTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_D - TC_REG))), RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
                     tWLTiming.IsEditable = false;
                     tWLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tWLTiming);
@@ -351,7 +351,7 @@ namespace bralezo.Memory
                     tRFCTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRFCTiming.Register);
                     // The refresh register is read at byte offset 0x298, the farthest read inside
                     // the mapped window.
-                    tRFCTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RFTP - TC_REG)))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
+                    tRFCTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RFTP - TC_REG))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
                     tRFCTiming.IsEditable = false;
                     // The range of 50 to 0x200 matches the 9-bit tRFC field, which holds at most
                     // 0x1FF.
@@ -362,7 +362,7 @@ namespace bralezo.Memory
                     tRTPTiming.Channel = MemoryChannel.ChannelMutual;
                     tRTPTiming.Register = MemoryRegister.tRTP;
                     tRTPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRTPTiming.Register);
-                    tRTPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRTP_OFFSET, TC_TRTP_MASK);
+                    tRTPTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRTP_OFFSET, TC_TRTP_MASK);
                     tRTPTiming.IsEditable = false;
                     tRTPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRTPTiming);
@@ -371,7 +371,7 @@ namespace bralezo.Memory
                     tFAWTiming.Channel = MemoryChannel.ChannelMutual;
                     tFAWTiming.Register = MemoryRegister.tFAW;
                     tFAWTiming.Hint = string.Format("{0} displayed for this element in the user interface", tFAWTiming.Register);
-                    tFAWTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
+                    tFAWTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
                     tFAWTiming.IsEditable = false;
                     // The maximum of 0x80 fits within the 8-bit tFAW field, which holds at most
                     // 0xFF.
@@ -385,7 +385,7 @@ namespace bralezo.Memory
                     cmdTiming.Hint = string.Format("{0} displayed for this element in the user interface", cmdTiming.Register);
                     // Only the 3-bit command-rate field is returned here. The enable bit at bit 0
                     // of the same register is not reported.
-                    cmdTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (CR_CMD_RATE - TC_REG)))), CR_CMD_RATE_CMD_RATE_OFFSET, CR_CMD_RATE_CMD_RATE_MASK);
+                    cmdTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (CR_CMD_RATE - TC_REG))), CR_CMD_RATE_CMD_RATE_OFFSET, CR_CMD_RATE_CMD_RATE_MASK);
                     cmdTiming.IsEditable = false;
                     cmdTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x4, BaseValue = 1, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(cmdTiming);

@@ -247,7 +247,7 @@ namespace bralezo.Memory
                     tRCDTiming.Register = MemoryRegister.tRCD;
                     tRCDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRCDTiming.Register);
                     // tRCD, tRP, tCL, tWL and tRAS are all read from the register at offset 0.
-                    tRCDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRCD_OFFSET, TC_TRCD_MASK);
+                    tRCDTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRCD_OFFSET, TC_TRCD_MASK);
                     // On this platform, the timing entries are offered as editable. The command
                     // rate further down is the exception.
                     tRCDTiming.IsEditable = true;
@@ -258,7 +258,7 @@ namespace bralezo.Memory
                     tRPTiming.Channel = MemoryChannel.ChannelMutual;
                     tRPTiming.Register = MemoryRegister.tRP;
                     tRPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRPTiming.Register);
-                    tRPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRP_OFFSET, TC_TRP_MASK);
+                    tRPTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRP_OFFSET, TC_TRP_MASK);
                     tRPTiming.IsEditable = true;
                     tRPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRPTiming);
@@ -267,7 +267,7 @@ namespace bralezo.Memory
                     tCLTiming.Channel = MemoryChannel.ChannelMutual;
                     tCLTiming.Register = MemoryRegister.tCL;
                     tCLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tCLTiming.Register);
-                    tCLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TCL_OFFSET, TC_TCL_MASK);
+                    tCLTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TCL_OFFSET, TC_TCL_MASK);
                     tCLTiming.IsEditable = true;
                     tCLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tCLTiming);
@@ -276,7 +276,7 @@ namespace bralezo.Memory
                     tWLTiming.Channel = MemoryChannel.ChannelMutual;
                     tWLTiming.Register = MemoryRegister.tWL;
                     tWLTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWLTiming.Register);
-                    tWLTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TWCL_OFFSET, TC_TWCL_MASK);
+                    tWLTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TWCL_OFFSET, TC_TWCL_MASK);
                     tWLTiming.IsEditable = true;
                     tWLTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 5, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tWLTiming);
@@ -285,7 +285,7 @@ namespace bralezo.Memory
                     tRASTiming.Channel = MemoryChannel.ChannelMutual;
                     tRASTiming.Register = MemoryRegister.tRAS;
                     tRASTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRASTiming.Register);
-                    tRASTiming.CurrentValue = (int)UpdateMRC((UInt32)(*pBufferBegin), TC_TRAS_OFFSET, TC_TRAS_MASK);
+                    tRASTiming.CurrentValue = (int)UpdateMRC(*pBufferBegin, TC_TRAS_OFFSET, TC_TRAS_MASK);
                     tRASTiming.IsEditable = true;
                     tRASTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3f, BaseValue = 5, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRASTiming);
@@ -296,7 +296,7 @@ namespace bralezo.Memory
                     tRRDTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRRDTiming.Register);
                     // The register at 4 bytes in is read again for each field. Each read takes a
                     // fresh value through the pointer.
-                    tRRDTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TRRD_OFFSET, RANK_A_TRRD_MASK);
+                    tRRDTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TRRD_OFFSET, RANK_A_TRRD_MASK);
                     tRRDTiming.IsEditable = true;
                     tRRDTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x7, BaseValue = 3, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRRDTiming);
@@ -305,7 +305,7 @@ namespace bralezo.Memory
                     tRTPTiming.Channel = MemoryChannel.ChannelMutual;
                     tRTPTiming.Register = MemoryRegister.tRTP;
                     tRTPTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRTPTiming.Register);
-                    tRTPTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TRTP_OFFSET, RANK_A_TRTP_MASK);
+                    tRTPTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TRTP_OFFSET, RANK_A_TRTP_MASK);
                     tRTPTiming.IsEditable = true;
                     tRTPTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tRTPTiming);
@@ -314,7 +314,7 @@ namespace bralezo.Memory
                     tCKETiming.Channel = MemoryChannel.ChannelMutual;
                     tCKETiming.Register = MemoryRegister.tCKE;
                     tCKETiming.Hint = string.Format("{0} displayed for this element in the user interface", tCKETiming.Register);
-                    tCKETiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TCKE_OFFSET, RANK_A_TCKE_MASK);
+                    tCKETiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TCKE_OFFSET, RANK_A_TCKE_MASK);
                     tCKETiming.IsEditable = true;
                     tCKETiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 3, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tCKETiming);
@@ -323,7 +323,7 @@ namespace bralezo.Memory
                     tWTRTiming.Channel = MemoryChannel.ChannelMutual;
                     tWTRTiming.Register = MemoryRegister.tWTR;
                     tWTRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWTRTiming.Register);
-                    tWTRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWTR_OFFSET, RANK_A_TWTR_MASK);
+                    tWTRTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TWTR_OFFSET, RANK_A_TWTR_MASK);
                     tWTRTiming.IsEditable = true;
                     tWTRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0xf, BaseValue = 4, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tWTRTiming);
@@ -332,7 +332,7 @@ namespace bralezo.Memory
                     tFAWTiming.Channel = MemoryChannel.ChannelMutual;
                     tFAWTiming.Register = MemoryRegister.tFAW;
                     tFAWTiming.Hint = string.Format("{0} displayed for this element in the user interface", tFAWTiming.Register);
-                    tFAWTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
+                    tFAWTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TFAW_OFFSET, RANK_A_TFAW_MASK);
                     tFAWTiming.IsEditable = true;
                     // The maximum of 0x3F is the largest value the 6-bit tFAW field can hold.
                     tFAWTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x3F, BaseValue = 5, Precision = 1 });
@@ -342,7 +342,7 @@ namespace bralezo.Memory
                     tWRTiming.Channel = MemoryChannel.ChannelMutual;
                     tWRTiming.Register = MemoryRegister.tWR;
                     tWRTiming.Hint = string.Format("{0} displayed for this element in the user interface", tWRTiming.Register);
-                    tWRTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_TWR_OFFSET, RANK_A_TWR_MASK);
+                    tWRTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_TWR_OFFSET, RANK_A_TWR_MASK);
                     tWRTiming.IsEditable = true;
                     tWRTiming.ValueRanges.Add(new MemoryTimingValueRange { Increment = 1, MaximumValue = 0x1F, BaseValue = 6, Precision = 1 });
                     pMemoryTimingConfigDatas.Add(tWRTiming);
@@ -353,7 +353,7 @@ namespace bralezo.Memory
                     cmdTiming.Hint = string.Format("{0} displayed for this element in the user interface", cmdTiming.Register);
                     // The raw 2-bit field is converted to the displayed command rate. For example,
                     // 0 is shown as 1, 2 as 2 and 3 as 3.
-                    UInt32 cmd = (UInt32)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG)))), RANK_A_CMD_OFFSET, RANK_A_CMD_MASK);
+                    UInt32 cmd = (UInt32)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + (TC_RANK_A - TC_REG))), RANK_A_CMD_OFFSET, RANK_A_CMD_MASK);
                     switch (cmd)
                     {
                                 case 0x0:
@@ -394,7 +394,7 @@ namespace bralezo.Memory
                     tRFCTiming.Hint = string.Format("{0} displayed for this element in the user interface", tRFCTiming.Register);
                     // The byte offset used here is the value of TC_TRAS_D4, which is 20 or 0x14
                     // bytes past the base.
-                    tRFCTiming.CurrentValue = (int)UpdateMRC((UInt32)(*((UInt32*)((byte*)pBufferBegin + TC_TRAS_D4))), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
+                    tRFCTiming.CurrentValue = (int)UpdateMRC(*((UInt32*)((byte*)pBufferBegin + TC_TRAS_D4)), TC_RFTP_TRFC_OFFSET, TC_RFTP_TRFC_MASK);
                     tRFCTiming.IsEditable = true;
                     // The maximum of 0x200 fits within the 10-bit tRFC field, which holds at most
                     // 0x3FF.
