@@ -216,7 +216,7 @@ namespace bralezo.CPU
                             Precision = 1
                         });
                         tunningConfigData.ApplicationId = 2;   //realtime change id
-                        tunningConfigData.Title = string.Format("Real Time Ratio");
+                        tunningConfigData.Title = "Real Time Ratio";
                         tunningConfigData.DefaultValue = turboCommitLimitValue;
                         tunningConfigData.CurrentValue = turboCommitLimitValue;
                         tunningConfigData.IsEditable = true; ;

@@ -419,7 +419,7 @@ namespace bralezo.CPU
                         });
                         tunningConfigData.ApplicationId = 2;   //realtime change id
                         tunningConfigData.Type = TunningConfigDataType.OC_Cores;
-                        tunningConfigData.Title = string.Format("Real Time Ratio");
+                        tunningConfigData.Title = "Real Time Ratio";
                         tunningConfigData.DefaultValue = turboCommitLimitValue;
                         tunningConfigData.CurrentValue = turboCommitLimitValue;
                         tunningConfigData.ActiveValue = turboCommitLimitValue;

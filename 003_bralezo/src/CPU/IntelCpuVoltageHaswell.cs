@@ -241,7 +241,7 @@ namespace bralezo.CPU
                         if (mode == OverclockMainboxVoltageTargetMode.PcuAdaptive)
                         {
                             pTunningConfigData.ApplicationId = 0x1100;
-                            pTunningConfigData.Title = string.Format("CPU Vcore");
+                            pTunningConfigData.Title = "CPU Vcore";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsAutoOption = true;
 
@@ -270,7 +270,7 @@ namespace bralezo.CPU
                         else if (mode == OverclockMainboxVoltageTargetMode.Override)
                         {
                             pTunningConfigData.ApplicationId = 0x1101;
-                            pTunningConfigData.Title = string.Format("CPU Vcore Offset");
+                            pTunningConfigData.Title = "CPU Vcore Offset";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsSignSymbol = true;
                             if (isLocked)
@@ -283,7 +283,7 @@ namespace bralezo.CPU
                         if (mode == OverclockMainboxVoltageTargetMode.PcuAdaptive)
                         {
                             pTunningConfigData.ApplicationId = 0x1102;
-                            pTunningConfigData.Title = string.Format("CPU Graphics (VAXG)");
+                            pTunningConfigData.Title = "CPU Graphics (VAXG)";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsAutoOption = true;
 
@@ -306,7 +306,7 @@ namespace bralezo.CPU
                         else if (mode == OverclockMainboxVoltageTargetMode.Override)
                         {
                             pTunningConfigData.ApplicationId = 0x1103;
-                            pTunningConfigData.Title = string.Format("CPU Graphics Offset");
+                            pTunningConfigData.Title = "CPU Graphics Offset";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsSignSymbol = true;
                             if (isLocked)
@@ -319,7 +319,7 @@ namespace bralezo.CPU
                         if (mode == OverclockMainboxVoltageTargetMode.PcuAdaptive)
                         {
                             pTunningConfigData.ApplicationId = 0x1104;
-                            pTunningConfigData.Title = string.Format("CPU RING");
+                            pTunningConfigData.Title = "CPU RING";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsAutoOption = true;
 
@@ -342,7 +342,7 @@ namespace bralezo.CPU
                         else if (mode == OverclockMainboxVoltageTargetMode.Override)
                         {
                             pTunningConfigData.ApplicationId = 0x1105;
-                            pTunningConfigData.Title = string.Format("CPU RING Offset");
+                            pTunningConfigData.Title = "CPU RING Offset";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsSignSymbol = true;
                             if (isLocked)
@@ -355,7 +355,7 @@ namespace bralezo.CPU
                         if (mode == OverclockMainboxVoltageTargetMode.Override)
                         {
                             pTunningConfigData.ApplicationId = 0x1107;
-                            pTunningConfigData.Title = string.Format("CPU System Agent");
+                            pTunningConfigData.Title = "CPU System Agent";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsEditable = true;
                             pTunningConfigData.IsSignSymbol = true;
@@ -367,7 +367,7 @@ namespace bralezo.CPU
                         if (mode == OverclockMainboxVoltageTargetMode.Override)
                         {
                             pTunningConfigData.ApplicationId = 0x1109;
-                            pTunningConfigData.Title = string.Format("CPU I/O Analog");
+                            pTunningConfigData.Title = "CPU I/O Analog";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsEditable = true;
                             pTunningConfigData.IsSignSymbol = true;
@@ -380,7 +380,7 @@ namespace bralezo.CPU
                         if (mode == OverclockMainboxVoltageTargetMode.Override)
                         {
                             pTunningConfigData.ApplicationId = 0x110B;
-                            pTunningConfigData.Title = string.Format("CPU I/O Digital");
+                            pTunningConfigData.Title = "CPU I/O Digital";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsEditable = true;
                             pTunningConfigData.IsSignSymbol = true;
