@@ -210,7 +210,7 @@ namespace bralezo
             ulong baseValue = 0;
             ulong increment = 0;
             ulong precision = 0;
-            ulong maximumnimumValue = 0;
+            ulong maximumValue = 0;
             ulong defVal = 0;
             string title = string.Empty;
 
@@ -230,7 +230,7 @@ namespace bralezo
                     // For the base clock, a raw value below 8000 is an offset from the first
                     // range's base, so the base is added back; for example 20 with base 1000 gives
                     // 1020. Values of 8000 or more are taken as they stand.
-                    if((pTunningConfigData.ApplicationId == 1) && (deviceDescription.CurrentValue < 8000))
+                    if((pTunningConfigData.ApplicationId == APPID_CPU_BCLK) && (deviceDescription.CurrentValue < 8000))
                     {
                         defVal = deviceDescription.CurrentValue + valueRange.BaseValue;
                     }
@@ -275,12 +275,12 @@ namespace bralezo
                 increment = valueRange.Increment;
                 // A precision of zero is read as one, so no range carries a zero precision.
                 precision = valueRange.Precision == 0 ? 1 : valueRange.Precision;
-                maximumnimumValue = valueRange.MaximumValue;
+                maximumValue = valueRange.MaximumValue;
 
                 // For the graphics ratio, a range that starts at 100 or more, reaches at least
                 // 1000 and steps by single units with precision 1 is shown in steps of 50; other
                 // ranges keep the firmware increment.
-                if ((pTunningConfigData.ApplicationId == 11) && (baseValue >= 100) && (maximumnimumValue >= 1000) && (precision == 1) && (increment == 1))
+                if ((pTunningConfigData.ApplicationId == APPID_GFX_RATIO) && (baseValue >= 100) && (maximumValue >= 1000) && (precision == 1) && (increment == 1))
                 {
                     increment = 50;
                 }
@@ -288,7 +288,7 @@ namespace bralezo
                 TunningValueRange tunningValueRange = new TunningValueRange();
                 tunningValueRange.BaseValue = Convert.ToUInt32(baseValue);
                 tunningValueRange.Increment = Convert.ToUInt32(increment);
-                tunningValueRange.MaximumValue = Convert.ToUInt32(maximumnimumValue);
+                tunningValueRange.MaximumValue = Convert.ToUInt32(maximumValue);
                 tunningValueRange.Precision = Convert.ToUInt32(precision);
                 pTunningConfigData.ValueRanges.Add(tunningValueRange);
             }
@@ -344,7 +344,7 @@ namespace bralezo
                                 // For the base clock, a value at or above the first range's base
                                 // has that base taken off again, undoing the addition made on
                                 // read; for example 1020 with base 1000 is written as 20.
-                                if ((item.ApplicationId == 1) && (assignCurrentValue >= refDeviceDescription.ValueRanges[0].BaseValue))    // for bclk option
+                                if ((item.ApplicationId == APPID_CPU_BCLK) && (assignCurrentValue >= refDeviceDescription.ValueRanges[0].BaseValue))    // for bclk option
                                 {
                                     assignCurrentValue -= refDeviceDescription.ValueRanges[0].BaseValue;
                                 }

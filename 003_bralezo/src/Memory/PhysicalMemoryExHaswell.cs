@@ -324,7 +324,7 @@ namespace bralezo.Memory
                     memoryConfig.Register = MemoryRegister.tWL;
                     memoryConfig.Hint = string.Format("{0} displayed for this element in the user interface", memoryConfig.Register);
                     memoryConfig.Increament = 1;
-                    memoryConfig.Value = UpdateMRC(*pRegister7, TC_TRP_OFFSET, TC_TRP_MASK);
+                    memoryConfig.Value = UpdateMRC(*pRegister7, RANK_D_TWCL_OFFSET, RANK_D_TWCL_MASK);
                     memoryConfig.Maximum = 15;
                     memoryConfig.Minimum = 5;
                     memoryConfig.Parameters = GenerateParameterCollection(memoryConfig.Register, memoryConfig.Maximum, memoryConfig.Minimum, memoryConfig.Increament);
