@@ -90,7 +90,7 @@ namespace bralezo.Sensor
             }
         }
 
-        public void Discount()
+        public void Disconnect()
         {
             try
             {

@@ -91,7 +91,7 @@ namespace bralezo.Sensor
                     HwMonitorNetClient netClient = new HwMonitorNetClient();
                     netClient.Connect("127.0.0.1");
                     netClient.ReadData(ref strBuffer);
-                    netClient.Discount();
+                    netClient.Disconnect();
 
                     //
                     //convert to collection
