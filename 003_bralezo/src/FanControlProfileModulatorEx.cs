@@ -348,22 +348,11 @@ namespace bralezo
         /// </summary>
         private byte CalculatePwm(int dutyPowerPercetage)
         {
-            double myValue = 0.0f;
             //PWM=Percentage*255/100;
-            double myval = 0.0f;
-            double val = 0.0f;
-            double dividedValue = 0.0f;
-            byte result = 0;
-
             // Zero returns 0 PWM directly, without any arithmetic.
-            if (dutyPowerPercetage == 0) return result;
+            if (dutyPowerPercetage == 0) return 0;
 
-            val = dutyPowerPercetage;
-            dividedValue = MAX_PWM;
-            myval = 100.0f;
-            myValue = dividedValue / myval * val;
-            result = (byte)Math.Round(myValue, 0, MidpointRounding.AwayFromZero);
-            return result;
+            return (byte)Math.Round((double)MAX_PWM / 100 * dutyPowerPercetage, 0, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>
