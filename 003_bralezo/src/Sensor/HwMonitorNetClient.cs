@@ -112,7 +112,7 @@ namespace bralezo.Sensor
             int bytesRead = 0;
             NetworkStream networkStream = m_tcpClient.GetStream();
             string tempStr = string.Empty;
-            StringBuilder ssbb = new StringBuilder();
+            StringBuilder receivedData = new StringBuilder();
             string realData = string.Empty;
 
             try
@@ -146,7 +146,7 @@ namespace bralezo.Sensor
                         {
                             bytesRead = networkStream.Read(dataBuffer, 0, dataBuffer.Length);
                             tempStr = Encoding.ASCII.GetString(dataBuffer, 0, bytesRead);
-                            ssbb.Append(tempStr);
+                            receivedData.Append(tempStr);
                         }
                         else
                         {
@@ -158,13 +158,13 @@ namespace bralezo.Sensor
                             tempStr = string.Empty;
                         }
                     }
-                    while (ssbb.ToString().IndexOf(STR_EOF) == -1);
+                    while (receivedData.ToString().IndexOf(STR_EOF) == -1);
                 }
 
                 //
                 //parse data
                 //                
-                realData = ssbb.ToString().Substring(0, ssbb.Length - STR_EOF.Length);
+                realData = receivedData.ToString().Substring(0, receivedData.Length - STR_EOF.Length);
                                 
                 // The payload length is sent back as decimal text ending in CRLF so the server can
                 // check it.
