@@ -355,7 +355,7 @@ namespace bralezo
             byte controlIndex = 0;
             SmartGuardianFanConfig fanConfig
                         = new SmartGuardianFanConfig();
-            float maxPWM = 0; //EZT-2518 Max PWM value of IT8721 is 0xFF
+            float maxPWM = 0; //Max PWM value of IT8721 is 0xFF
             float temp_TempLimitValueOfFanStart = 0.0f;
             float temp_TempLimitValueOfFanFullSpeed = 0.0f;
             float temp_MinPwmValue = 0.0f;
@@ -418,7 +418,7 @@ namespace bralezo
 
             try
             {
-                maxPWM = m_iteMgr.MaxPwmValue; //EZT-2518 Max PWM value of IT8721 is 0xFF
+                maxPWM = m_iteMgr.MaxPwmValue; //Max PWM value of IT8721 is 0xFF
                 // The share is scaled to the chip's range. At 40% with MaxPwmValue 255 this gives
                 // 40 * 2.55 = 102. A pwmPercentage above 100 would push the value over
                 // MaxPwmValue, and the byte cast would wrap it.

@@ -400,13 +400,13 @@ namespace bralezo.CPU
                     {
                         int index = pSaveTunningConfigDatas.Count - 1;
                         ulong ratioValue = pSaveTunningConfigDatas[index].CurrentValue;
-                        ulong turbomsrValue = 0;
+                        ulong platformInfoValue = 0;
                         ulong maximumNonTurboratio = 0;
 
-                        NativeYccMethods.ReadMSR(0xCE, out turbomsrValue);
+                        NativeYccMethods.ReadMSR(MSR_PLATFORM_INFO, out platformInfoValue);
                         // Bits 8..15 of the platform info register are the maximum non-turbo
                         // ratio.
-                        maximumNonTurboratio = (turbomsrValue & 0x0000FF00) >> 8;
+                        maximumNonTurboratio = (platformInfoValue & 0x0000FF00) >> 8;
 
                         // As on the id-2 path above, nothing is written if the mapping fails.
                         memBaseAddress = NativeYccMethods.MapMemEx(REALTIME_CHANGE_ADDRESS, 1);

@@ -156,11 +156,11 @@ namespace bralezo.CPU
                         //change turbo value
                         int index = pSaveTunningConfigDatas.Count - 1;
                         ulong ratioValue = pSaveTunningConfigDatas[index].CurrentValue;
-                        ulong turbomsrValue = 0;
+                        ulong platformInfoValue = 0;
                         ulong maximumNonTurboratio = 0;
 
-                        NativeYccMethods.ReadMSR(MSR_PLATFORM_INFO, out turbomsrValue);
-                        maximumNonTurboratio = (turbomsrValue & 0x0000FF00) >> 8;
+                        NativeYccMethods.ReadMSR(MSR_PLATFORM_INFO, out platformInfoValue);
+                        maximumNonTurboratio = (platformInfoValue & 0x0000FF00) >> 8;
 
                         if (ratioValue >= maximumNonTurboratio)
                         {

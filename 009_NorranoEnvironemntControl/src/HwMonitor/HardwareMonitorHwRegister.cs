@@ -295,7 +295,7 @@ namespace Norrano.EnvironemntControl.HwMonitor
                     usUuidOffset += Convert.ToUInt16(i);
                     if (i >= m_fanMgr.TemperatureCount)
                         break;
-                    // Fix for Crash_20160517_9aa96c1f86fedbf1cb43b6c3dedb3467 (AC758 G2 = 2 fan headers), 
+                    // Needed for boards with 2 fan headers (AC758 G2),
                     //      because the temperature is 3 sensors and fan is 2 headers for environment control. (temperature:3, speed:2)
                     //      So if temperature sets 2 sensors, we need to skip to set value into second of array of temperature.
                     if ((i == 1) && (m_fanMgr.TemperatureCount == 2) && (arrValueFanTemperature.Count == 3))
