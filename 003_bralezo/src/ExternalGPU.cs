@@ -197,14 +197,14 @@ namespace bralezo.Graphic
             #region Local Variables
 
             UInt32 u32BusIdx;
-            UInt32 u32Address;
+            UInt32 u32Device;
             UInt32 u32Function;
 
             UInt32 u32Result = 0;
             UInt32 PCI_Enable = 0x80000000;
             UInt32 u32ID = 0;
             UInt32 u32CardCount = 0;
-            const UInt32 u32CardAddress = 0x30000;
+            const UInt32 u32VgaClassCode = 0x30000;
             UInt32 u32CardID = 0;
             #endregion
 
@@ -218,7 +218,7 @@ namespace bralezo.Graphic
                 // visited.
                 for (u32BusIdx = 1; u32BusIdx < 0x100; u32BusIdx++)
                 {
-                    for (u32Address = 0; u32Address <= 0xF; u32Address++)    // Address
+                    for (u32Device = 0; u32Device <= 0xF; u32Device++)    // Device
                     {
                         for (u32Function = 0; u32Function <= 0x7; u32Function++)   // Function
                         {
@@ -226,7 +226,7 @@ namespace bralezo.Graphic
                             u32Result = PCI_Enable;
                             // Offset 8 is the class code and revision register. Bus 1, device 0,
                             // function 0 gives 0x80010008.
-                            u32Result |= (u32BusIdx << 16) | (u32Address << 11) | (u32Function << 8) | 8;
+                            u32Result |= (u32BusIdx << 16) | (u32Device << 11) | (u32Function << 8) | 8;
                             Interop.gbtlib.NativeYccMethods.gb_outpd(0xCF8, u32Result);
 
                             // Read
@@ -236,7 +236,7 @@ namespace bralezo.Graphic
                             // the VGA-compatible display controller class.
                             u32ID = u32ID >> 8;
 
-                            if (u32ID == u32CardAddress)
+                            if (u32ID == u32VgaClassCode)
                             {
                                 // Moves back to offset 0, the vendor and device id dword, so
                                 // 0x80010008 becomes 0x80010000.

@@ -288,7 +288,7 @@ namespace bralezo.Graphic
         {
             uint pciAddress = 0;
             uint addresspre = 0;
-            uint addressGvar = 0x80000000;  //(1<<31)
+            uint pciEnable = 0x80000000;  //(1<<31)
             uint deviceId = 0;
 
             if (m_gpuList.Count == 0)
@@ -306,7 +306,7 @@ namespace bralezo.Graphic
                     {
                         for (uint reg = 0; reg <= 0x07; reg++)
                         {
-                            addresspre = addressGvar;
+                            addresspre = pciEnable;
                             addresspre |= deviceNum << 15;
                             addresspre |= funcNum << 11;
                             addresspre |= reg << 8;
@@ -347,10 +347,10 @@ namespace bralezo.Graphic
         protected void RetrieveDeviceVendorId(out uint pDeviceVendorId)
         {
             uint pciAddress = 0;
-            uint addressGvar = 0x80000000;  //(1<<31)
+            uint pciEnable = 0x80000000;  //(1<<31)
             uint readValue = 0;
             uint deviceVendorId = 0;
-            uint VENDORDIDgvar = 0x03;
+            uint displayBaseClass = 0x03;
 
             try
             {
@@ -362,7 +362,7 @@ namespace bralezo.Graphic
                         for (uint fuctionNum = 0; fuctionNum <= 0x07; fuctionNum++)
                         {
 
-                            pciAddress = addressGvar;
+                            pciAddress = pciEnable;
                             pciAddress |= ((bus << 16) |
                                             (deviceNum << 11) |
                                             (fuctionNum << 8) |
@@ -371,7 +371,7 @@ namespace bralezo.Graphic
 
                             readValue = NativeYccMethods.gb_inpd(0xCFC);
                             readValue = readValue >> 24;
-                            if (readValue == VENDORDIDgvar)
+                            if (readValue == displayBaseClass)
                             {
                                 // Register 0x08 was just set, so subtracting 0x08 addresses
                                 // register 0 of the same function.

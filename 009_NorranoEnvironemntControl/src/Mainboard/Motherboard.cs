@@ -266,8 +266,8 @@ namespace Norrano.EnvironemntControl.Mainboard
 			uint bus = 0;
 			uint dev = 0;
 			uint fun = 0;
-			uint vap = 0;
-			uint reg = 0x80000000;
+			uint pciReg = 0;
+			uint enablePci = 0x80000000;
 			uint rData = 0;
 
 			try
@@ -278,9 +278,9 @@ namespace Norrano.EnvironemntControl.Mainboard
 				bus = 0;
 				dev = 0x1F;
 				fun = 0;
-				vap = 0;
-				configAdd = reg;
-				configAdd |= (bus << 16) | (dev << 11) | (fun << 8) | vap;
+				pciReg = 0;
+				configAdd = enablePci;
+				configAdd |= (bus << 16) | (dev << 11) | (fun << 8) | pciReg;
 
 				NativeYccMethods.gb_outpd(0x0CF8, (UInt64)configAdd);
 				rData = NativeYccMethods.gb_inpd(0x0CFC);
