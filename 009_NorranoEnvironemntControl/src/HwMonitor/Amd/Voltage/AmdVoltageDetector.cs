@@ -155,12 +155,12 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
 
             // Operation 1:
             // Get the voltages data from IO Chip(s)
-            List<float> fanDatas = new List<float>();
+            List<float> voltageDatas = new List<float>();
             // Update must run before the values are read, or the list holds the previous sample.
             m_iteMgr.Update();
-            m_iteMgr.GetVoltageHardwareMonitorDatas(ref fanDatas);
+            m_iteMgr.GetVoltageHardwareMonitorDatas(ref voltageDatas);
             // An empty sample leaves the caller's list empty and skips scaling.
-            if (fanDatas.Count == 0) return;
+            if (voltageDatas.Count == 0) return;
 
             // Operation 2:
             // Adjust the values of voltages data for some types of motherboards
@@ -169,20 +169,18 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
                 case AmdMotherboardHealthIdentification.MHID_B001:
                 case AmdMotherboardHealthIdentification.MHID_B003:
                 case AmdMotherboardHealthIdentification.MHID_B002:
-                    AdjustVoltageHardwareMonitorDatas4MHID_B001(ref fanDatas);
+                    AdjustVoltageHardwareMonitorDatas4MHID_B001(ref voltageDatas);
                     break;
                 default:
-                    AdjustVoltageHardwareMonitorDatas(ref fanDatas);
+                    AdjustVoltageHardwareMonitorDatas(ref voltageDatas);
                     break;
             }
 
             // Operation 3:
             // Transform to the values with standard data type
-            foreach ( float fanData in fanDatas)
+            foreach ( float voltageData in voltageDatas)
             {   
-                float val = fanData;
-                
-                pVoltageDatas.Add(val);
+                pVoltageDatas.Add(voltageData);
             }
         }
 
@@ -297,8 +295,8 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
 
             // The copy is needed because the caller's list is cleared before the results are
             // written back.
-            List<float> fanDatasCopy = pVoltageDatas.ToList();
-            count = fanDatasCopy.Count;
+            List<float> voltageDatasCopy = pVoltageDatas.ToList();
+            count = voltageDatasCopy.Count;
 
             pVoltageDatas.Clear();
 
@@ -306,7 +304,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
             {
                 temp = 0;
                 adjustedData = 0;
-                originalData = fanDatasCopy[i];
+                originalData = voltageDatasCopy[i];
 
                 if (originalData != 0)
                 {
@@ -331,7 +329,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
                         temp = Convert.ToSingle(Math.Round((double)adjustedData, 5, MidpointRounding.AwayFromZero));
                     }
 
-                    fanDatasCopy[i] = temp;
+                    voltageDatasCopy[i] = temp;
                 }
             }
 
@@ -339,8 +337,8 @@ namespace Norrano.EnvironemntControl.HwMonitor.Amd.Voltage
             // early with fewer entries.
             for (int i = 0; i < 5; i++)
             {
-                if (i >= fanDatasCopy.Count) return;
-                pVoltageDatas.Add(fanDatasCopy[i]);
+                if (i >= voltageDatasCopy.Count) return;
+                pVoltageDatas.Add(voltageDatasCopy[i]);
             }
         }
         #endregion
