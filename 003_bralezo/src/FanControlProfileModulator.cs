@@ -227,7 +227,7 @@ namespace bralezo
         {
 
             int pwmPercetage = 0;
-            int currentCPUTemp = 0;
+            int dutyOffset = 0;
             int startPwm = 0;
             int startPwm2 = 0;
 
@@ -245,9 +245,9 @@ namespace bralezo
                 // The 20 here is an offset in duty points added to the measured start; it is not a
                 // temperature reading. For example, a measured 35% gives 35% and 55%, which map to
                 // 89 and 140.
-                currentCPUTemp = VAL_TEMPERATURE_TWO;
+                dutyOffset = VAL_TEMPERATURE_TWO;
                 startPwm = pwmPercetage;
-                startPwm2 = pwmPercetage + currentCPUTemp;
+                startPwm2 = pwmPercetage + dutyOffset;
             }
             #endregion
             
@@ -334,7 +334,7 @@ namespace bralezo
                                          ref SmartGuardianFanConfig fanConfigS2) 
         {
             int pwmPercetage = 0;
-            int currentCPUTemp = 0;
+            int dutyOffset = 0;
             int startPwm = 0;
             int startPwm2 = 0;
             #region Retrieve pwm percentage from fan speed data collection
@@ -349,9 +349,9 @@ namespace bralezo
                 pwmPercetage = this.RetrieveDutyPowerPercetage(ref fanSpeedDatas);
                 // The 10 is a duty-point offset, not a temperature. For example, a measured 35%
                 // gives 35% and 45%, which map to 89 and 115.
-                currentCPUTemp = 10;
+                dutyOffset = 10;
                 startPwm = pwmPercetage;
-                startPwm2 = pwmPercetage + currentCPUTemp;
+                startPwm2 = pwmPercetage + dutyOffset;
 			}
             #endregion
 
