@@ -577,9 +577,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
         /// </summary>
         protected virtual void InitFanRelativeVariables(AmdMotherboardHealthIdentification healthid)
         {
-            AmdMotherboardHealthIdentification wlookupKey = healthid;
-
-            switch (wlookupKey)
+            switch (healthid)
             {
                 case AmdMotherboardHealthIdentification.MHID_B001:
                     FanControlCount = 3;
@@ -593,7 +591,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                     FanControlCount = 2;
                     FanCount = 2;
                     break;
-            }//switch (wlookupKey)
+            }//switch (healthid)
             return;
         }
 
@@ -640,10 +638,9 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             if (m_virtual2PhysicalFanControlTable.Count > 0)
                 m_virtual2PhysicalFanControlTable.Clear();
 
-            AmdMotherboardHealthIdentification wlookupKey = healthid;
             FanControlOutputModeSelection fan1Sel = FanControlOutputModeSelection.SmartGuardianMode, fan2Sel = FanControlOutputModeSelection.SmartGuardianMode, fan3Sel = FanControlOutputModeSelection.SmartGuardianMode;
 
-            switch (wlookupKey)
+            switch (healthid)
             {
                 case AmdMotherboardHealthIdentification.MHID_B001:
                     m_virtual2PhysicalFanControlTable.Add(0);
@@ -674,7 +671,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
 
                     m_virtual2PhysicalFanControlTable.Add(1);
                     break;
-            }//switch (wlookupKey)
+            }//switch (healthid)
             if (0 == m_virtual2PhysicalFanControlTable.Count)
                 throw new NotSupportedException();
 
@@ -692,10 +689,9 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             if (m_virtual2PhysicalFanTachometerTable.Count > 0)
                 m_virtual2PhysicalFanTachometerTable.Clear();
 
-            AmdMotherboardHealthIdentification wlookupKey = healthid;
             FanControlOutputModeSelection fan1Sel = FanControlOutputModeSelection.SmartGuardianMode, fan2Sel = FanControlOutputModeSelection.SmartGuardianMode, fan3Sel = FanControlOutputModeSelection.SmartGuardianMode;
 
-            switch (wlookupKey)
+            switch (healthid)
             {
                 case AmdMotherboardHealthIdentification.MHID_B001:
                     m_virtual2PhysicalFanTachometerTable.Add(0);
@@ -726,7 +722,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
 
                     m_virtual2PhysicalFanTachometerTable.Add(1);
                     break;
-            }//switch (wlookupKey)
+            }//switch (healthid)
 
             if (0 == m_virtual2PhysicalFanTachometerTable.Count)
                 throw new NotSupportedException();
@@ -746,9 +742,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                 m_temperatureInputTable.Clear();
 
 
-            AmdMotherboardHealthIdentification wlookupKey = healthid;
 
-            switch (wlookupKey)
+            switch (healthid)
             {
                 case AmdMotherboardHealthIdentification.MHID_B001:
                 case AmdMotherboardHealthIdentification.MHID_B003:
@@ -763,7 +758,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                     break;
                 default:
                     throw new NotSupportedException();
-            }//switch (wlookupKey)
+            }//switch (healthid)
 
             TemperatureCount = m_temperatureInputTable.Count;
 
@@ -783,9 +778,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             pDdisplayName = string.Empty;
             if (AmdMotherboardHealthIdentification.MHID_Unknown == healthid) return;
 
-            AmdMotherboardHealthIdentification wlookupKey = healthid;
 
-            switch (wlookupKey)
+            switch (healthid)
             {
                 case AmdMotherboardHealthIdentification.MHID_B001:
                     this.RetrieveFanControlDisplayName4NonProcessorOption(fanControlIndex, out pDdisplayName);
@@ -799,7 +793,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                 default:
                     this.RetrieveFanControlDisplayName4NonProcessorOption(fanControlIndex, out pDdisplayName);
                     break;
-            }//switch (wlookupKey)
+            }//switch (healthid)
 
             return;
 
@@ -816,9 +810,8 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
             pDdisplayName = string.Empty;
             if (AmdMotherboardHealthIdentification.MHID_Unknown == healthid) return;
 
-            AmdMotherboardHealthIdentification wlookupKey = healthid;
 
-            switch (wlookupKey)
+            switch (healthid)
             {
                 case AmdMotherboardHealthIdentification.MHID_B001:
                     this.RetrieveFanControlDisplayName4NonProcessorOption(fanControlIndex, out pDdisplayName);
@@ -829,7 +822,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Amd
                 case AmdMotherboardHealthIdentification.MHID_B002:
                     this.RetrieveFanControlDisplayName4NonProcessorOption(fanControlIndex, out pDdisplayName);
                     break;
-            }//switch (wlookupKey)
+            }//switch (healthid)
 
             return;
 
