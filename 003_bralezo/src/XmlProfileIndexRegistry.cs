@@ -76,24 +76,22 @@ namespace bralezo
 
         private void CreateIndexKey()
         {
-            RegistryKey reg, key2reg;
+            RegistryKey reg, easyTuneKey;
             String name = String.Empty;
 
             // Step1: Create OC section.
             try
             {
-                int value2 = VAL_OC_IDX_START;
                 name = STR_KEYNAME_OVERCLOCK_PROFILE_INDEX;
                 // Registry32 pins the 32-bit view, so 32-bit and 64-bit processes see the same
                 // key.
                 reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 // CreateSubKey opens the key writable, creating it when absent.
-                key2reg = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
-                key2reg.SetValue(name, value2, RegistryValueKind.DWord);
+                easyTuneKey = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
+                easyTuneKey.SetValue(name, VAL_OC_IDX_START, RegistryValueKind.DWord);
 
-                string value3 = STR_OC_PROFILE_NAME;
                 name = STR_KEYNAME_OVERCLOCK_PROFILE_NAME;
-                key2reg.SetValue(name, value3, RegistryValueKind.String);
+                easyTuneKey.SetValue(name, STR_OC_PROFILE_NAME, RegistryValueKind.String);
             }
             catch (Exception ex)
             {
@@ -102,7 +100,7 @@ namespace bralezo
         }
         private void UpdateIndexKeyForOverclock(Int32 profileIndex, String profileFileName)
         {
-            RegistryKey reg, key2reg;
+            RegistryKey reg, easyTuneKey;
             String name = String.Empty;
 
             // Step1: Update OC section.
@@ -110,13 +108,11 @@ namespace bralezo
             {
                 name = STR_KEYNAME_OVERCLOCK_PROFILE_INDEX;
                 reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                key2reg = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
-                Int32 value2 = profileIndex;
-                key2reg.SetValue(name, value2, RegistryValueKind.DWord);
+                easyTuneKey = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
+                easyTuneKey.SetValue(name, profileIndex, RegistryValueKind.DWord);
 
-                String value3 = profileFileName;
                 name = STR_KEYNAME_OVERCLOCK_PROFILE_NAME;
-                key2reg.SetValue(name, value3, RegistryValueKind.String);
+                easyTuneKey.SetValue(name, profileFileName, RegistryValueKind.String);
             }
             catch (Exception ex)
             {
@@ -127,26 +123,26 @@ namespace bralezo
 
         private void RetrieveIndexKeyForOverclock(out Int32 pProfileIndex, out String pProfileFileName)
         {
-            RegistryKey reg, key2reg;
+            RegistryKey reg, easyTuneKey;
             String name = String.Empty;
 
             // Step1: Read OC section.
             try
             {
-                Int32 value2 = VAL_OC_IDX_START;
+                Int32 profileIndex = VAL_OC_IDX_START;
                 name = STR_KEYNAME_OVERCLOCK_PROFILE_INDEX;
                 reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                key2reg = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
+                easyTuneKey = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
                 // Unboxing throws if the value is missing or is not a DWORD.
-                value2 = (Int32)key2reg.GetValue(name);
+                profileIndex = (Int32)easyTuneKey.GetValue(name);
 
-                String value3 = STR_OC_PROFILE_NAME;
+                String profileFileName = STR_OC_PROFILE_NAME;
                 name = STR_KEYNAME_OVERCLOCK_PROFILE_NAME;
                 // A missing string value comes back as null rather than throwing.
-                value3 = (String)key2reg.GetValue(name);
+                profileFileName = (String)easyTuneKey.GetValue(name);
 
-                pProfileIndex = value2;
-                pProfileFileName = value3;
+                pProfileIndex = profileIndex;
+                pProfileFileName = profileFileName;
             }
             catch (Exception ex)
             {
@@ -181,7 +177,7 @@ namespace bralezo
         /// </summary>
         private bool IsKeyExist(string keyName)
         {
-            RegistryKey reg, key2reg;
+            RegistryKey reg, easyTuneKey;
             string name = String.Empty;
             bool result = false;
 
@@ -193,11 +189,11 @@ namespace bralezo
             try
             {
                 reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                key2reg = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
+                easyTuneKey = reg.CreateSubKey(REG_SUBKEY_EASY_TUNE);
 
                 // Check the 'keyName' key is exist or not...
                 name = keyName;
-                string[] names = key2reg.GetValueNames();
+                string[] names = easyTuneKey.GetValueNames();
 
                 if (names.Count() != 0)
                 {
