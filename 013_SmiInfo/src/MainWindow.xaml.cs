@@ -307,23 +307,23 @@ namespace SmiInfo
 
                 if (strProfilePath != string.Empty)
                 {
-                    List<SaveTunningConfigData> overclock = new List<SaveTunningConfigData>();
-                    List<SaveTunningConfigData> iot = new List<SaveTunningConfigData>();
-                    List<SaveTunningConfigData> memory = new List<SaveTunningConfigData>();
+                    List<SaveTunningConfigData> cores = new List<SaveTunningConfigData>();
+                    List<SaveTunningConfigData> frequency = new List<SaveTunningConfigData>();
+                    List<SaveTunningConfigData> graphic = new List<SaveTunningConfigData>();
                     List<SaveTunningConfigData> voltage = new List<SaveTunningConfigData>();
 
                     bool isQB = false;
                     m_overclockMgr.ReadDataFromProfile(strProfilePath,
-                        ref overclock, ref iot, ref memory, ref voltage);
+                        ref cores, ref frequency, ref graphic, ref voltage);
 
-                    // Entries with ApplicationId 9 are taken out of the iot list so SetData does
+                    // Entries with ApplicationId 9 are taken out of the frequency list so SetData does
                     // not apply them.
-                    for (int i = 0; i < iot.Count; i++)
+                    for (int i = 0; i < frequency.Count; i++)
                     {
-                        if (iot[i].ApplicationId == 9) iot.Remove(iot[i]);
+                        if (frequency[i].ApplicationId == 9) frequency.Remove(frequency[i]);
                     }
 
-                    m_overclockMgr.SetData(ref voltage, ref overclock, ref iot, ref memory, out isQB);
+                    m_overclockMgr.SetData(ref voltage, ref cores, ref frequency, ref graphic, out isQB);
 
                 }
 
