@@ -363,17 +363,17 @@ namespace bralezo
 
                     foreach (string paramString in pTune.Parameters)
                     {
-                        string[] stringFooBar = paramString.Split(stringSeparators, StringSplitOptions.None);
+                        string[] valueAndUnit = paramString.Split(stringSeparators, StringSplitOptions.None);
                         // The unit is taken from the first parameter text of the form "value
                         // unit".
-                        if (stringFooBar.Count() == 2 && tuner.Unit.Length == 0)
+                        if (valueAndUnit.Count() == 2 && tuner.Unit.Length == 0)
                         {
-                            tuner.Unit = stringFooBar[1];
+                            tuner.Unit = valueAndUnit[1];
                         }
 
                         // Values are rounded to 3 decimals so float noise does not leak into the
                         // range, for example 1.0500001 becomes 1.05.
-                        fListValues.Add((float)Math.Round(Convert.ToSingle(stringFooBar[0]), 3, MidpointRounding.AwayFromZero));
+                        fListValues.Add((float)Math.Round(Convert.ToSingle(valueAndUnit[0]), 3, MidpointRounding.AwayFromZero));
 
                     }
 
@@ -384,12 +384,12 @@ namespace bralezo
                     tuner.Step = (float)Math.Round(Math.Abs(fListValues[1] - fListValues[0]), 3, MidpointRounding.AwayFromZero);
 
                     szStringValue = pTune.GetStringFromCollection(pTune.CurrentIndex);
-                    String[] stringFooBar1 = szStringValue.Split(stringSeparators, StringSplitOptions.None);
-                    tuner.CurrentValue = (float)Math.Round(Convert.ToSingle(stringFooBar1[0]), 3, MidpointRounding.AwayFromZero);
+                    String[] currentValueAndUnit = szStringValue.Split(stringSeparators, StringSplitOptions.None);
+                    tuner.CurrentValue = (float)Math.Round(Convert.ToSingle(currentValueAndUnit[0]), 3, MidpointRounding.AwayFromZero);
 
                     szStringValue = pTune.GetStringFromCollection(pTune.DefaultIndex);
-                    String[] stringFooBar2 = szStringValue.Split(stringSeparators, StringSplitOptions.None);
-                    tuner.DefaultValue = (float)Math.Round(Convert.ToSingle(stringFooBar2[0]), 3, MidpointRounding.AwayFromZero);
+                    String[] defaultValueAndUnit = szStringValue.Split(stringSeparators, StringSplitOptions.None);
+                    tuner.DefaultValue = (float)Math.Round(Convert.ToSingle(defaultValueAndUnit[0]), 3, MidpointRounding.AwayFromZero);
 
                     pTuningParameters.Add(tuner);
                 }
@@ -534,10 +534,10 @@ namespace bralezo
 
                         foreach (string paramString in pTune.Parameters)
                         {
-                            string[] stringFooBar = paramString.Split(stringSeparators, StringSplitOptions.None);
-                            if (stringFooBar.Count() == 2 && tuner.Unit.Length == 0)
+                            string[] valueAndUnit = paramString.Split(stringSeparators, StringSplitOptions.None);
+                            if (valueAndUnit.Count() == 2 && tuner.Unit.Length == 0)
                             {
-                                tuner.Unit = stringFooBar[1];
+                                tuner.Unit = valueAndUnit[1];
                             }
                             // "Auto" is treated as 0 in the range and for current and default
                             // values.
@@ -547,7 +547,7 @@ namespace bralezo
                             }
                             else
                             {
-                                fListValues.Add(Convert.ToSingle(stringFooBar[0]));
+                                fListValues.Add(Convert.ToSingle(valueAndUnit[0]));
                             }
 
                         }
@@ -563,8 +563,8 @@ namespace bralezo
                         }
                         else
                         {
-                            String[] stringFooBar1 = szStringValue.Split(stringSeparators, StringSplitOptions.None);
-                            tuner.CurrentValue = Convert.ToSingle(stringFooBar1[0]);
+                            String[] currentValueAndUnit = szStringValue.Split(stringSeparators, StringSplitOptions.None);
+                            tuner.CurrentValue = Convert.ToSingle(currentValueAndUnit[0]);
                         }
 
                         szStringValue = pTune.GetStringFromCollection(pTune.DefaultIndex);
@@ -574,8 +574,8 @@ namespace bralezo
                         }
                         else
                         {
-                            String[] stringFooBar1 = szStringValue.Split(stringSeparators, StringSplitOptions.None);
-                            tuner.DefaultValue = Convert.ToSingle(stringFooBar1[0]);
+                            String[] defaultValueAndUnit = szStringValue.Split(stringSeparators, StringSplitOptions.None);
+                            tuner.DefaultValue = Convert.ToSingle(defaultValueAndUnit[0]);
                         }
                     }
 
@@ -615,13 +615,13 @@ namespace bralezo
 
                 foreach (string paramString in pTune.Parameters)
                 {
-                    string[] stringFooBar = paramString.Split(stringSeparators, StringSplitOptions.None);
-                    if (stringFooBar.Count() == 2 && tuner.Unit.Length == 0)
+                    string[] valueAndUnit = paramString.Split(stringSeparators, StringSplitOptions.None);
+                    if (valueAndUnit.Count() == 2 && tuner.Unit.Length == 0)
                     {
-                        tuner.Unit = stringFooBar[1];
+                        tuner.Unit = valueAndUnit[1];
                     }
 
-                    fListValues.Add((float)Math.Round(Convert.ToSingle(stringFooBar[0]), 3, MidpointRounding.AwayFromZero));
+                    fListValues.Add((float)Math.Round(Convert.ToSingle(valueAndUnit[0]), 3, MidpointRounding.AwayFromZero));
 
                 }
 
@@ -630,12 +630,12 @@ namespace bralezo
                 tuner.Step = (float)Math.Round(Math.Abs(fListValues[1] - fListValues[0]), 3, MidpointRounding.AwayFromZero);
 
                 szStringValue = pTune.GetStringFromCollection(pTune.CurrentIndex);
-                String[] stringFooBar1 = szStringValue.Split(stringSeparators, StringSplitOptions.None);
-                tuner.CurrentValue = (float)Math.Round(Convert.ToSingle(stringFooBar1[0]), 3, MidpointRounding.AwayFromZero);
+                String[] currentValueAndUnit = szStringValue.Split(stringSeparators, StringSplitOptions.None);
+                tuner.CurrentValue = (float)Math.Round(Convert.ToSingle(currentValueAndUnit[0]), 3, MidpointRounding.AwayFromZero);
 
                 szStringValue = pTune.GetStringFromCollection(pTune.DefaultIndex);
-                String[] stringFooBar2 = szStringValue.Split(stringSeparators, StringSplitOptions.None);
-                tuner.DefaultValue = (float)Math.Round(Convert.ToSingle(stringFooBar2[0]), 3, MidpointRounding.AwayFromZero);
+                String[] defaultValueAndUnit = szStringValue.Split(stringSeparators, StringSplitOptions.None);
+                tuner.DefaultValue = (float)Math.Round(Convert.ToSingle(defaultValueAndUnit[0]), 3, MidpointRounding.AwayFromZero);
 
                 pTuningParameters.Add(tuner);
             }
@@ -647,8 +647,8 @@ namespace bralezo
         private void ConvertString2Float(String source, out float destination)
         {
             String[] stringSeparators = new string[] { " " };
-            string[] stringFooBar3 = source.Split(stringSeparators, StringSplitOptions.None);
-            destination = Convert.ToSingle(stringFooBar3[0]);
+            string[] valueAndUnit = source.Split(stringSeparators, StringSplitOptions.None);
+            destination = Convert.ToSingle(valueAndUnit[0]);
         }
         /// <summary>
         /// Unlike the chipset update, matching is by ApplicationID across all entries, so order
