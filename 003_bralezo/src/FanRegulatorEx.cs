@@ -463,7 +463,7 @@ namespace bralezo
                         // null entry reports 0.
                         m_h2ramMgr.Update();
                         if (m_h2ramMgr.Fans[index] != null)
-                            fanSpeed = (float)((float)m_h2ramMgr.Fans[index]);
+                            fanSpeed = (float)m_h2ramMgr.Fans[index];
                         else
                             fanSpeed = 0;
                     }
@@ -472,7 +472,7 @@ namespace bralezo
                         index -= m_h2ramMgr.Fans.Count();
                         m_iteMgr.Update();
                         if (m_iteMgr.Fans[index] != null)
-                            fanSpeed = (float)((float)m_iteMgr.Fans[index]);
+                            fanSpeed = (float)m_iteMgr.Fans[index];
                         else
                             fanSpeed = 0;
                     }
@@ -481,7 +481,7 @@ namespace bralezo
                 {
                     m_iteMgr.Update();
                     if (m_iteMgr.Fans[index] != null)
-                        fanSpeed = (float)((float)m_iteMgr.Fans[index]);
+                        fanSpeed = (float)m_iteMgr.Fans[index];
                     else
                         fanSpeed = 0;
                 }

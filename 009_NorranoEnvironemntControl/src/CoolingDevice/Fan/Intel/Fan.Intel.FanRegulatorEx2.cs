@@ -626,7 +626,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
                     // VAL_MAX_IT87XXFINDER_RETRY_WAITTIME between attempts. The H2RAM device is
                     // probed only twice. A missing IT87 chip is fatal, while a missing H2RAM
                     // device only leaves H2RamFlag false.
-                    for (iCnt = 0; iCnt < (int)6; iCnt++)
+                    for (iCnt = 0; iCnt < 6; iCnt++)
                     {
                         iteFinder.Find(true, out m_iteMgr);
                         if (m_iteMgr != null)
@@ -640,7 +640,7 @@ namespace Norrano.EnvironemntControl.CoolingDevice.Fan.Intel
 
                 if (find2h2ram)
                 {
-                    for (iCnt = 0; iCnt < (int)2; iCnt++)
+                    for (iCnt = 0; iCnt < 2; iCnt++)
                     {
                         iteFinder.Find(out m_h2ramMgr);
                         if (m_h2ramMgr != null)

@@ -256,8 +256,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Intel.Voltage
 
 			foreach (float data in voltageDatas)
 			{
-				float item = (float)data;
-				pVoltageDatas.Add(item);
+				pVoltageDatas.Add(data);
 			}
 		}
 
