@@ -682,7 +682,7 @@ namespace bralezo
             float t2 = 0;
             float startPwm = 0;
             float maxPwm = 0;
-            float tspeed = 0;
+            float slope = 0;
 
             try
             {
@@ -700,7 +700,7 @@ namespace bralezo
                 maxPwm = m_iteMgr.MaxPwmValue;
 
                 // Calculate PWM Duty
-                tspeed = (maxPwm - startPwm) / (t2 - t1);
+                slope = (maxPwm - startPwm) / (t2 - t1);
 
                 // *	Weighted PWM value for smart fan
                 fanConfig.TemperatureLimitValueOfFanOff = 0;
@@ -710,7 +710,7 @@ namespace bralezo
                 // 102.0, which floors to 102.
                 fanConfig.StartPWM = (byte)Math.Floor(startPwm);
                 // *	Increment fan speed slope(pwm/degree)
-                fanConfig.Slope = tspeed;
+                fanConfig.Slope = slope;
                 fanConfig.DeltaTemperature = 3;
                 fanConfig.TargetZoneBoundary = 0;
 
@@ -771,7 +771,7 @@ namespace bralezo
             float t2 = 0;
             float startPwm = 0;
             float maxPwm = 0;
-            float tspeed = 0;
+            float slope = 0;
 
             try
             {
@@ -787,7 +787,7 @@ namespace bralezo
                 maxPwm = m_iteMgr.MaxPwmValue;
 
                 // Calculate PWM Duty
-                tspeed = (maxPwm - startPwm) / (t2 - t1);
+                slope = (maxPwm - startPwm) / (t2 - t1);
 
                 // *	Weighted PWM value for smart fan
                 fanConfig.TemperatureLimitValueOfFanOff = 0;
@@ -795,7 +795,7 @@ namespace bralezo
                 fanConfig.TemperatureLimitValueOfFanFullSpeed = (byte)t2;
                 fanConfig.StartPWM = (byte)Math.Floor(startPwm);
                 // *	Increment fan speed slope(pwm/degree)
-                fanConfig.Slope = (tspeed == 0) ? 0 : 1;
+                fanConfig.Slope = (slope == 0) ? 0 : 1;
                 fanConfig.DeltaTemperature = 3;
                 fanConfig.TargetZoneBoundary = 0;
 
