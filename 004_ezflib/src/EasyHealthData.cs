@@ -30,8 +30,8 @@ namespace ezflib {
 				Array.Clear(m_dataBuffer, 0, m_dataBuffer.Length);
 				m_bufferPhysicalAddress = m_headerParser.BufferPhysicalAddress;
 
-				// Titles stay empty when no XML file exists for the current language, architecture
-				// and revision. Values can still be read.
+				// The title table stays empty when no XML file exists for the current language,
+				// architecture and revision, and GetTitle gives the numeric id. Values can still be read.
 				m_deviceStringTableSupported = InitStringTablePath();
 				if (m_deviceStringTableSupported) {
 					RetrieveDeviceStringCollectionFromXmlFile(LanguageFilePath, ref m_deviceStrings);
@@ -172,10 +172,6 @@ namespace ezflib {
 			string languageCode = string.Empty;
 
 			pVal = string.Empty;
-
-			if (m_deviceStrings == null) {
-				return;
-			}
 
 			try {
 				// The language is checked again on every call. If the registry setting changed,
