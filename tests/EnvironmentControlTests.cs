@@ -120,6 +120,16 @@ namespace Norrano.Tests
             Assert.Equal(0f, clock);
         }
 
+        /// <summary>
+        /// The control over a service that is not on the machine, as EasyTuneService names its own.
+        /// </summary>
+        private class MissingService : HardwareMonitorRecordServiceControl
+        {
+            public MissingService() : base("MissingService")
+            {
+            }
+        }
+
         [Fact]
         public void RecordServiceIsControlled()
         {
@@ -134,6 +144,12 @@ namespace Norrano.Tests
             Assert.Equal(ServiceControllerStatus.Running, service.Status);
             service.Stop();
             Assert.Equal(ServiceControllerStatus.Stopped, service.Status);
+
+            // A service that is not installed is neither started nor stopped, and nothing is thrown.
+            MissingService missing = new MissingService();
+            Assert.False(missing.IsInstall());
+            missing.Start();
+            missing.Stop();
         }
 
         [Fact]

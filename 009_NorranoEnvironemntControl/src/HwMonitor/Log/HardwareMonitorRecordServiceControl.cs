@@ -5,7 +5,7 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
 {
     /// <summary>
     /// Wraps the Windows service HwmRecordService; every operation quietly does nothing when the
-    /// controller is missing.
+    /// controller is missing, and Start and Stop also when the service is not installed.
     /// </summary>
     public class HardwareMonitorRecordServiceControl
     {
@@ -54,13 +54,15 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
         {
             if (m_serviceMgr == null)
                 return;
-            m_serviceMgr.Refresh();
-            // Starts only from Stopped; pending or paused states are left alone.
-            if (m_serviceMgr.Status != ServiceControllerStatus.Stopped)
-                return;
             //---------------------------------------------------
             try
             {
+                // Reading the status throws when the service is not installed, which is ignored
+                // below like any other failure.
+                m_serviceMgr.Refresh();
+                // Starts only from Stopped; pending or paused states are left alone.
+                if (m_serviceMgr.Status != ServiceControllerStatus.Stopped)
+                    return;
                 m_serviceMgr.Start();
                 m_serviceMgr.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(VAL_TIMEOUT_WAIT_FOR_STATUS));
                 Console.WriteLine("The {0} service status is now set to {1}.", this.ServiceName, m_serviceMgr.Status.ToString());
@@ -73,12 +75,12 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
         {
             if (m_serviceMgr == null)
                 return;
-            m_serviceMgr.Refresh();
-            if (m_serviceMgr.Status == ServiceControllerStatus.Stopped)
-                return;
             //---------------------------------------------------
             try
             {
+                m_serviceMgr.Refresh();
+                if (m_serviceMgr.Status == ServiceControllerStatus.Stopped)
+                    return;
                 m_serviceMgr.Stop();
                 m_serviceMgr.Refresh();
                 m_serviceMgr.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(VAL_TIMEOUT_WAIT_FOR_STATUS));
@@ -111,9 +113,10 @@ namespace Norrano.EnvironemntControl.HwMonitor.Log
             if (m_serviceMgr.CanPauseAndContinue == false)
                 return;
             m_serviceMgr.Pause();
-            // Polls with no timeout; a service that never reaches Paused blocks the caller
-            // indefinitely.
-            while (m_serviceMgr.Status != ServiceControllerStatus.Paused)
+            // Polls once a second with no timeout until the service is paused, or has stopped
+            // instead.
+            while (m_serviceMgr.Status != ServiceControllerStatus.Paused
+                && m_serviceMgr.Status != ServiceControllerStatus.Stopped)
             {
                 System.Threading.Thread.Sleep(1000);
                 m_serviceMgr.Refresh();
