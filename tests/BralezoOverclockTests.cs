@@ -58,6 +58,8 @@ namespace Norrano.Tests
             List<SaveTunningConfigData> offset = Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Where(i => i.ApplicationId == 0x1101).Select(i => Save(i, unchecked((uint)-10))).ToList();
             overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref offset, out reboot);
             Assert.Equal(-10, (int)Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Single(i => i.ApplicationId == 0x1101).CurrentValue);
+            // The core voltage and its offset stay editable, whatever the offset.
+            Assert.All(Read(overclock, OVERCLOCK_CONTROL_TYPE.Voltage).Where(i => i.ApplicationId == 0x1100 || i.ApplicationId == 0x1101), i => Assert.True(i.IsEditable));
             vcore[0].CurrentValue = 1229;
             overclock.SetData(OVERCLOCK_CONTROL_TYPE.Voltage, ref vcore, out reboot);
 
@@ -80,6 +82,36 @@ namespace Norrano.Tests
             CpuRatioRange range = new CpuRatioRange();
             new OverclockControl().GetProcessorRatio(ref ratio, ref range);
             Assert.Equal("35 8..64", ratio + " " + range.RatioMin + ".." + range.RatioMax);
+        }
+
+        [Fact]
+        public void TurboRatioLimitsOfEveryActiveCoreCountAreWritten()
+        {
+            const uint MSR_TURBO_RATIO_LIMIT = 0x1AD, MSR_IA32_PERF_CTL = 0x199;
+            ulong formerLimits, formerControl, limits = 0x2122232425262727;
+            Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out formerLimits);
+            Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_IA32_PERF_CTL, out formerControl);
+            Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_TURBO_RATIO_LIMIT, ref limits);
+            OverclockControl overclock = new OverclockControl();
+
+            // One ratio sets the limits for one to four active cores and keeps those for five to eight.
+            bool reboot;
+            overclock.SetProcessorRatio(0x28, out reboot);
+            Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out limits);
+            Assert.Equal(0x2122232428282828UL, limits);
+
+            // A list of eight limits, one per active core count, sets all eight.
+            List<SaveTunningConfigData> cores = Enumerable.Range(0, 8).Select(i => new SaveTunningConfigData { ApplicationId = i + 3, Type = TunningConfigDataType.OC_Cores, CurrentValue = (uint)(0x2B - i), IsEditable = true }).ToList();
+            overclock.SetData(OVERCLOCK_CONTROL_TYPE.Cores, ref cores, out reboot);
+            Interop.gbtlib.NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out limits);
+            Assert.Equal(0x2425262728292A2BUL, limits);
+
+            // The list switched the live-ratio word to per-core mode: the board's settings come back.
+            ulong mapped = Interop.gbtlib.NativeYccMethods.MapMemEx(0xFED15990, 1);
+            System.Runtime.InteropServices.Marshal.WriteInt32(new IntPtr((long)mapped), 35);
+            Interop.gbtlib.NativeYccMethods.UnMapMemEx(mapped);
+            Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_TURBO_RATIO_LIMIT, ref formerLimits);
+            Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_IA32_PERF_CTL, ref formerControl);
         }
 
         [Fact]

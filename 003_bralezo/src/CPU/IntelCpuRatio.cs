@@ -421,8 +421,7 @@ namespace bralezo.CPU
                             if (pSaveTunningConfigDatas.Count > 1)
                             {
                                 // Entry k goes into byte k of the turbo limit register. For
-                                // example, entries 40, 39, 38 give 0x272628. Entries past the
-                                // sixth are ignored.
+                                // example, entries 40, 39, 38 give 0x272628.
                                 currentSettingValue |= ((ulong)pSaveTunningConfigDatas[1].CurrentValue << 8);
                             }
 
@@ -444,6 +443,16 @@ namespace bralezo.CPU
                             if (pSaveTunningConfigDatas.Count > 5)
                             {
                                 currentSettingValue |= ((ulong)pSaveTunningConfigDatas[5].CurrentValue << 40);
+                            }
+
+                            if (pSaveTunningConfigDatas.Count > 6)
+                            {
+                                currentSettingValue |= ((ulong)pSaveTunningConfigDatas[6].CurrentValue << 48);
+                            }
+
+                            if (pSaveTunningConfigDatas.Count > 7)
+                            {
+                                currentSettingValue |= ((ulong)pSaveTunningConfigDatas[7].CurrentValue << 56);
                             }
 
                             mem = (uint*)(memBaseAddress);
@@ -485,9 +494,9 @@ namespace bralezo.CPU
         }
 
         /// <summary>
-        /// Sets the first four turbo limit bytes to one ratio, then writes the performance control
-        /// register on every logical processor. The register read before the limit write is
-        /// overwritten without being used.
+        /// Sets the first four turbo limit bytes to one ratio, keeping the upper four bytes read
+        /// before the limit write, then writes the performance control register on every logical
+        /// processor.
         /// </summary>
         protected virtual void UpdateTurboRatioLimitMsr(uint ratioValue, int threadcount)
         {
@@ -502,7 +511,7 @@ namespace bralezo.CPU
                 NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out currentSettingValue);
 
                 // For example, a ratio of 0x28 becomes 0x28282828. The upper four bytes of the
-                // register are written as zero.
+                // register keep their value.
                 realTimeChangeValue = ratioValue & 0xFF;
 
                 realTimeChangeValue |= (ulong)(ratioValue & 0xFF) << 8;
@@ -511,7 +520,7 @@ namespace bralezo.CPU
 
                 realTimeChangeValue |= (ulong)(ratioValue & 0xFF) << 24;
 
-                currentSettingValue = realTimeChangeValue;
+                currentSettingValue = (currentSettingValue & 0xFFFFFFFF00000000) | realTimeChangeValue;
 
                 NativeYccMethods.WriteMSR(MSR_TURBO_RATIO_LIMIT, ref currentSettingValue);
 

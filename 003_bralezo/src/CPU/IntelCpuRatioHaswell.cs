@@ -224,6 +224,16 @@ namespace bralezo.CPU
                                 currentSettingValue |= ((ulong)pSaveTunningConfigDatas[5].CurrentValue << 40);
                             }
 
+                            if (pSaveTunningConfigDatas.Count > 6)
+                            {
+                                currentSettingValue |= ((ulong)pSaveTunningConfigDatas[6].CurrentValue << 48);
+                            }
+
+                            if (pSaveTunningConfigDatas.Count > 7)
+                            {
+                                currentSettingValue |= ((ulong)pSaveTunningConfigDatas[7].CurrentValue << 56);
+                            }
+
                             //get original value and pesrv it
                             NativeYccMethods.ReadMSR(MSR_TURBO_RATIO_LIMIT, out realTimeChangeValue);
 
@@ -302,6 +312,16 @@ namespace bralezo.CPU
                             if (pSaveTunningConfigDatas.Count > 5)
                             {
                                 currentSettingValue |= ((ulong)pSaveTunningConfigDatas[5].CurrentValue << 40);
+                            }
+
+                            if (pSaveTunningConfigDatas.Count > 6)
+                            {
+                                currentSettingValue |= ((ulong)pSaveTunningConfigDatas[6].CurrentValue << 48);
+                            }
+
+                            if (pSaveTunningConfigDatas.Count > 7)
+                            {
+                                currentSettingValue |= ((ulong)pSaveTunningConfigDatas[7].CurrentValue << 56);
                             }
 
                             //get original value and pesrv it

@@ -230,9 +230,9 @@ namespace bralezo.CPU
         {
             bool isLocked = false;
             UInt64 targetIndex = 0;
-            // Any bit from 21 to 31 being set marks the entry as locked. In override mode, a
-            // locked entry is the one made editable.
-            if ((mailboxValue & 0xFFE00000) >> 20 != 0)
+            // A completed reply (run bit 63 clear) whose completion code, bits 32 to 39, is other
+            // than pass marks the entry as locked; an unlocked entry is editable in either mode.
+            if ((mailboxValue >> 63) == 0 && ((mailboxValue >> 32) & 0xFF) != 0)
                 isLocked = true;
             switch (command)
             {
@@ -273,7 +273,7 @@ namespace bralezo.CPU
                             pTunningConfigData.Title = "CPU Vcore Offset";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsSignSymbol = true;
-                            if (isLocked)
+                            if (!isLocked)
                                 pTunningConfigData.IsEditable = true;
                         }
                         break;
@@ -309,7 +309,7 @@ namespace bralezo.CPU
                             pTunningConfigData.Title = "CPU Graphics Offset";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsSignSymbol = true;
-                            if (isLocked)
+                            if (!isLocked)
                                 pTunningConfigData.IsEditable = true;
                         }
                         break;
@@ -345,7 +345,7 @@ namespace bralezo.CPU
                             pTunningConfigData.Title = "CPU RING Offset";
                             pTunningConfigData.Hint = string.Format("{0} displayed for this element in the user interface", pTunningConfigData.Title);
                             pTunningConfigData.IsSignSymbol = true;
-                            if (isLocked)
+                            if (!isLocked)
                                 pTunningConfigData.IsEditable = true;
                         }
                         break;
