@@ -148,9 +148,9 @@ namespace bralezo.CPU{
         }
 
         /// <summary>
-        /// Entry 0's ratio goes into the performance control register on the first Count logical
-        /// processors. Then each entry i is written into byte i of the turbo ratio limit. Finally
-        /// bit 63 of the semaphore register is set. This order is kept.
+        /// Entry 0's ratio goes into the performance control register on each of ThreadCount
+        /// logical processors. Then each entry i is written into byte i of the turbo ratio limit.
+        /// Finally bit 63 of the semaphore register is set. This order is kept.
         /// </summary>
         protected void UpdateTurboRatioLimitMsr(ref List<TunningConfigData> pTunningConfigDatas)
         {
@@ -172,7 +172,7 @@ namespace bralezo.CPU{
                 ulPerfCtl &= 0xFFFF00FFUL;
                 ulPerfCtl |= ((ulong)ratio8c << 8);
 
-                for (int i = 0; i < pTunningConfigDatas.Count; i++)
+                for (int i = 0; i < ThreadCount; i++)
                 {
                     Process.GetCurrentProcess().ProcessorAffinity = new IntPtr(1 << i);
                     Interop.gbtlib.NativeYccMethods.WriteMSR(MSR_IA32_PERF_CTL, ref ulPerfCtl);

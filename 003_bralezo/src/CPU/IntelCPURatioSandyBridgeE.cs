@@ -118,11 +118,9 @@ namespace bralezo.CPU{
                             );
 
                             oTunnigConfigData.ApplicationId = (i + 3);
-                            oTunnigConfigData.Title = string.Format("{0} Active Core", i);
-                            // Both values show the mode byte, which is 0xFF on this path, rather
-                            // than the turbo byte just read.
-                            oTunnigConfigData.DefaultValue = iRatioMode;
-                            oTunnigConfigData.CurrentValue = iRatioMode;
+                            oTunnigConfigData.Title = string.Format("{0} Active Core", i + 1);
+                            oTunnigConfigData.DefaultValue = (uint)iOCValue;
+                            oTunnigConfigData.CurrentValue = (uint)iOCValue;
                             oTunnigConfigData.IsEditable = true;
 
                             pTunningConfigDatas.Add(oTunnigConfigData);
